@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Linq;
+using Sharpnado.HorizontalListView;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Prism;
+using Prism.DryIoc;
+using Prism.Ioc;
+using Prism.Services;
+using Newtonsoft.Json;
+using bLockManager.Services;
+using bLockManager.Data;
+using bLockManager.Views;
+using bLockManager.ViewModels;
+using bLockManager.Interfaces;
+using bLockManager.Storage;
+
+namespace bLockManager
+{
+    public partial class App : PrismApplication
+    {
+        public App() : this(null) { }
+
+        public App(IPlatformInitializer initializer) : base(initializer, true) { }
+
+        protected override async void OnInitialized()
+        {
+            // Flags are set before any page or XAML resource is created, so later views can use
+            // the Shapes and Brush types.
+            Device.SetFlags(new [] { "Shapes_Experimental", "Brush_Experimental " });
+
+            InitializeComponent();
+
+            Initializer.Initialize(true, false);
+            // Settings are loaded before navigating so the sign-in screen starts with them.
+            Container.Resolve<IApplicationSettings>().LoadSettings();
+            // The leading "/" makes navigation absolute, so the sign-in page becomes the only page
+            // inside a new navigation page.
+            await NavigationService.NavigateAsync($"/{nameof(Views.NavigationPage)}/{nameof(AuthenticationPage)}");
+        }
+
+        public void ImportServersAndroid(string url)
+        {
+			try
+			{
+				var ret = Container.Resolve<IApplicationSettings>().TryImportInvitationFile(url);
+				MessagingCenterObject msgObjComm = Configuration.msgObjImport;
+				// The shared import message object is reset on each call. It is sent only when the
+				// import succeeds.
+				msgObjComm.success = false;
+				if (ret == true)
+				{
+					msgObjComm.success = true;
+					MessagingCenter.Send(msgObjComm, "Import");
+					var pageDialogService = Container.Resolve<IPageDialogService>();
+				}
+
+			}
+			catch (Exception ex)
+			{
+
+			}
+
+        }
+		protected override void OnResume()
+		{
+			try
+			{
+				var synchronizationService = Container.Resolve<ISynchronizationService>();
+				// Access data is refreshed only in the READY state; any other state leaves it as
+				// is.
+				if (synchronizationService.State == SynchronizationState.READY)
+				{
+					synchronizationService.UpdateAccessData();
+				}
+			}
+			catch (Exception ex)
+			{ }
+		}
+        public void ImportServersIos(string url)
+        {
+            // A non-empty path without ".invite" is read as text into the server string before the
+            // import runs.
+            if (url.Length > 0 && !url.Contains(".invite"))
+            {
+                Configuration.ServerString = System.IO.File.ReadAllText(url);
+            }
+            try
+            {
+                var ret = Container.Resolve<IApplicationSettings>().TryImportInvitationFile(url);
+                MessagingCenterObject msgObjComm = Configuration.msgObjImport;
+                msgObjComm.success = false;
+                if (ret == true)
+                {
+                    msgObjComm.success = true;
+                    MessagingCenter.Send(msgObjComm, "Import");
+                }
+
+            }
+            catch (Exception ex)
+            {
+
+            }
+
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace bLockManager.Views{
+    public partial class AuthenticationPage : global::Xamarin.Forms.ContentPage {
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+using bLockManager.ViewModel;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+
+namespace bLockManager.Views
+{
+    public partial class LockAccessPage : ContentPage
+    {
+        
+    }
+}

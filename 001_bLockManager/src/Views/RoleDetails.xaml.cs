@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace bLockManager.Views
+{
+    public partial class RoleDetails : ContentPage
+    {
+        public RoleDetails()
+        {
+            // Builds the XAML layout; named elements stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace bLockManager.Views
+{
+	public partial class UserDetails : ContentPage
+	{
+		public UserDetails ()
+		{
+			// Loads the paired XAML layout; named elements stay null until then.
+			InitializeComponent ();
+		}
+	}
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace DraneTra.ClientLibrary.API.v0
+{
+    /// <summary>
+    /// Filter options for searching keycards. Null strings and null dates mean that criterion is
+    /// not applied.
+    /// </summary>
+    public class KeycardRequestFilter
+    {
+        public string Name { get; set; }
+        public string UserFullName { get; set; }
+
+        public string CreatedBy { get; set; }
+        public DateTime? CreatedAfter { get; set; }
+        public DateTime? CreatedBefore { get; set; }
+
+        public string UpdatedBy { get; set; }
+        public DateTime? UpdatedAfter { get; set; }
+        public DateTime? UpdatedBefore { get; set; }
+    }
+}
