@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using DraneTra.ClientLibrary.API.v0.DTO;
 using DraneTra.ClientLibrary.API.v0.DTO.Organisations;
 using DraneTra.ClientLibrary.Extensions;
 using DraneTra.ClientLibrary.Resources;
