@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Acr.Reactive;
 using bLockManager.Data;
 using bLockManager.Interfaces;
-using GALNEREL.GalnerelLock.Communication;
+using GALNEREL.BelviDor.Communication;
 using Plugin.BluetoothLE;
 using Prism.Mvvm;
 using Xamarin.Essentials;

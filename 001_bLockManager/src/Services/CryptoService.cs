@@ -10,7 +10,7 @@ namespace bLockManager.Services {
 	/// Thin wrapper over AES-CBC with no padding, so callers must pass data whose length is a whole
 	/// number of cipher blocks, or the transform throws.
 	/// </summary>
-	public class CryptoService : GALNEREL.GalnerelLock.Services.ICryptoService {
+	public class CryptoService : GALNEREL.BelviDor.Services.ICryptoService {
 		/// <summary>
 		/// Extracts the next IV (last block of the encrypted data) from encrypted data
 		/// </summary>
@@ -34,7 +34,7 @@ namespace bLockManager.Services {
 
 			// The tail length comes from the fixed block size, not from ivSize, so the returned IV
 			// is always one block long when the data is at least that long.
-			return encryptedData.Skip ( encryptedDataSize - GALNEREL.GalnerelLock.Defines.DataSizes.CryptoBlockSize );
+			return encryptedData.Skip ( encryptedDataSize - GALNEREL.BelviDor.Defines.DataSizes.CryptoBlockSize );
 		}
 
 		public IReadOnlyList<byte> Encrypt ( IEnumerable<byte> key,

@@ -1,4 +1,4 @@
-using GALNEREL.GalnerelLock.Communication;
+using GALNEREL.BelviDor.Communication;
 using Plugin.BluetoothLE;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,5 +1,5 @@
-using GALNEREL.GalnerelLock.Communication;
-using GALNEREL.GalnerelLock.Services;
+using GALNEREL.BelviDor.Communication;
+using GALNEREL.BelviDor.Services;
 using Prism.Commands;
 using Prism.Common;
 using Prism.Navigation;

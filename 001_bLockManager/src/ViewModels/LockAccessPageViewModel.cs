@@ -1,8 +1,8 @@
 using bLockManager.Data;
 using bLockManager.Interfaces;
 using bLockManager.Services;
-using GALNEREL.GalnerelLock.Communication;
-using GALNEREL.GalnerelLock.Services;
+using GALNEREL.BelviDor.Communication;
+using GALNEREL.BelviDor.Services;
 using DraneTra.ClientLibrary.API.v0;
 using DraneTra.ClientLibrary.API.v0.Constants;
 using DraneTra.ClientLibrary.API.v0.DTO.LockAccess;
