@@ -68,9 +68,8 @@ namespace bLockManager
 			try
 			{
 				var synchronizationService = Container.Resolve<ISynchronizationService>();
-				// Access data is refreshed only in the READY state; any other state leaves it as
-				// is.
-				if (synchronizationService.State == SynchronizationState.READY)
+				// Access data is refreshed only while connected; any other state leaves it as is.
+				if (synchronizationService.State == SynchronizationServiceState.Connected)
 				{
 					synchronizationService.UpdateAccessData();
 				}

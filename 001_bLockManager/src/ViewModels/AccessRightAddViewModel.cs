@@ -422,7 +422,7 @@ namespace bLockManager.ViewModels
                     foreach (SelectableUser userDto in usersResult.Data.Content.Select(x => new SelectableUser(x)))
                         Users.Add(userDto);
                 }
-                else if (usersResult.RequestError == DraneTra.ClientLibrary.RequestError.HttpForbidden)
+                else if (usersResult.RequestError == DraneTra.ClientLibrary.RequestError.Forbidden)
                 {
                     await DialogService.DisplayAlertAsync("Access denied", "You might be part of a group with no access to this function.", "OK");
                 }
@@ -448,7 +448,7 @@ namespace bLockManager.ViewModels
                 }
                 else
                 {
-                    if (locksResult.RequestError == DraneTra.ClientLibrary.RequestError.HttpForbidden)
+                    if (locksResult.RequestError == DraneTra.ClientLibrary.RequestError.Forbidden)
                     {
                         await DialogService.DisplayAlertAsync("Access denied", "You might be part of a group with no access to this function.", "OK");
                     }
@@ -598,7 +598,7 @@ namespace bLockManager.ViewModels
                 catch { }
 
                 // A forbidden response gets the access-denied text instead of the server message.
-                if (result.RequestError == DraneTra.ClientLibrary.RequestError.HttpForbidden)
+                if (result.RequestError == DraneTra.ClientLibrary.RequestError.Forbidden)
                 {
                     await DialogService.DisplayAlertAsync("Access denied", "You might be part of a group with no access to this function.", "OK");
                 }

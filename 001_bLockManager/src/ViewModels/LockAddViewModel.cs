@@ -495,7 +495,7 @@ namespace bLockManager.ViewModels
                 catch { }
 
                 // Permission denied replaces whatever server message was parsed above.
-                if (result.RequestError == RequestError.PermissionDenied)
+                if (result.RequestError == RequestError.Forbidden)
                 {
                     // Specific error handling
                     await DialogService.DisplayAlertAsync("Access denied", "You might be part of a group with no access to this function.", "OK");

@@ -232,7 +232,7 @@ namespace bLockManager.ViewModels
             var privilegeResponse = await organisationRolesApi.GetPrivilegesAsync();
             if (!privilegeResponse.Succeeded)
             {
-                if (privilegeResponse.RequestError == RequestError.HttpForbidden)
+                if (privilegeResponse.RequestError == RequestError.Forbidden)
                 {
                     // The user account might be part of a group with no privileges at all and no outside group memberships,
                     // or the current organisation/user is blocked from usage of this feature. In both cases, the API endpoints
@@ -358,7 +358,7 @@ namespace bLockManager.ViewModels
 
                 // A 403 response gets the access-denied text rather than the server's error
                 // message.
-                if (result.RequestError == RequestError.HttpForbidden)
+                if (result.RequestError == RequestError.Forbidden)
                 {
                     // The user account might be part of a group with no privileges at all and no outside group memberships,
                     // or the current organisation/user is blocked from usage of this feature. In both cases, the API endpoints

@@ -311,7 +311,7 @@ namespace bLockManager.ViewModels
             var privilegeResponse = await organisationRolesApi.GetPrivilegesAsync();
             if (!privilegeResponse.Succeeded)
             {
-                if (privilegeResponse.RequestError == RequestError.HttpForbidden)
+                if (privilegeResponse.RequestError == RequestError.Forbidden)
                 {
                     // The user account might be part of a group with no privileges at all and no outside group memberships,
                     // or the current organisation/user is blocked from usage of this feature. In both cases, the API endpoints
@@ -372,7 +372,7 @@ namespace bLockManager.ViewModels
                         return;
                     }
 
-                    if (roleResult.RequestError == RequestError.HttpForbidden)
+                    if (roleResult.RequestError == RequestError.Forbidden)
                     {
                         // The user account might be part of a group with no privileges at all and no outside group memberships,
                         // or the current organisation/user is blocked from usage of this feature. In both cases, the API endpoints
@@ -465,7 +465,7 @@ namespace bLockManager.ViewModels
 
                 }
 
-                if (result.RequestError == RequestError.HttpForbidden)
+                if (result.RequestError == RequestError.Forbidden)
                 {
                     // The user account might be part of a group with no privileges at all and no outside group memberships,
                     // or the current organisation/user is blocked from usage of this feature. In both cases, the API endpoints

@@ -227,7 +227,7 @@ namespace bLockManager.ViewModels
                 }
                 else
                 {
-                    if (rolesResult.RequestError == RequestError.AuthorisationFailed)
+                    if (rolesResult.RequestError == RequestError.Forbidden)
                     {
                         await DialogService.DisplayAlertAsync("Access denied", "You might be part of a group with no access to this function.", "OK");
                     }
@@ -327,7 +327,7 @@ namespace bLockManager.ViewModels
                     catch { }
 
                     // An authorisation failure shows fixed text instead of the server message.
-                    if (requestResult.RequestError == RequestError.AuthorisationFailed)
+                    if (requestResult.RequestError == RequestError.Forbidden)
                     {
                         await DialogService.DisplayAlertAsync("Access denied", "You might be part of a group with no access to this function.", "OK");
                     }

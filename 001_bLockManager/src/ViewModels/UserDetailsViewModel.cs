@@ -456,7 +456,7 @@ namespace bLockManager.ViewModels
                         userDto = userResponse.Data;
                         UpdateFieldsFromDto(userDto);
                     }
-                    else if (userResponse.RequestError == RequestError.RequestFailed)
+                    else if (userResponse.RequestError == RequestError.Exception)
                     {
                         await DialogService.DisplayAlertAsync("Error", "The required resources could not be loaded", "OK");
                     }

@@ -44,6 +44,38 @@ namespace GALNEREL.BelviDor.Communication
         /// <summary>
         /// Represents an error when the communication interface is not initialized.
         /// </summary>
-        IsNotInitialized = 9
+        IsNotInitialized = 9,
+        /// <summary>
+        /// Represents no error; the name the Bluetooth interface uses for <see cref="None"/>.
+        /// </summary>
+        NoError = None,
+        /// <summary>
+        /// Represents an error when the lock's Bluetooth service or its characteristics are not available.
+        /// </summary>
+        BLEServiceNotAvailable = 10,
+        /// <summary>
+        /// Represents an error when the Bluetooth interface is busy with another command.
+        /// </summary>
+        BLEIsBusy = 11,
+        /// <summary>
+        /// Represents an error when the lock's status or response could not be read.
+        /// </summary>
+        BLEStatusClosed = 12,
+        /// <summary>
+        /// Represents an error when the lock is being serviced.
+        /// </summary>
+        BLEIsServicing = 13,
+        /// <summary>
+        /// Represents an unexpected error of the Bluetooth interface.
+        /// </summary>
+        BLEUnknownError = 14,
+        /// <summary>
+        /// Represents a response counter that does not answer the command sent.
+        /// </summary>
+        BLEWriteResponseCounterNotIncremented = 15,
+        /// <summary>
+        /// Represents a command the lock reported as failed.
+        /// </summary>
+        BLECommunicationError = 16
     }
 }

@@ -22,7 +22,9 @@ namespace DraneTra.ClientLibrary.API.v0.Constants
 		Unlocked = 0,
 		Locked = 1,
 		Opened = 2,
-		Closed = 3
+		Closed = 3,
+		OpeningPossible = 4,
+		OpeningNotPossible = 5
 	}
 
 	/// <summary>
