@@ -14,7 +14,9 @@ using bLockManager.Data;
 using bLockManager.Views;
 using bLockManager.ViewModels;
 using bLockManager.Interfaces;
-using bLockManager.Storage;
+using bLockManager.Dialogs;
+using DraneTra.ClientLibrary;
+using DraneTra.ClientLibrary.API.v0;
 
 namespace bLockManager
 {
@@ -38,6 +40,70 @@ namespace bLockManager
             // The leading "/" makes navigation absolute, so the sign-in page becomes the only page
             // inside a new navigation page.
             await NavigationService.NavigateAsync($"/{nameof(Views.NavigationPage)}/{nameof(AuthenticationPage)}");
+        }
+
+        /// <summary>
+        /// Pages and dialogs are registered under their class names, which the navigation URIs
+        /// use; each finds its view model by name. The services and the API clients are shared by
+        /// all pages.
+        /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterInstance<ICommunicationService>(new CommunicationService(""));
+            containerRegistry.RegisterSingleton<IAuthenticationApi, AuthenticationApi>();
+            containerRegistry.RegisterSingleton<IUsersApi, UsersApi>();
+            containerRegistry.RegisterSingleton<ILocksApi, LocksApi>();
+            containerRegistry.RegisterSingleton<IAccessRightsApi, AccessRightsApi>();
+            containerRegistry.RegisterSingleton<ILockAccessApi, LockAccessApi>();
+            containerRegistry.RegisterSingleton<ILockAccessLogsApi, LockAccessLogsApi>();
+            containerRegistry.RegisterSingleton<IStatisticsApi, StatisticsApi>();
+            containerRegistry.RegisterSingleton<ILogsApi, LogsApi>();
+            containerRegistry.RegisterSingleton<IOrganisationRolesApi, OrganisationRolesApi>();
+
+            containerRegistry.RegisterSingleton<IApplicationSettings, ApplicationSettings>();
+            containerRegistry.RegisterSingleton<ISynchronizationService, SynchronizationService>();
+            containerRegistry.RegisterSingleton<IStatisticService, StatisticService>();
+            containerRegistry.RegisterSingleton<IBleCommunicationService, BleCommunicationService>();
+
+            containerRegistry.RegisterForNavigation<Views.NavigationPage>();
+            containerRegistry.RegisterForNavigation<MenuPage>();
+            containerRegistry.RegisterForNavigation<AuthenticationPage>();
+            containerRegistry.RegisterForNavigation<BlankPageLogin>();
+            containerRegistry.RegisterForNavigation<Dashboard>();
+            containerRegistry.RegisterForNavigation<HistoryPage>();
+            containerRegistry.RegisterForNavigation<EventsPage>();
+            containerRegistry.RegisterForNavigation<UsersPage>();
+            containerRegistry.RegisterForNavigation<UserAdd>();
+            containerRegistry.RegisterForNavigation<UserDetails>();
+            containerRegistry.RegisterForNavigation<RolesPage>();
+            containerRegistry.RegisterForNavigation<RoleAdd>();
+            containerRegistry.RegisterForNavigation<RoleDetails>();
+            containerRegistry.RegisterForNavigation<LocksPage>();
+            containerRegistry.RegisterForNavigation<LockAdd>();
+            containerRegistry.RegisterForNavigation<LockDetails>();
+            containerRegistry.RegisterForNavigation<AccessRightsPage>();
+            containerRegistry.RegisterForNavigation<AccessRightAdd>();
+            containerRegistry.RegisterForNavigation<AccessRightDetails>();
+            containerRegistry.RegisterForNavigation<AccountPage>();
+            containerRegistry.RegisterForNavigation<SettingsPage>();
+            containerRegistry.RegisterForNavigation<UserRolesList>();
+            containerRegistry.RegisterForNavigation<UserAccessRightsList>();
+            containerRegistry.RegisterForNavigation<UserAccessRightsDetails>();
+            containerRegistry.RegisterForNavigation<LockAccessListPage>();
+            containerRegistry.RegisterForNavigation<LockAccessListPageTablet>();
+            containerRegistry.RegisterForNavigation<LockAccessPage>();
+
+            containerRegistry.RegisterDialog<AboutDialog>();
+            containerRegistry.RegisterDialog<AboutOrganisation>();
+            containerRegistry.RegisterDialog<DeviceDialog>();
+            containerRegistry.RegisterDialog<EnterKeysDialog>();
+            containerRegistry.RegisterDialog<InfoDialog>();
+            containerRegistry.RegisterDialog<NewPassword>();
+            containerRegistry.RegisterDialog<PasswordDialog>();
+            containerRegistry.RegisterDialog<RequestNewPassword>();
+            containerRegistry.RegisterDialog<SelectBleLockDialog>();
+            containerRegistry.RegisterDialog<SelectLocksDialog>();
+            containerRegistry.RegisterDialog<SelectUsersDialog>();
         }
 
         public void ImportServersAndroid(string url)

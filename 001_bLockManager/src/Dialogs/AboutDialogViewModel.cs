@@ -1,4 +1,3 @@
-using bLockManager.Common;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Services;

@@ -6,7 +6,6 @@ using Prism.Mvvm;
 using Prism.Services.Dialogs;
 
 using bLockManager.Data;
-using bLockManager.Dialogs.ViewModels;
 
 namespace bLockManager.Dialogs
 {

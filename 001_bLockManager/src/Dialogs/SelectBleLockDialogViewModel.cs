@@ -1,4 +1,3 @@
-using bLockManager.Constants;
 using bLockManager.Data;
 using bLockManager.Services;
 using Prism.Commands;

@@ -10,7 +10,6 @@ using Prism.Navigation;
 using Prism.Services;
 using bLockManager.Data;
 using bLockManager.Interfaces;
-using Essential.Interfaces;
 using DraneTra.ClientLibrary.API.v0;
 using DraneTra.ClientLibrary.API.v0.DTO.Users;
 using Prism.Services.Dialogs;

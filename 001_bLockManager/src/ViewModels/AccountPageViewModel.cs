@@ -4,15 +4,11 @@ using Prism.Navigation;
 using Prism.Services;
 using DraneTra.ClientLibrary.API.v0;
 using bLockManager.Interfaces;
-using DraneTra.ClientLibrary.API.v0.Shared;
-using DraneTra.ClientLibrary.API.v0.DTO.LockAdministration;
-using DraneTra.ClientLibrary.API.v0.DTO.UserManagement;
 using DraneTra.ClientLibrary.API.v0.DTO.LockAccess;
 using Prism.Commands;
 using System.Linq.Expressions;
 using Prism.Services.Dialogs;
 using System.Runtime.CompilerServices;
-using DraneTra.ClientLibrary.API.v0.DTO.KeycardManagement;
 
 namespace bLockManager.ViewModels
 {

@@ -9,7 +9,6 @@ using Prism.Services;
 using DraneTra.ClientLibrary;
 using DraneTra.ClientLibrary.API.v0;
 using Xamarin.Forms;
-using bLockManager.Extensions;
 using bLockManager.Interfaces;
 using Microcharts;
 using SkiaSharp;
@@ -502,7 +501,7 @@ namespace bLockManager.ViewModels
             {
                 var statResult = await statisticsApi.GetUsageStatisticsAsync(
                     organisationId: (int)organisationId,
-                    includeOrganisationOwner: SynchronizationService.currentUser?.IsOrganisationOwner ?? false,
+                    includeHidden: SynchronizationService.currentUser?.IsOrganisationOwner ?? false,
                     cancellationToken: cancellationTokenSource.Token);
                 // If the page was left while the request was running, this throws before any
                 // property is changed. The finally block still resets IsRefreshing.
@@ -710,15 +709,15 @@ namespace bLockManager.ViewModels
                 {
                     var lockAccessLogsResult = await lockAccessLogsApi.GetLockAccessLogsAsync(
                         organisationId: (int)organisationId,
-                        pageNumber: 1,
+                        pageIndex: 1,
                         pageSize: maxAccessLogCount,
                         orderBy: new List<OrderByParameter>()
                         {
                             new OrderByParameter("Timestamp", OrderByDirection.Descending)
                         },
-                        countTotal: true,
-                        filter: null,
-                        lockAccessLogRequestFilter: filter,
+                        includeHidden: true,
+                        searchTerms: null,
+                        filter: filter,
                         cancellationToken: cancellationTokenSource.Token
                         );
                     cancellationTokenSource.Token.ThrowIfCancellationRequested();

@@ -1,6 +1,6 @@
 using Prism.Navigation;
 using Prism.Services;
-using DraneTra.ClientLibrary.API.v0.DTO.ChangeTrackingDto;
+using static DraneTra.ClientLibrary.API.v0.DTO.ChangeTrackingDto;
 using System;
 using bLockManager.Data;
 

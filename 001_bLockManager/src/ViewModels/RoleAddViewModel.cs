@@ -2,6 +2,7 @@ using bLockManager.Data;
 using bLockManager.Interfaces;
 using DraneTra.ClientLibrary;
 using DraneTra.ClientLibrary.API.v0;
+using Constants = DraneTra.ClientLibrary.API.v0.Constants;
 using DraneTra.ClientLibrary.API.v0.DTO.OrganisationRoles;
 using Prism.Commands;
 using Prism.Navigation;

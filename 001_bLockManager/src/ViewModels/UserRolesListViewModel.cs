@@ -6,7 +6,6 @@ using Prism.Navigation;
 using Prism.Services;
 using bLockManager.Data;
 using bLockManager.Interfaces;
-using bLockManager.Resources;
 using DraneTra.ClientLibrary;
 using DraneTra.ClientLibrary.API.v0;
 using DraneTra.ClientLibrary.API.v0.DTO;

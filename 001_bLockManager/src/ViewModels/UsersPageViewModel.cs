@@ -8,7 +8,6 @@ using Prism.Navigation;
 using Prism.Services;
 using bLockManager.Data;
 using bLockManager.Interfaces;
-using bLockManager.Resources;
 using bLockManager.Services;
 using DraneTra.ClientLibrary;
 using DraneTra.ClientLibrary.API.v0;

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace bLockManager.Views
 {
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\AccessRightsPage.xaml")]
     public partial class AccessRightsPage : global::Xamarin.Forms.ContentPage
     {
 #pragma warning disable 169, 1998

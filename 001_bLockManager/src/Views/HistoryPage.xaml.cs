@@ -2,17 +2,13 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using bLockManager.ViewModels;
-using bLockManager.DependencyInterfaces;
 using Prism.Navigation;
 using Prism.Mvvm;
 using bLockManager.Data;
-using bLockManager.Model;
 
-using Essential.Abstractions;
 using Microcharts;
 using SkiaSharp;
 using Microcharts.Forms;
-using bLockManager.Helpers;
 
 namespace bLockManager.Views
 {

@@ -5,6 +5,8 @@ namespace bLockManager.Views {
 
         private sealed partial class y {
 
+            internal object[] parentValues;
+
             internal object LoadDataTemplate () {
                 var grid = new Grid {
                     Style = (Style)FindResource ("GridMargin"),

@@ -1,5 +1,4 @@
 using bLockManager.Data;
-using bLockManager.Model;
 using bLockManager.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

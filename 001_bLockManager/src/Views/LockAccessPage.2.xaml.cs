@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using bLockManager.ViewModel;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 

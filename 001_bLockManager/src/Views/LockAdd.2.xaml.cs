@@ -9,6 +9,8 @@ namespace bLockManager.Views
     {
         private sealed partial class LockBarrelTemplate
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var cell = new ViewCell();
@@ -64,7 +66,7 @@ namespace bLockManager.Views
                         "8"
                     }
                 };
-                nameScope.RegisterName("IndexPicker", indexPicker);
+                ((INameScope)nameScope).RegisterName("IndexPicker", indexPicker);
                 // SelectedIndex is zero-based, so Index 0 shows "1" and Index 7 shows "8". A value
                 // of -1 shows no selection.
                 indexPicker.SetBinding(Picker.SelectedIndexProperty, "Index");
@@ -183,9 +185,5 @@ namespace bLockManager.Views
                 return null;
             }
         }
-    }
-
-    [global::Xamarin.Forms.Xaml.XamlFilePath("Views\\LockAdd.xaml")]
-    public partial class LockAdd {
     }
 }

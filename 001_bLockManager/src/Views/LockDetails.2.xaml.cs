@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace bLockManager.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class LockDetails : ContentPage
 	{
-		public LockDetails()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Each call to the factory builds a fresh set of controls, so rows never share views.
 		/// </summary>

@@ -6,21 +6,13 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using bLockManager.Data;
 using bLockManager.Services;
-using bLockManager.Resources;
 using bLockManager.ViewModels;
-using DataModelClassLibrary;
 using Plugin.CrossPlatformTintedImage.Abstractions;
 
 namespace bLockManager.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class LockDetails : ContentPage
 	{
-        public LockDetails ()
-		{
-			InitializeComponent ();
-		}
-
         /// <summary>
         /// Builds one barrel row for the list. The binding context is expected to be a barrel,
         /// since all paths except the delete command resolve against it.

@@ -1,4 +1,3 @@
-using Essential.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using bLockManager.ViewModels;

@@ -10,11 +10,6 @@ namespace bLockManager.Views
 {
     public partial class LocksPage : ContentPage
     {
-        public LocksPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the list cell for one entry: a dimmed 14pt caption that data triggers enlarge and
         /// brighten for the selected entry and its neighbours.

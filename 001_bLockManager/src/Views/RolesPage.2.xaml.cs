@@ -1,6 +1,4 @@
 using bLockManager.Data;
-using bLockManager.Data.Services;
-using bLockManager.Data.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

@@ -1,7 +1,5 @@
 using bLockManager.Models;
 
-using GalnerelLock.Core.Models;
-using GalnerelLock.Core.Services;
 using DraneTra.ClientLibrary.Extensions;
 
 using Prism.Commands;
@@ -72,6 +70,28 @@ namespace bLockManager.Views
 
                 return new ViewCell { View = grid };
             });
+        }
+
+        /// <summary>
+        /// Loads the role rows of the phone layout built in InitializeComponent.
+        /// </summary>
+        private sealed class ba
+        {
+            internal object[] parentValues;
+            internal UserAdd root;
+
+            internal object LoadDataTemplate() => root.CreateUserItemTemplate().CreateContent();
+        }
+
+        /// <summary>
+        /// Loads the role rows of the tablet layout built in InitializeComponent.
+        /// </summary>
+        private sealed class bb
+        {
+            internal object[] parentValues;
+            internal UserAdd root;
+
+            internal object LoadDataTemplate() => root.CreateNestedItemTemplate().CreateContent();
         }
     }
 }

@@ -1,0 +1,24 @@
+// Stand-in for Prism (Prism.Forms / Prism.DryIoc.Forms), written from the app's callers: the values
+// handed to the pages of a navigation. GetValue of a missing key gives default(T).
+using System.Collections.Generic;
+using Prism.Common;
+
+namespace Prism.Navigation
+{
+    public interface INavigationParameters : IEnumerable<KeyValuePair<string, object>>
+    {
+        int Count { get; }
+
+        IEnumerable<string> Keys { get; }
+
+        void Add(string key, object value);
+
+        bool ContainsKey(string key);
+
+        T GetValue<T>(string key);
+    }
+
+    public class NavigationParameters : ParametersBase, INavigationParameters
+    {
+    }
+}
