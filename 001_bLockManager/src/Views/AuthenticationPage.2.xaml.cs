@@ -1,4 +1,0 @@
-namespace bLockManager.Views{
-    public partial class AuthenticationPage : global::Xamarin.Forms.ContentPage {
-    }
-}
