@@ -9,6 +9,7 @@ namespace bLockManager.Views
         {
             // Loads the XAML layout; its controls exist only after this call.
             InitializeComponent();
+            accessLogList.ItemTemplate = new DataTemplate(LoadDataTemplate);
         }
     }
 }
