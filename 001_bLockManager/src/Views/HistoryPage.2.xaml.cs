@@ -8,6 +8,9 @@ namespace bLockManager.Views {
         public HistoryPage() {
             // Loads the XAML, including the ListItemTemplate resource, before anything uses it.
             InitializeComponent();
+            list.ItemTemplate = CreateHistoryItemTemplate();
+            listTab.ItemTemplate = new DataTemplate(() => new y { parentValues = new object[] { this } }.LoadDataTemplate());
+            pageList.ItemTemplate = new DataTemplate(CreateLabelItemCell);
         }
     }
 }
