@@ -7,7 +7,6 @@ using bLockManager.ViewModels;
 
 namespace bLockManager.Views
 {
-	[XamlFilePath("Views\\EventsPage.xaml")]
 	public partial class EventsPage : ContentPage
 	{
 		private DataTemplate CreateEventItemTemplate()

@@ -13,6 +13,9 @@ namespace bLockManager.Views
         public EventsPage()
         {
             InitializeComponent();
+            list.ItemTemplate = new DataTemplate(LoadEventTemplate);
+            listTab.ItemTemplate = CreateEventItemTemplate();
+            pageList.ItemTemplate = CreateLabelItemTemplate();
         }
     }
 }
