@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 namespace bLockManager.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\AccessRightsPage.xaml")]
     public partial class AccessRightsPage : ContentPage
     {
         private DataTemplate CreateAccessRightItemTemplate()

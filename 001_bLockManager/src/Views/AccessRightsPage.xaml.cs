@@ -5,17 +5,13 @@ namespace bLockManager.Views
 {
     public partial class AccessRightsPage : global::Xamarin.Forms.ContentPage
     {
-#pragma warning disable 169, 1998
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.Picker picker;
-
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.SearchBar searchBar;
-
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.SearchBar searchBarTab;
-
-#pragma warning restore 169, 1998
+        public AccessRightsPage()
+        {
+            InitializeComponent();
+            list.ItemTemplate = new global::Xamarin.Forms.DataTemplate(() => new c { root = this, parentValues = new object[] { this } }.LoadDataTemplate());
+            listTab.ItemTemplate = CreateAccessRightItemTemplate();
+            pageList.ItemTemplate = CreateRightsItemTemplate();
+        }
 
         private void __InitComponentRuntime()
         {

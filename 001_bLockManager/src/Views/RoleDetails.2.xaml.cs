@@ -21,6 +21,10 @@ namespace bLockManager.Views
         public RoleDetails()
         {
             InitializeComponent();
+            privilegesList.ItemTemplate = ColumnNameCellTemplate;
+            editPrivilegesList.ItemTemplate = SelectableCellTemplate;
+            privilegesListTab.ItemTemplate = NameCellTemplate;
+            editPrivilegesListTab.ItemTemplate = CompactSelectableCellTemplate;
         }
 
         /// <summary>

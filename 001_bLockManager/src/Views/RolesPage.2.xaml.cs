@@ -12,6 +12,9 @@ namespace bLockManager.Views
         public RolesPage()
         {
             InitializeComponent();
+            list.ItemTemplate = CreateRoleItemTemplate();
+            listTab.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            pageList.ItemTemplate = CreateLabelItemTemplate();
         }
 
         /// <summary>

@@ -9,6 +9,10 @@ namespace bLockManager.Views
 		{
 			// Loads the paired XAML layout; named elements stay null until then.
 			InitializeComponent ();
+			rolesList.ItemTemplate = new DataTemplate(CreateNameCell);
+			editRolesList.ItemTemplate = new DataTemplate(CreateSelectableNameCell);
+			rolesListTab.ItemTemplate = new DataTemplate(CreateIndentedNameCell);
+			editRolesListTab.ItemTemplate = new DataTemplate(CreateIndentedSelectableNameCell);
 		}
 	}
 }
