@@ -17,12 +17,14 @@ namespace bLockManager.Views
         public LocksPage()
         {
             InitializeComponent();
+            pageList.ItemTemplate = CreateLabelCellTemplate();
+            pageListTab.ItemTemplate = CreateLabelCellTemplate();
             // Needs the XAML to set BindingContext to a LocksPageViewModel; otherwise the cast
             // throws or vm is null and the next line throws.
             var vm = (LocksPageViewModel)BindingContext;
             // Choosing a row runs the page model's command directly rather than a code-behind
             // handler.
-            LocksView.SelectionChangedCommand = vm.SelectionChangedCommand;
+            LocksView.SelectionChangedCommand = vm.SelectLockCmd;
             LocksView.ItemsSource = vm.Locks;
 
             // The factory runs once per row, so each row gets its own labels and Grid.
