@@ -14,6 +14,8 @@ namespace bLockManager.Views
             /*Page RendererFactory custom renderer for grouped list view adds line seperator due this change*/
             lvLocks.SeparatorVisibility = SeparatorVisibility.None;
             lvLocks.HasUnevenRows = true;
+            lvLocks.ItemTemplate = CreateLockDetailTemplate();
+            lvLocksEdit.ItemTemplate = CreateLockBarrelTemplate();
 
         }
 

@@ -6,8 +6,6 @@ namespace bLockManager.Views
 {
     public partial class LockDetails : ContentPage
     {
-        private ContentPage LockDetailsPage;
-
         private void __InitComponentRuntime()
         {
             // The XAML has to load before FindByName, or the lookup finds no element and the field
