@@ -5,9 +5,15 @@ using Xamarin.Forms.Xaml;
 
 namespace bLockManager.Views
 {    
-    [XamlFilePath("Views\\LockAdd.xaml")]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LockAdd : ContentPage
     {
+        public LockAdd()
+        {
+            InitializeComponent();
+            lvBarrels.ItemTemplate = CreateLockBarrelTemplate();
+        }
+
         /// <summary>
         /// Builds the row template for one lock barrel: a four-row, three-column grid wrapped in a
         /// ViewCell, with the delete icon spanning all rows in the narrow right column.
