@@ -1,0 +1,201 @@
+// Stand-in for the phone platform (no Xamarin platform backend runs here): the main thread with its
+// queue and timers, the Xamarin.Forms platform services, the device id, and the start of the app.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Threading.Tasks;
+using bLockManager.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace bLockManager.Host
+{
+    /// <summary>
+    /// The app's main thread: everything the app does runs here, one action at a time, as on a
+    /// phone. Async continuations come back here through its synchronisation context.
+    /// </summary>
+    public class MainThread : SynchronizationContext
+    {
+        private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private readonly Thread thread;
+        private long lastWork = Environment.TickCount64;
+
+        public MainThread()
+        {
+            thread = new Thread(Run) { IsBackground = true, Name = "main" };
+            thread.Start();
+        }
+
+        public bool IsCurrent => Thread.CurrentThread == thread;
+
+        public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+
+        public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
+
+        /// <summary>
+        /// Runs the action on the main thread and waits for it.
+        /// </summary>
+        public void Invoke(Action action)
+        {
+            if (IsCurrent)
+            {
+                action();
+                return;
+            }
+            var done = new TaskCompletionSource<bool>();
+            queue.Add(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            done.Task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Waits until the app has had nothing to do for quietMs (at most maxMs), so a screen
+        /// printed after an input shows its results.
+        /// </summary>
+        public void WaitIdle(int quietMs, int maxMs, Func<bool> stop)
+        {
+            var end = Environment.TickCount64 + maxMs;
+            while (Environment.TickCount64 < end && !stop())
+            {
+                if (queue.Count == 0 && Environment.TickCount64 - Interlocked.Read(ref lastWork) > quietMs)
+                    return;
+                Thread.Sleep(20);
+            }
+        }
+
+        private void Run()
+        {
+            SetSynchronizationContext(this);
+            foreach (var action in queue.GetConsumingEnumerable())
+            {
+                Interlocked.Exchange(ref lastWork, Environment.TickCount64);
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine($"[app] {e.GetType().Name}: {e.Message}");
+                }
+                Interlocked.Exchange(ref lastWork, Environment.TickCount64);
+            }
+        }
+    }
+
+    /// <summary>
+    /// What Xamarin.Forms asks of the platform: the main thread, timers and named sizes.
+    /// </summary>
+    public class PlatformServices : IPlatformServices
+    {
+        private readonly MainThread main;
+
+        public PlatformServices(MainThread main)
+        {
+            this.main = main;
+        }
+
+        public bool IsInvokeRequired => !main.IsCurrent;
+        public string RuntimePlatform => "Linux";
+        public OSAppTheme RequestedTheme => OSAppTheme.Light;
+        public void BeginInvokeOnMainThread(Action action) => main.Post(_ => action(), null);
+        public Ticker CreateTicker() => new HostTicker(main);
+        public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+        public string GetHash(string input) => Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(input)));
+        public string GetMD5Hash(string input) => GetHash(input);
+        public Color GetNamedColor(string name) => Color.Default;
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch { NamedSize.Micro => 10, NamedSize.Small => 12, NamedSize.Large => 20, NamedSize.Title => 24, _ => 14 };
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 20));
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Task.FromResult<Stream>(null);
+        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public void OpenUriAction(Uri uri) => Xamarin.Essentials.Platform.HandOff($"browser: {uri}");
+        public void QuitApplication() => Environment.Exit(0);
+
+        /// <summary>
+        /// The callback runs on the main thread every interval until it returns false.
+        /// </summary>
+        public void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            Timer timer = null;
+            timer = new Timer(_ => main.Post(__ =>
+            {
+                if (!callback())
+                    timer.Dispose();
+            }, null), null, interval, interval);
+        }
+
+        private class HostTicker : Ticker
+        {
+            private readonly MainThread main;
+            private Timer timer;
+
+            public HostTicker(MainThread main)
+            {
+                this.main = main;
+            }
+
+            protected override void EnableTimer() => timer = new Timer(_ => main.Post(__ => SendSignals(), null), null, 16, 16);
+            protected override void DisableTimer() => timer?.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The phone's device id: 6 random bytes made once and kept in the user's local application
+    /// data.
+    /// </summary>
+    public class DeviceId : IDeviceId
+    {
+        public string GetIdentifier()
+        {
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "device-id");
+            if (!File.Exists(path))
+                File.WriteAllText(path, Convert.ToHexString(RandomNumberGenerator.GetBytes(6)));
+            return File.ReadAllText(path).Trim();
+        }
+    }
+
+    public class SystemResourcesProvider : ISystemResourcesProvider
+    {
+        public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+    }
+
+    public static class Platform
+    {
+        /// <summary>
+        /// Does the platform's part, then creates the app on the main thread, as a phone starts
+        /// it; an invitation file named on the command line is handed to the app as when a user
+        /// opens one with it.
+        /// </summary>
+        public static App Start(MainThread main, string invitationFile)
+        {
+            // A phone gives every app its documents folder; .NET finds it as ~/Documents here.
+            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
+            Device.PlatformServices = new PlatformServices(main);
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<IDeviceId, DeviceId>();
+            DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+            Plugin.BluetoothLE.CrossBleAdapter.Init(new CryptoService());
+
+            App app = null;
+            main.Invoke(() =>
+            {
+                app = new App();
+                if (!string.IsNullOrEmpty(invitationFile))
+                    app.ImportServersAndroid(Path.GetFullPath(invitationFile));
+            });
+            return app;
+        }
+    }
+}
