@@ -95,6 +95,7 @@ namespace bLockManager
 
             containerRegistry.RegisterDialog<AboutDialog>();
             containerRegistry.RegisterDialog<AboutOrganisation>();
+            containerRegistry.RegisterDialog<DeleteServerDialog>();
             containerRegistry.RegisterDialog<DeviceDialog>();
             containerRegistry.RegisterDialog<EnterKeysDialog>();
             containerRegistry.RegisterDialog<InfoDialog>();

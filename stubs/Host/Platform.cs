@@ -108,7 +108,7 @@ namespace bLockManager.Host
         }
 
         public bool IsInvokeRequired => !main.IsCurrent;
-        public string RuntimePlatform => "Linux";
+        public string RuntimePlatform => Device.Android;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
         public void BeginInvokeOnMainThread(Action action) => main.Post(_ => action(), null);
         public Ticker CreateTicker() => new HostTicker(main);

@@ -154,7 +154,9 @@ namespace bLockManager.Host
                 return;
             if (element is View view && !(element is Label) && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
             {
-                Add($"[{Texts(view)}]", _ => tap.SendTapped(view));
+                // A tappable area with nothing in it only repeats a button beside it.
+                if (Texts(view) is string inside && inside.Length > 0)
+                    Add($"[{inside}]", _ => tap.SendTapped(view));
                 return;
             }
             switch (element)
@@ -164,6 +166,9 @@ namespace bLockManager.Host
                     return;
                 case Button button:
                     Add($"[{button.Text}]", _ => button.SendClicked());
+                    return;
+                case ImageButton imageButton:
+                    Add($"[{(imageButton.Source as FileImageSource)?.File ?? "image"}]", _ => ((IButtonController)imageButton).SendClicked());
                     return;
                 case SearchBar search:
                     Add($"{search.Placeholder ?? "Search"}: {search.Text}", value =>

@@ -234,7 +234,7 @@ namespace bLockManager.ViewModels
         {
             Isenabled = false;
             OrgaPickerVisible = false;
-            ErrorMessage = "";
+            ErrorMessage = "Login failed";
             ErrorMessageVis = false;
             Configuration.Polling = false;
             RememberMe = Preferences.Get("RememberMe", false);
@@ -426,6 +426,7 @@ namespace bLockManager.ViewModels
                     OrgaGuid = SelectedOrganisation.Guid.ToString();
                     Preferences.Set("OrgaGuid", OrgaGuid);
                     Preferences.Set("OrgaName", SelectedOrganisation.Name);
+                    communicationService.BaseUrl = SelectedOrganisation.ApiUrl;
 
                     var color = Color.FromHex("#808080");
 

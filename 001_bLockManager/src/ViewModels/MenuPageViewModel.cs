@@ -4,6 +4,7 @@ using Prism.Commands;
 using Prism.Navigation;
 using Prism.Services;
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace bLockManager.ViewModels
@@ -128,6 +129,11 @@ namespace bLockManager.ViewModels
         /// reuse them.
         /// </summary>
         private async void LogoutCmd()
+        {
+            await LogoutAsync(synchronizationService, authenticationApi, NavigationService);
+        }
+
+        internal static async Task LogoutAsync(ISynchronizationService synchronizationService, IAuthenticationApi authenticationApi, INavigationService NavigationService)
         {
             synchronizationService.currentUser?.CancelAll();
             synchronizationService.currentUser = null;
