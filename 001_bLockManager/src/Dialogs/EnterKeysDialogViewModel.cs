@@ -129,17 +129,7 @@ namespace bLockManager.Dialogs
         /// </summary>
         public static byte[] ToByteArray(String hexString)
         {
-            byte[] retval = new byte[hexString.Length / 2];
-            for (int i = 0; i < hexString.Length; i += 2)
-                retval[i / 2] = Convert.ToByte(hexString.Substring(i, 2), 16);
-
-            byte[] reversed = new byte[retval.Length];
-            for (int i = 0; i < retval.Length; i++)
-            {
-                reversed[i] = retval[retval.Length - 1 - i];
-            }
-
-            return reversed;
+            return Data.Configuration.ToByteArray(hexString);
         }
     }
 }

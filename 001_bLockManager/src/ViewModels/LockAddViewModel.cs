@@ -597,21 +597,7 @@ namespace bLockManager.ViewModels
         /// </summary>
         public static byte[] ToByteArray(string hexString)
         {
-            byte[] splitBuffer = new byte[hexString.Length / 2];
-
-            for (int i = 0; i < hexString.Length; i += 2)
-            {
-                splitBuffer[i / 2] = Convert.ToByte(hexString.Substring(i, 2), 16);
-            }
-
-            var orderedBuffer = new byte[splitBuffer.Length];
-
-            for (int i = 0; i < splitBuffer.Length; i++)
-            {
-                orderedBuffer[i] = splitBuffer[splitBuffer.Length - 1 - i];
-            }
-
-            return orderedBuffer;
+            return Configuration.ToByteArray(hexString);
         }
 
 
