@@ -53,26 +53,50 @@ public static class AccessEndpoints
 			return Http.Json(store.ToDto(store.RightById(id)));
 		});
 
+		void ValidateNew(AddAccessRightDto info) => ValidateRight(info, (store.Users.All(u => u.UserId != info.UserId), "UserId", "Unknown user."),
+			(store.BarrelById(info.LockBarrelId).Barrel == null, "LockBarrelId", "Unknown lock barrel."));
+
+		AccessRight Add(AddAccessRightDto info, User by)
+		{
+			var a = Store.Copy<AccessRight>(info);
+			a.AccessRightId = store.NewId();
+			store.Touch(a, by, true);
+			store.AccessRights.Add(a);
+			store.Log(Store.AccessRightLog, Store.Information, "{0} created access right {1} for {2} on {3}", Store.Ref(by), Store.Ref(a), Store.Ref(store.UserById(a.UserId)), Where(a));
+			store.Notify("AccessRightChanged", a.AccessRightId, "created");
+			return a;
+		}
+
 		// One access right per entry (the app sends one per user and barrel).
 		api.MapPost(O + "accessrights/add-multiple", async (HttpContext c, int orgId) =>
 		{
 			var s = store.Auth(c, orgId, Privilege.AddAccessRight);
 			var infos = (await Http.Body<AddAccessRightsDto>(c)).AccessRightInfos ?? new();
 			Http.Validate((infos.Count == 0, "AccessRightInfos", "At least one access right is required."));
-			foreach (var info in infos)
-				ValidateRight(info, (store.Users.All(u => u.UserId != info.UserId), "UserId", "Unknown user."),
-					(store.BarrelById(info.LockBarrelId).Barrel == null, "LockBarrelId", "Unknown lock barrel."));
-			foreach (var info in infos)
-			{
-				var a = Store.Copy<AccessRight>(info);
-				a.AccessRightId = store.NewId();
-				store.Touch(a, s.User, true);
-				store.AccessRights.Add(a);
-				store.Log(Store.AccessRightLog, Store.Information, "{0} created access right {1} for {2} on {3}", Store.Ref(s.User), Store.Ref(a), Store.Ref(store.UserById(a.UserId)), Where(a));
-				store.Notify("AccessRightChanged", a.AccessRightId, "created");
-			}
+			infos.ForEach(ValidateNew);
+			infos.ForEach(info => Add(info, s.User));
 			return Results.Ok();
 		});
+
+		api.MapPost(O + "accessrights", async (HttpContext c, int orgId) =>
+		{
+			var s = store.Auth(c, orgId, Privilege.AddAccessRight);
+			var dto = await Http.Body<AddAccessRightDto>(c);
+			ValidateNew(dto);
+			return Http.Json(store.ToDto(Add(dto, s.User)));
+		});
+
+		foreach (var (action, done, disable) in new[] { ("enable", "enabled", false), ("disable", "disabled", true) })
+			api.MapPost(O + "accessrights/{id:int}/" + action, (HttpContext c, int orgId, int id) =>
+			{
+				var s = store.Auth(c, orgId, Privilege.UpdateAccessRight);
+				var a = store.RightById(id);
+				a.IsDisabled = disable;
+				store.Touch(a, s.User, false);
+				store.Log(Store.AccessRightLog, Store.Information, "{0} " + done + " access right {1} for {2} on {3}", Store.Ref(s.User), Store.Ref(a), Store.Ref(store.UserById(a.UserId)), Where(a));
+				store.Notify("AccessRightChanged", a.AccessRightId, "updated");
+				return Results.Ok();
+			});
 
 		api.MapPost(O + "accessrights/{id:int}", async (HttpContext c, int orgId, int id) =>
 		{
@@ -112,6 +136,12 @@ public static class AccessEndpoints
 				.Page(c, "Timestamp_desc,LockAccessLogId_desc"));
 		});
 
+		api.MapGet(O + "lockaccesslogs/{id:int}", (HttpContext c, int orgId, int id) =>
+		{
+			store.Auth(c, orgId, Privilege.ViewAccessHistory);
+			return Http.Json(store.AccessLogs.FirstOrDefault(x => x.LockAccessLogId == id) ?? throw ApiError.NotFound("Lock access log"));
+		});
+
 		// The user and device come from the token; an unknown access right id is dropped.
 		api.MapPost(O + "lockaccesslogs", async (HttpContext c, int orgId) =>
 		{
@@ -149,6 +179,12 @@ public static class AccessEndpoints
 		{
 			store.Auth(c, orgId, Privilege.ViewAccessHistory);
 			return Http.Json(store.Logs.Page(c, "Timestamp_desc,LogId_desc"));
+		});
+
+		api.MapGet(O + "logs/{id:int}", (HttpContext c, int orgId, int id) =>
+		{
+			store.Auth(c, orgId, Privilege.ViewAccessHistory);
+			return Http.Json(store.Logs.FirstOrDefault(x => x.LogId == id) ?? throw ApiError.NotFound("Log"));
 		});
 
 		// Every member may read the counters (the dashboard is everyone's first page).

@@ -117,11 +117,49 @@ public static class LockEndpoints
 			return Http.Json(new HardwareConfigurationDataDto { RequestValidationGuid = guid, ConfigureCommand = LockKeys.Configure(l, dto) });
 		});
 
+		// Disposing of a lock's hardware (before removing it) needs RemoveLock as well; once validated,
+		// the lock holds the requested keys and is no longer configured.
+		api.MapPost(O + "locks/{id:int}/request-hardware-dispose", async (HttpContext c, int orgId, int id) =>
+		{
+			store.Auth(c, orgId, Privilege.AddLock, Privilege.RemoveLock);
+			var l = store.LockById(id);
+			var dto = await Http.Body<RequestHardwareDisposeDataDto>(c);
+			Http.Validate((dto.OfflineKey?.Length != 16, "OfflineKey", "The key must have 16 bytes."), (dto.InstallationKey?.Length != 16, "InstallationKey", "The key must have 16 bytes."));
+			var guid = Guid.NewGuid();
+			store.PendingDisposals[guid] = (l.LockId, dto);
+			return Http.Json(LockKeys.Dispose(l, dto, guid));
+		});
+
+		bool Disposed(Session s, Lock l, Guid guid)
+		{
+			if (!store.PendingDisposals.TryGetValue(guid, out var pending) || pending.LockId != l.LockId)
+				return false;
+			store.PendingDisposals.Remove(guid);
+			(l.OfflineKey, l.InstallationKey, l.IsConfigured) = (pending.Keys.OfflineKey, pending.Keys.InstallationKey, false);
+			store.Touch(l, s.User, false);
+			store.Log(Store.LockLog, Store.Warning, "{0} disposed of lock {1}", Store.Ref(s.User), Store.Ref(l));
+			store.Notify("LockChanged", l.LockId, "disposed");
+			return true;
+		}
+
+		// Drops a pending configuration or disposal of the lock; nothing changes on it.
+		api.MapPost(O + "locks/{id:int}/invalidate-hardware-change", async (HttpContext c, int orgId, int id) =>
+		{
+			store.Auth(c, orgId, Privilege.AddLock);
+			var l = store.LockById(id);
+			var guid = (await Http.Body<ValidateHardwareChangeDto>(c)).RequestGuid;
+			bool Drop<T>(Dictionary<Guid, (int LockId, T Keys)> pending) => pending.TryGetValue(guid, out var p) && p.LockId == l.LockId && pending.Remove(guid);
+			Http.Validate((!Drop(store.PendingConfigurations) && !Drop(store.PendingDisposals), "RequestGuid", "No such request for this lock."));
+			return Results.Ok();
+		});
+
 		api.MapPost(O + "locks/{id:int}/validate-hardware-change", async (HttpContext c, int orgId, int id) =>
 		{
 			var s = store.Auth(c, orgId, Privilege.AddLock);
 			var l = store.LockById(id);
 			var dto = await Http.Body<ValidateHardwareChangeDto>(c);
+			if (Disposed(s, l, dto.RequestGuid))
+				return Results.Ok();
 			store.PendingConfigurations.TryGetValue(dto.RequestGuid, out var pending);
 			Http.Validate((pending.Keys == null || pending.LockId != l.LockId, "RequestGuid", "No such configuration request for this lock."));
 			store.PendingConfigurations.Remove(dto.RequestGuid);

@@ -71,4 +71,17 @@ public static class LockKeys
 			throw new InvalidOperationException("The configure command could not be built.");
 		return new[] { packet.Command, packet.Flags }.Concat(packet.Data).ToArray();
 	}
+
+	/// <summary>
+	/// [command, flags] + data of the reset packet and of the dispose packet (carrying the requested
+	/// installation key), both encrypted with the lock's installation key.
+	/// </summary>
+	public static HardwareDisposeDataDto Dispose(Lock l, RequestHardwareDisposeDataDto keys, Guid guid)
+	{
+		byte[] Encrypted(ILockCommandPacket packet) =>
+			new LockCommandEncryptor(Crypto).InstallEncryptPacket(packet, l.InstallationKey)
+				? new[] { packet.Command, packet.Flags }.Concat(packet.Data).ToArray()
+				: throw new InvalidOperationException("The dispose commands could not be built.");
+		return new() { RequestValidationGuid = guid, SetParametersCommand = Encrypted(Factory.CreateResetCommand()), DisposeLockCommand = Encrypted(Factory.CreateDisposeCommand(keys.InstallationKey, ChipId(l.SystemId))) };
+	}
 }

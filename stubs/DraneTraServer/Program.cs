@@ -76,6 +76,8 @@ public sealed class Server : IAsyncDisposable
 		UserEndpoints.Map(v01, store);
 		LockEndpoints.Map(v01, store);
 		AccessEndpoints.Map(v01, store);
+		OrganisationEndpoints.Map(v01, store);
+		KeycardEndpoints.Map(v01, store);
 
 		await app.StartAsync();
 		return new Server { App = app, Store = store, BaseUrl = app.Urls.First().TrimEnd('/') };

@@ -17,12 +17,15 @@ namespace DraneTraServer;
 
 // The stored things. Their members carry the names of 003's DTOs, so Store.Copy moves them across.
 
-public class Organisation
+public class Organisation : ChangeTrackingDto
 {
 	public int Id;
 	public Guid Guid;
 	public string Name, Address, Email, Website;
 	public string HighlightColorLighter, HighlightColorLight, HighlightColorBase, HighlightColorDark, HighlightColorDarker;
+	public string OrganisationFullName;
+	public byte[] LogoData;
+	public List<byte[]> AdditionalLogosData;
 }
 
 public class Role : ChangeTrackingDto
@@ -72,6 +75,18 @@ public class AccessRight : ChangeTrackingDto
 	public uint OfflineAvailability, CurrentKeyUseCount;
 }
 
+public class Keycard : ChangeTrackingDto
+{
+	public int KeycardId, UserId;
+	public string Name;
+}
+
+public class KeycardTemplate : ChangeTrackingDto
+{
+	public int KeycardTemplateId;
+	public string Name;
+}
+
 public class Session
 {
 	public string Token, RefreshToken;
@@ -88,8 +103,13 @@ public class Store
 	public List<AccessRight> AccessRights = new();
 	public List<LockAccessLogDto> AccessLogs = new();
 	public List<LogDto> Logs = new();
+	/// <summary>Every organisation: the served one (Organisation, which has the users, locks and logs) and those added through the API.</summary>
+	[JsonIgnore] public List<Organisation> Organisations = new();
+	public List<Keycard> Keycards = new();
+	public List<KeycardTemplate> KeycardTemplates = new();
 	[JsonIgnore] public List<Session> Sessions = new();
 	[JsonIgnore] public Dictionary<Guid, (int LockId, RequestHardwareConfigurationDataDto Keys)> PendingConfigurations = new();
+	[JsonIgnore] public Dictionary<Guid, (int LockId, RequestHardwareDisposeDataDto Keys)> PendingDisposals = new();
 	/// <summary>Tells the connected apps (hub method, id, action).</summary>
 	[JsonIgnore] public Action<string, int, string> Notify = (_, _, _) => { };
 	/// <summary>One request at a time works on the store.</summary>
@@ -107,6 +127,8 @@ public class Store
 		var store = seed.ToObject<Store>();
 		foreach (var e in store.Roles.Concat<ChangeTrackingDto>(store.Users).Concat(store.Locks).Concat(store.AccessRights))
 			store.Touch(e, store.Users[0], true);
+		store.Organisations.Add(store.Organisation);
+		store.Touch(store.Organisation, store.Users[0], true);
 		return store;
 	}
 
@@ -145,6 +167,7 @@ public class Store
 
 	// Log types and levels (Microsoft.Extensions.Logging numbers).
 	public const int UserLog = 1, RoleLog = 2, LockLog = 3, AccessRightLog = 4, PasswordLog = 5;
+	public const int OrganisationLog = 6, KeycardLog = 7, KeycardTemplateLog = 8;
 	public const int Information = 2, Warning = 3;
 
 	// Event log parameters with the link keys the app opens.
@@ -208,6 +231,9 @@ public class Store
 	public Role RoleById(int id) => Roles.FirstOrDefault(x => x.OrganisationRoleId == id) ?? throw ApiError.NotFound("Organisation role");
 	public Lock LockById(int id) => Locks.FirstOrDefault(x => x.LockId == id) ?? throw ApiError.NotFound("Lock");
 	public AccessRight RightById(int id) => AccessRights.FirstOrDefault(x => x.AccessRightId == id) ?? throw ApiError.NotFound("Access right");
+	public Organisation OrganisationById(int id) => Organisations.FirstOrDefault(x => x.Id == id) ?? throw ApiError.NotFound("Organisation");
+	public Keycard KeycardById(int id) => Keycards.FirstOrDefault(x => x.KeycardId == id) ?? throw ApiError.NotFound("Keycard");
+	public KeycardTemplate TemplateById(int id) => KeycardTemplates.FirstOrDefault(x => x.KeycardTemplateId == id) ?? throw ApiError.NotFound("Keycard template");
 	public (Lock Lock, Barrel Barrel) BarrelById(int id) => Locks.SelectMany(l => l.LockBarrels.Select(b => (l, b))).FirstOrDefault(x => x.b.LockBarrelId == id);
 
 	public void RemoveRights(Func<AccessRight, bool> which)

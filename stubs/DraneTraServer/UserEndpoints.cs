@@ -81,6 +81,7 @@ public static class UserEndpoints
 			var u = store.UserById(id);
 			Http.Validate((u == s.User, "UserId", "You cannot delete yourself."), (u.IsFixedSystemUser, "UserId", "A fixed system user cannot be deleted."));
 			store.RemoveRights(a => a.UserId == id);
+			store.Keycards.RemoveAll(k => k.UserId == id);
 			store.Users.Remove(u);
 			store.Sessions.RemoveAll(x => x.User == u);
 			store.Log(Store.UserLog, Store.Warning, "{0} deleted user {1}", Store.Ref(s.User), (u.FullName, null));
@@ -92,6 +93,35 @@ public static class UserEndpoints
 		{
 			store.Auth(c, orgId, Privilege.AddUser);
 			store.Invite(store.UserById(id));
+			return Results.Ok();
+		});
+
+		// hide, unhide, enable, disable (UpdateUser); nobody disables themselves or a fixed system user.
+		foreach (var (action, done, hide, disable) in new (string, string, bool?, bool?)[]
+			{ ("hide", "hid", true, null), ("unhide", "unhid", false, null), ("enable", "enabled", null, false), ("disable", "disabled", null, true) })
+			api.MapPost(O + "users/{id:int}/" + action, (HttpContext c, int orgId, int id) =>
+			{
+				var s = store.Auth(c, orgId, Privilege.UpdateUser);
+				var u = store.UserById(id);
+				Http.Validate((disable == true && u == s.User, "UserId", "You cannot disable yourself."),
+					(disable == true && u.IsFixedSystemUser, "UserId", "A fixed system user cannot be disabled."));
+				(u.IsHidden, u.IsDisabled) = (hide ?? u.IsHidden, disable ?? u.IsDisabled);
+				store.Touch(u, s.User, false);
+				store.Log(Store.UserLog, Store.Information, "{0} " + done + " user {1}", Store.Ref(s.User), Store.Ref(u));
+				store.Notify("UserChanged", u.UserId, "updated");
+				return Results.Ok();
+			});
+
+		api.MapPost(O + "users/{id:int}/setroles", async (HttpContext c, int orgId, int id) =>
+		{
+			var s = store.Auth(c, orgId, Privilege.SetUserOrganisationRoles);
+			var u = store.UserById(id);
+			var roleIds = (await Http.Body<SetOrganisationRolesDto>(c)).OrganisationRoleIds?.Distinct().ToList() ?? new();
+			Http.Validate((roleIds.Any(r => store.Roles.All(x => x.OrganisationRoleId != r)), "OrganisationRoleIds", "Unknown role id."));
+			u.RoleIds = roleIds;
+			store.Touch(u, s.User, false);
+			store.Log(Store.UserLog, Store.Information, "{0} set the roles of user {1}", Store.Ref(s.User), Store.Ref(u));
+			store.Notify("UserChanged", u.UserId, "updated");
 			return Results.Ok();
 		});
 
