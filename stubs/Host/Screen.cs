@@ -252,6 +252,11 @@ namespace bLockManager.Host
                 else
                     Add(value, _ => { });
             }
+            VisitLinks(label);
+        }
+
+        private void VisitLinks(Label label)
+        {
             foreach (var span in label.FormattedText?.Spans ?? Enumerable.Empty<Span>())
                 if (span.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer link && !string.IsNullOrEmpty(span.Text))
                     Add($"  link: {span.Text}", _ => link.SendTapped(label));
@@ -297,6 +302,8 @@ namespace bLockManager.Host
             if (view != null)
                 foreach (var part in Descendants(view).Where(e => e is Switch || e is CheckBox || (e is View v && v != view && v.GestureRecognizers.Count > 0)))
                     Visit(part);
+            foreach (var label in view == null ? Enumerable.Empty<Label>() : Descendants(view).OfType<Label>())
+                VisitLinks(label);
         }
 
         private static IEnumerable<Element> Descendants(Element element)
