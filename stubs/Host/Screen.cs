@@ -90,6 +90,8 @@ namespace bLockManager.Host
             text.AppendLine($"== {(string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title)} ==");
             foreach (var item in page.ToolbarItems)
                 Add($"<{item.Text}>", _ => ((IMenuItemController)item).Activate());
+            if (NavigationPage.GetTitleView(page) is View titleView)
+                Visit(titleView);
             if (page is ContentPage content)
                 Visit(content.Content);
             if (app.MainPage is FlyoutPage flyout && !flyout.IsPresented && app.MainPage.Navigation.ModalStack.Count == 0)
