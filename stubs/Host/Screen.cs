@@ -283,8 +283,8 @@ namespace bLockManager.Host
         }
 
         /// <summary>
-        /// A list row is one element (tapping it taps the row); its own switches, check boxes and
-        /// tappable parts are elements of their own.
+        /// A list row is one element (tapping it taps the row); its own entries, pickers, switches,
+        /// check boxes and tappable parts are elements of their own.
         /// </summary>
         private void VisitRow(Cell cell, Action tap)
         {
@@ -295,7 +295,7 @@ namespace bLockManager.Host
             else if (!string.IsNullOrWhiteSpace(line))
                 text.AppendLine($"     {line}");
             if (view != null)
-                foreach (var part in Descendants(view).Where(e => e is Switch || e is CheckBox || (e is View v && v != view && v.GestureRecognizers.Count > 0)))
+                foreach (var part in Descendants(view).Where(e => e is Entry || e is Picker || e is Switch || e is CheckBox || (e is View v && v != view && v.GestureRecognizers.Count > 0)))
                     Visit(part);
         }
 

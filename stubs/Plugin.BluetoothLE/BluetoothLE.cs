@@ -43,7 +43,7 @@ namespace Plugin.BluetoothLE
     {
         bool IsScanning { get; }
         IObservable<AdapterStatus> WhenStatusChanged();
-        /// <summary>Advertisements of every lock about every 500 ms until StopScan (which completes it) or disposal.</summary>
+        /// <summary>Advertisements of every lock about every second until StopScan (which completes it) or disposal.</summary>
         IObservable<IScanResult> ScanExtra(ScanConfig config = null, bool restart = false);
         void StopScan();
     }
@@ -149,7 +149,7 @@ namespace Plugin.BluetoothLE
                 this.observer = observer;
             }
 
-            public void Start() => timer = new Timer(_ => Advertise(), null, 0, 500);
+            public void Start() => timer = new Timer(_ => Advertise(), null, 0, 1000);
 
             void Advertise()
             {
