@@ -397,15 +397,15 @@ namespace bLockManager.ViewModels
 
         private void TrimInputFields()
         {
-            SystemId.SecureTrim();
-            Name.SecureTrim();
-            Address.SecureTrim();
-            Latitude.SecureTrim();
-            Longitude.SecureTrim();
-            OfflineKey.SecureTrim();
-            OnlineKey.SecureTrim();
-            InstallationKey.SecureTrim();
-            CustomChargingTime.SecureTrim();
+            SystemId = SystemId.SecureTrim();
+            Name = Name.SecureTrim();
+            Address = Address.SecureTrim();
+            Latitude = Latitude.SecureTrim();
+            Longitude = Longitude.SecureTrim();
+            OfflineKey = OfflineKey.SecureTrim();
+            OnlineKey = OnlineKey.SecureTrim();
+            InstallationKey = InstallationKey.SecureTrim();
+            CustomChargingTime = CustomChargingTime.SecureTrim();
 
             foreach (var barrel in Barrels)
             {
