@@ -26,13 +26,15 @@ namespace Plugin.BluetoothLE
         public bool Passive { get; set; }
         public bool FailConfigure { get; set; }
         public int SessionSeconds { get; set; }
+        public bool Servicing { get; set; }
     }
 
     class SimulatedLock : IDevice
     {
         // Status flag bits: the app's own Bluetooth status enum bLockManager.Services.LockStatuses
-        // (not 002's LockStatuses). IsBusy (0x04) and IsServicing (0x08) are never set here.
-        const byte DataReady = 0x01, Failed = 0x02;
+        // (not 002's LockStatuses). IsBusy (0x04) is never set here; IsServicing (0x08) is for a lock
+        // with "servicing" in its entry, to which the app then sends no command.
+        const byte DataReady = 0x01, Failed = 0x02, IsServicing = 0x08;
         static readonly Guid StatusId = Guid.Parse("4B5453F1-0451-4000-B000-000000000000");
         static readonly Guid CommandId = Guid.Parse("4B5453F2-0451-4000-B000-000000000000");
         static readonly Guid ResponseId = Guid.Parse("4B5453F3-0451-4000-B000-000000000000");
@@ -144,7 +146,7 @@ namespace Plugin.BluetoothLE
             lock (gate)
             {
                 RequireConnected();
-                if (id == StatusId) return new CharacteristicGattResult(new[] { counter, flags });
+                if (id == StatusId) return new CharacteristicGattResult(new[] { counter, (byte)(flags | (config.Servicing ? IsServicing : 0)) });
                 if (id == TimingId) return new CharacteristicGattResult(new[] { openingSeconds });
                 if (id != ResponseId) return new CharacteristicGattResult(NoAnswer);
                 var data = answer ?? NoAnswer;
@@ -188,8 +190,9 @@ namespace Plugin.BluetoothLE
             var crypto = CrossBleAdapter.CryptoService;
             if (commandFlags == 0 && command == (byte)LockCommand.GetState)
             {
+                // canOpen (bit 1) as the app reads it: opening possible now, i.e. unlocked for the opening time.
                 var open = DateTime.UtcNow < openUntil;
-                var state = (open ? 0x01 : 0) | (offlineKey != null && !open ? 0x02 : 0) | (wasOpen ? 0x04 : 0)
+                var state = (open ? 0x03 : 0) | (wasOpen ? 0x04 : 0)
                     | (installationKey != null ? 0x10 : 0) | (onlineKey != null ? 0x40 : 0) | (offlineKey != null ? 0x80 : 0);
                 return new[] { (byte)state }.Concat(chipId).ToArray();
             }
