@@ -28,7 +28,7 @@ namespace bLockManager.Host
         }
 
         /// <summary>
-        /// The input of one line: an alert's button, back, menu, import FILE, resume, or N (tap
+        /// The input of one line: an alert's button, back, menu, refresh, import FILE, resume, or N (tap
         /// element N) and N text (type into it or choose from it).
         /// </summary>
         public string Handle(string line)
@@ -63,13 +63,18 @@ namespace bLockManager.Host
                 case "resume":
                     app.SendResume();
                     return null;
+                case "refresh":
+                    // The user pulls the page's list down.
+                    if (Descendants(CurrentPage()).OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled) is ListView pulled)
+                        pulled.BeginRefresh();
+                    return null;
             }
             if (int.TryParse(word, out var number) && number >= 1 && number <= actions.Count)
             {
                 actions[number - 1](rest);
                 return null;
             }
-            return "Type N to tap element N, N text to type into it, back, menu, import FILE, resume or quit.";
+            return "Type N to tap element N, N text to type into it, back, menu, refresh, import FILE, resume or quit.";
         }
 
         public string Render()
@@ -166,6 +171,10 @@ namespace bLockManager.Host
                     return;
                 case Button button:
                     Add($"[{button.Text}]", _ => button.SendClicked());
+                    return;
+                case Image image when image.Source is FileImageSource file && !string.IsNullOrEmpty(file.File):
+                    // A faded image (as the lock's handle not in use) is marked so.
+                    Add(image.Opacity < 0.5 ? $"({file.File}, faded)" : $"({file.File})", _ => { });
                     return;
                 case ImageButton imageButton:
                     Add($"[{(imageButton.Source as FileImageSource)?.File ?? "image"}]", _ => ((IButtonController)imageButton).SendClicked());
