@@ -103,8 +103,9 @@ namespace bLockManager.Tests
                         read = prompt + 2;
                         return screen;
                     }
+                    // Under the lock: the output is read while the host still writes to it.
+                    Assert.False(process.HasExited, $"The host ended:\n{output}");
                 }
-                Assert.False(process.HasExited, $"The host ended:\n{output}");
                 Thread.Sleep(20);
             }
             throw new TimeoutException($"No screen from the host:\n{output}");
