@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading;
@@ -19,9 +20,10 @@ namespace bLockManager.Host
     /// </summary>
     public class MainThread : SynchronizationContext
     {
-        private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private readonly BlockingCollection<(Action Action, bool Quiet)> queue = new BlockingCollection<(Action, bool)>();
         private readonly Thread thread;
         private long lastWork = Environment.TickCount64;
+        private bool quiet;
 
         public MainThread()
         {
@@ -31,7 +33,12 @@ namespace bLockManager.Host
 
         public bool IsCurrent => Thread.CurrentThread == thread;
 
-        public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+        public override void Post(SendOrPostCallback d, object state) => Post(() => d(state), IsCurrent && quiet);
+
+        /// <summary>
+        /// Quiet work (an animation frame's, and what it posts) is not waited for by WaitIdle.
+        /// </summary>
+        public void Post(Action action, bool quiet) => queue.Add((action, quiet));
 
         public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 
@@ -46,7 +53,7 @@ namespace bLockManager.Host
                 return;
             }
             var done = new TaskCompletionSource<bool>();
-            queue.Add(() =>
+            queue.Add((() =>
             {
                 try
                 {
@@ -57,7 +64,7 @@ namespace bLockManager.Host
                 {
                     done.SetException(e);
                 }
-            });
+            }, false));
             done.Task.GetAwaiter().GetResult();
         }
 
@@ -70,7 +77,7 @@ namespace bLockManager.Host
             var end = Environment.TickCount64 + maxMs;
             while (Environment.TickCount64 < end && !stop())
             {
-                if (queue.Count == 0 && Environment.TickCount64 - Interlocked.Read(ref lastWork) > quietMs)
+                if (queue.All(w => w.Quiet) && Environment.TickCount64 - Interlocked.Read(ref lastWork) > quietMs)
                     return;
                 Thread.Sleep(20);
             }
@@ -79,9 +86,11 @@ namespace bLockManager.Host
         private void Run()
         {
             SetSynchronizationContext(this);
-            foreach (var action in queue.GetConsumingEnumerable())
+            foreach (var (action, quietWork) in queue.GetConsumingEnumerable())
             {
-                Interlocked.Exchange(ref lastWork, Environment.TickCount64);
+                quiet = quietWork;
+                if (!quiet)
+                    Interlocked.Exchange(ref lastWork, Environment.TickCount64);
                 try
                 {
                     action();
@@ -90,7 +99,8 @@ namespace bLockManager.Host
                 {
                     Console.Error.WriteLine($"[app] {e.GetType().Name}: {e.Message}");
                 }
-                Interlocked.Exchange(ref lastWork, Environment.TickCount64);
+                if (!quiet)
+                    Interlocked.Exchange(ref lastWork, Environment.TickCount64);
             }
         }
     }
@@ -124,16 +134,19 @@ namespace bLockManager.Host
         public void QuitApplication() => Environment.Exit(0);
 
         /// <summary>
-        /// The callback runs on the main thread every interval until it returns false.
+        /// The callback runs on the main thread every interval until it returns false. One under a
+        /// frame (an animation's 1/60 ms) runs once a frame, as quiet work.
         /// </summary>
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
+            var frame = interval < TimeSpan.FromMilliseconds(16);
+            var period = frame ? TimeSpan.FromMilliseconds(16) : interval;
             Timer timer = null;
-            timer = new Timer(_ => main.Post(__ =>
+            timer = new Timer(_ => main.Post(() =>
             {
                 if (!callback())
                     timer.Dispose();
-            }, null), null, interval, interval);
+            }, frame), null, period, period);
         }
 
         private class HostTicker : Ticker
