@@ -127,13 +127,15 @@ namespace bLockManager.Tests
         }
 
         [Fact]
-        public async Task DisconnectAndADroppedConnectionGoBackToTheList()
+        public async Task PassiveLockChargesFirstAndDisconnectOrADroppedConnectionGoBack()
         {
             await using var server = await TestServer.StartAsync();
-            var locks = LocksFile("[{\"name\":\"GALNEREL Main entrance\",\"systemId\":\"0011223344556677\",\"offlineKey\":\"202122232425262728292A2B2C2D2E2F\",\"sessionSeconds\":4}]");
+            var locks = LocksFile("[{\"name\":\"GALNEREL Main entrance\",\"systemId\":\"0011223344556677\",\"offlineKey\":\"202122232425262728292A2B2C2D2E2F\",\"passive\":true,\"sessionSeconds\":10}]");
             using var host = OpenLockList(server, locks);
             host.Tap("Main entrance");
-            host.WaitFor("== LockAccessPage ==");
+            // The open button comes once the charging animation (5 s by default) has run.
+            Assert.DoesNotContain("[lock_120x214_closed.png]", host.WaitFor("== LockAccessPage =="));
+            host.WaitFor("[lock_120x214_closed.png]");
             host.Tap("[Disconnect]");
             host.WaitFor("== LockAccessListPage ==");
             host.Tap("Main entrance");
