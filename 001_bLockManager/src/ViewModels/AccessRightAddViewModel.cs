@@ -344,7 +344,9 @@ namespace bLockManager.ViewModels
                 {
                     // The dialog hands back the collection it edited, and the selection is rebuilt
                     // from its IsSelected flags, so a user deselected in the dialog also drops out
-                    // of selectedUsers.
+                    // of selectedUsers. Cancel hands back nothing and leaves the selection as it was.
+                    if (!dparams.Parameters.ContainsKey("Users"))
+                        return;
                     Users = dparams.Parameters.GetValue<ObservableCollection<SelectableUser>>("Users");
 
                     selectedUsers.Clear();
@@ -371,6 +373,8 @@ namespace bLockManager.ViewModels
             {
                 PopupDialogService.ShowDialog("SelectLocksDialog", parameters, dparams =>
                 {
+                    if (!dparams.Parameters.ContainsKey("LockList"))
+                        return;
                     LockList = dparams.Parameters.GetValue<ObservableCollection<Grouping<SelectableLock, SelectableLockBarrel>>>("LockList");
 
                     selectedLockBarrels.Clear();
