@@ -493,7 +493,7 @@ namespace bLockManager.ViewModels
                 var dto = new UpdateAccessRightDto
                 {
                     Name = this.name,
-                    OfflineAvailability = this.offlineAvailability,
+                    OfflineAvailability = this.SelectedOfflineAvailability ?? this.offlineAvailability,
                     OnMonday = this.OnMonday,
                     OnTuesday = this.OnTuesday,
                     OnWednesday = this.OnWednesday,
@@ -502,9 +502,10 @@ namespace bLockManager.ViewModels
                     OnSaturday = this.OnSaturday,
                     OnSunday = this.OnSunday,
                     Start = this.start,
-                    End = this.end,
-                    DayStartTime = this.dayStartTime,
-                    DayEndTime = this.dayEndTime
+                    // The end date runs to 23:59:59.999, as AccessRightAdd sends it.
+                    End = new DateTime(end.Year, end.Month, end.Day, 23, 59, 59, 999),
+                    DayStartTime = CustomStartEndTime ? new TimeSpan(SelectedStartHour, SelectedStartMinute, 0) : (TimeSpan?)null,
+                    DayEndTime = CustomStartEndTime ? new TimeSpan(SelectedEndHour, SelectedEndMinute, 0) : (TimeSpan?)null
                 };
 
                 // call api
