@@ -104,7 +104,8 @@ namespace bLockManager.Tests
                         return screen;
                     }
                 }
-                Assert.False(process.HasExited, $"The host ended:\n{output}");
+                lock (output)
+                    Assert.False(process.HasExited, $"The host ended:\n{output}");
                 Thread.Sleep(20);
             }
             throw new TimeoutException($"No screen from the host:\n{output}");
