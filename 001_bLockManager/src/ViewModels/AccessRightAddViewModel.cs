@@ -661,7 +661,7 @@ namespace bLockManager.ViewModels
 
         private void TrimInputFields()
         {
-            this.Name.SecureTrim();
+            this.Name = this.Name.SecureTrim();
         }
 
         /// <summary>

@@ -733,7 +733,7 @@ namespace bLockManager.ViewModels
 
         private void TrimInputFields()
         {
-            name.SecureTrim();
+            name = name.SecureTrim();
         }
     }
 }

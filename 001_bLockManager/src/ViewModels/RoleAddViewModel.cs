@@ -297,10 +297,8 @@ namespace bLockManager.ViewModels
 
         private void TrimInputFields()
         {
-            // The return value is discarded, so Name and Description are sent exactly as they are
-            // currently stored.
-            Name.SecureTrim();
-            Description.SecureTrim();
+            Name = Name.SecureTrim();
+            Description = Description.SecureTrim();
         }
 
         /// <summary>

@@ -539,10 +539,8 @@ namespace bLockManager.ViewModels
 
         private void TrimInputFields()
         {
-            // The trimmed results are discarded, so the stored Name and Description remain
-            // unchanged.
-            Name.SecureTrim();
-            Description.SecureTrim();
+            Name = Name.SecureTrim();
+            Description = Description.SecureTrim();
         }
     }
 }
