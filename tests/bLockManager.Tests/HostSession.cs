@@ -104,7 +104,13 @@ namespace bLockManager.Tests
                         return screen;
                     }
                 }
-                Assert.False(process.HasExited, $"The host ended:\n{output}");
+                if (process.HasExited)
+                {
+                    // Reads the output only once the host's last lines are in.
+                    process.WaitForExit();
+                    lock (output)
+                        Assert.Fail($"The host ended:\n{output}");
+                }
                 Thread.Sleep(20);
             }
             throw new TimeoutException($"No screen from the host:\n{output}");

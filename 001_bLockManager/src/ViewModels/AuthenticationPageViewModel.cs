@@ -360,12 +360,12 @@ namespace bLockManager.ViewModels
                         var currentUser = new CurrentUser(me.Organisation.OrganisationId, organisationGuid, me.UserId, me.Email, result.Data.AccessLevel == "reset_password");
                         currentUser.Update(me);
 
+                        Configuration.UserGuid = OrgaGuid;
+                        Configuration.Username = user;
                         synchronizationService.Start(SelectedOrganisation.HubsUrl, currentUser);
 
                         statisticService.setCurrentUser(currentUser);
                         Configuration.Polling = true;
-                        Configuration.UserGuid = OrgaGuid;
-                        Configuration.Username = user;
 
                         if (result.Data.AccessLevel == "reset_password")
                         {
@@ -752,6 +752,8 @@ namespace bLockManager.ViewModels
                 var currentUser = new CurrentUser(me.Organisation.OrganisationId, organisationGuid, me.UserId, me.Email, result.Data.AccessLevel == "reset_password");
                 currentUser.Update(me);
 
+                Configuration.UserGuid = OrgaGuid;
+                Configuration.Username = Username;
                 //connect to hub
                 synchronizationService.Start(SelectedOrganisation.HubsUrl, currentUser);
 
@@ -759,8 +761,6 @@ namespace bLockManager.ViewModels
                 SavePassword();
                 Configuration.tempPW = Password;
                 Configuration.Polling = true;
-                Configuration.UserGuid = OrgaGuid;
-                Configuration.Username = Username;
 
                 if (result.Data.AccessLevel == "reset_password")
                 {
