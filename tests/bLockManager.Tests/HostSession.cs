@@ -103,12 +103,18 @@ namespace bLockManager.Tests
                         read = prompt + 2;
                         return screen;
                     }
-                    // Under the lock: the output is read while the host still writes to it.
-                    Assert.False(process.HasExited, $"The host ended:\n{output}");
+                }
+                if (process.HasExited)
+                {
+                    // Reads the output only once the host's last lines are in.
+                    process.WaitForExit();
+                    lock (output)
+                        Assert.Fail($"The host ended:\n{output}");
                 }
                 Thread.Sleep(20);
             }
-            throw new TimeoutException($"No screen from the host:\n{output}");
+            lock (output)
+                throw new TimeoutException($"No screen from the host:\n{output}");
         }
 
         /// <summary>
