@@ -18,19 +18,34 @@ namespace bLockManager.Tests
         private const string Alice = "5b0f3c2e-8d1a-4f6b-9c3e-2a7d4e1f6b90alice";
 
         [Fact]
-        public async Task SignInKeepsTheOfflineDataAndTheUserUnderTheUsersKeys()
+        public async Task SignInKeepsTheOfflineDataAndTheUserUnderTheUsersKeysAndARestartReadsThemBack()
         {
             await using var server = await TestServer.StartAsync();
-            using var host = server.SignIn("alice", "alice123");
-            host.WaitFor("== Dashboard ==");
-            host.Type("menu");
-            host.Tap("[Account]");
-            Assert.Contains($"{DateTime.Now:dd.MM.yyyy}", host.WaitFor("Connected"));
+            string home;
+            using (var host = server.SignIn("alice", "alice123"))
+            {
+                host.WaitFor("== Dashboard ==");
+                host.Type("menu");
+                host.Tap("[Account]");
+                Assert.Contains($"{DateTime.Now:dd.MM.yyyy}", host.WaitFor("Connected"));
+                home = host.Home;
+            }
 
-            var preferences = Preferences(host.Home);
+            var preferences = Preferences(home);
             Assert.Contains("Front door", (string)preferences[Alice + "SUserAccessRights"]);
             Assert.Contains("alice@demo.example", (string)preferences[Alice + "SCurrentUser"]);
             Assert.StartsWith($"{DateTime.Now:yyyy-MM-dd}", (string)preferences[Alice + "LastSyncTime"]);
+
+            // Without the server, signing in again goes on with the data kept.
+            await server.Server.StopAsync();
+            using var again = new HostSession(home: home);
+            again.Enter("User name", "alice");
+            again.Enter("Password", "alice123");
+            again.Tap("[Login]");
+            again.WaitFor("== Dashboard ==");
+            again.Type("menu");
+            again.Tap("[Account]");
+            Assert.Contains("[Available access rights [2]]", again.WaitFor("Offline mode"));
         }
 
         [Fact]

@@ -792,6 +792,15 @@ namespace bLockManager.ViewModels
 
                 await NavigationService.NavigateAsync("BlankPageLogin");
             }
+            else if (result.RequestError == RequestError.Exception && Preferences.Get(OrgaGuid + Username, "") == Password)
+            {
+                // Without a connection to the server, a user who signed in on this device before
+                // goes on with the data cached then (SavePassword kept the password for this).
+                Configuration.UserGuid = OrgaGuid;
+                Configuration.Username = Username;
+                synchronizationService.SetOfflineModus();
+                await NavigationService.NavigateAsync("BlankPageLogin");
+            }
             else
             {
                 ErrorMessageVis = true;
