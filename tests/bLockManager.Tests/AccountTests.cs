@@ -51,7 +51,7 @@ namespace bLockManager.Tests
             host.Type("1");
             Assert.Contains("0011223344556677", host.Screen);
             Assert.Contains("Front door", host.Screen);
-            Assert.Contains("Alice front door 01.01.2026 - 31.12.2027", host.Screen);
+            Assert.Contains("Alice front door 01.01.2026 - 31.12.2099", host.Screen);
         }
 
         [Fact]

@@ -35,6 +35,7 @@ namespace bLockManager.Tests
             host.WaitFor("Door 25");
             Assert.DoesNotContain("Main entrance", host.Screen);
 
+            host.Type("refresh");
             host.Enter("Search", "Door 07");
             host.WaitFor("Door 07");
             Assert.DoesNotContain("Door 25", host.Screen);

@@ -29,15 +29,26 @@ namespace bLockManager.Tests
                 host.Tap("[Account]");
                 Assert.Contains($"{DateTime.Now:dd.MM.yyyy}", host.WaitFor("Connected"));
                 home = host.Home;
+
+                var preferences = Preferences(home);
+                Assert.Contains("Front door", (string)preferences[Alice + "SUserAccessRights"]);
+                Assert.Contains("alice@demo.example", (string)preferences[Alice + "SCurrentUser"]);
+                Assert.StartsWith($"{DateTime.Now:yyyy-MM-dd}", (string)preferences[Alice + "LastSyncTime"]);
+
+                // Without the server, signing in again after a logout goes on with the data kept, once.
+                host.Type("menu");
+                host.Tap("[Logout]");
+                await server.Server.StopAsync();
+                host.Enter("User name", "alice");
+                host.Enter("Password", "alice123");
+                host.Tap("[Login]");
+                host.WaitFor("== Dashboard ==");
+                host.Type("menu");
+                host.Tap("[Account]");
+                Assert.Contains("[Available access rights [2]]", host.WaitFor("Offline mode"));
             }
 
-            var preferences = Preferences(home);
-            Assert.Contains("Front door", (string)preferences[Alice + "SUserAccessRights"]);
-            Assert.Contains("alice@demo.example", (string)preferences[Alice + "SCurrentUser"]);
-            Assert.StartsWith($"{DateTime.Now:yyyy-MM-dd}", (string)preferences[Alice + "LastSyncTime"]);
-
-            // Without the server, signing in again goes on with the data kept.
-            await server.Server.StopAsync();
+            // So does a restart.
             using var again = new HostSession(home: home);
             again.Enter("User name", "alice");
             again.Enter("Password", "alice123");

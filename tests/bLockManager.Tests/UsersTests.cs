@@ -30,6 +30,7 @@ namespace bLockManager.Tests
             Assert.Contains("Extra No30", host.Tap("[Forward]"));
             Assert.DoesNotContain("Ada Admin", host.Screen);
 
+            host.Type("refresh");
             host.Enter("Search", "bob");
             Assert.DoesNotContain("Extra", host.Screen);
             server.Server.Store.Users.Add(new User { UserId = 200, UserName = "bobby", Email = "bobby@demo.example", FirstName = "Bobby", LastName = "New" });

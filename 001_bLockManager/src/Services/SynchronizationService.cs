@@ -220,6 +220,8 @@ namespace bLockManager.Services {
 				// serialized form was stored.
 				currentUser.Update ( currentUser.me );
 				
+				this.UserAccessRights.Clear ();
+				UserLockBarrels.Clear ();
 				foreach ( var accessLock in JsonConvert.DeserializeObject<ObservableCollection<OfflineAccessLockDto>> ( userString ) ) {
 					this.UserAccessRights.Add ( accessLock );
 					foreach ( OfflineAccessLockDto.LockBarrelDto barrel in accessLock.LockBarrels ) {

@@ -154,7 +154,7 @@ namespace bLockManager.ViewModels
             // cancel running request
             if (IsRefreshing)
             {
-                cancellationTokenSource.Cancel();
+                cancellationTokenSource?.Cancel();
                 cancellationTokenSource = null;
             }
 
@@ -247,7 +247,7 @@ namespace bLockManager.ViewModels
             // cancel running request
             if (IsRefreshing)
             {
-                cancellationTokenSource.Cancel();
+                cancellationTokenSource?.Cancel();
                 cancellationTokenSource = null;
             }
 

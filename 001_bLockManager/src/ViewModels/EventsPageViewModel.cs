@@ -211,7 +211,7 @@ namespace bLockManager.ViewModels
                     {
                         // A new search replaces the running load, so its token is cancelled and
                         // its result is dropped at ThrowIfCancellationRequested.
-                        cancellationTokenSource.Cancel();
+                        cancellationTokenSource?.Cancel();
                         cancellationTokenSource = null;
                     }
 
@@ -292,7 +292,7 @@ namespace bLockManager.ViewModels
             // stop if in progress
             if (IsRefreshing)
             {
-                cancellationTokenSource.Cancel();
+                cancellationTokenSource?.Cancel();
                 cancellationTokenSource = null;
             }
 

@@ -132,7 +132,7 @@ namespace bLockManager.ViewModels
                     // stop if in progress
                     if (IsRefreshing)
                     {
-                        cancellationTokenSource.Cancel();
+                        cancellationTokenSource?.Cancel();
                         cancellationTokenSource = null;
                     }
 
@@ -220,7 +220,7 @@ namespace bLockManager.ViewModels
             // stop if in progress
             if (IsRefreshing)
             {
-                cancellationTokenSource.Cancel();
+                cancellationTokenSource?.Cancel();
                 cancellationTokenSource = null;
             }
 

@@ -159,7 +159,7 @@ namespace bLockManager.ViewModels
                     // one; the field is cleared so its finally block sees it is no longer current.
                     if (IsRefreshing)
                     {
-                        cancellationTokenSource.Cancel();
+                        cancellationTokenSource?.Cancel();
                         cancellationTokenSource = null;
                     }
                     var cts = new System.Threading.CancellationTokenSource();
@@ -244,7 +244,7 @@ namespace bLockManager.ViewModels
 
             if (IsRefreshing)
             {
-                cancellationTokenSource.Cancel();
+                cancellationTokenSource?.Cancel();
                 cancellationTokenSource = null;
             }
             var cts = new System.Threading.CancellationTokenSource();

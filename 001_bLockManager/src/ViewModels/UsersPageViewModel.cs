@@ -155,7 +155,7 @@ namespace bLockManager.ViewModels
                     // result cannot replace newer data.
                     if (IsRefreshing)
                     {
-                        cancellationTokenSource.Cancel();
+                        cancellationTokenSource?.Cancel();
                         cancellationTokenSource = null;
                     }
 
@@ -247,7 +247,7 @@ namespace bLockManager.ViewModels
 
             if (IsRefreshing)
             {
-                cancellationTokenSource.Cancel();
+                cancellationTokenSource?.Cancel();
                 cancellationTokenSource = null;
             }
 
