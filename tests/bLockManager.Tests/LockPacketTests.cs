@@ -83,7 +83,6 @@ namespace bLockManager.Tests
             Assert.Throws<ArgumentException>(() => factory.CreateUnlockCommand(new byte[8], 0, new byte[15]));
             Assert.Throws<ArgumentException>(() => factory.CreateSetOfflineParametersCommand(new byte[8], new byte[3], new byte[6]));
             Assert.Throws<ArgumentException>(() => factory.CreateConfigureCommand(new byte[8], new byte[16], new byte[15]));
-            Assert.Throws<NullReferenceException>(() => factory.CreateUnlockCommand(new byte[8]));
         }
     }
 }

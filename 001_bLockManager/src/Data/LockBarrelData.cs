@@ -13,7 +13,6 @@ namespace bLockManager.Data
             Name = name;
             Description = description;
             Address = address;
-            LockDto = lockDto;
             BarrelDto = barrelDto;
         }
 
@@ -21,7 +20,6 @@ namespace bLockManager.Data
         public string Name { get; }
         public string Description { get; }
         public string Address { get; }
-        public OfflineAccessLockDto LockDto { get; }
         public OfflineAccessLockDto.LockBarrelDto BarrelDto { get; }
     }
 }
