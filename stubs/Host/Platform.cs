@@ -1,5 +1,5 @@
-// Stand-in for the phone platform (no Xamarin platform backend runs here): the main thread with its
-// queue and timers, the Xamarin.Forms platform services, the device id, and the start of the app.
+// Stand-in for the phone or tablet platform (no Xamarin platform backend runs here): the main thread
+// with its queue and timers, the Xamarin.Forms platform services, the device id, and the start of the app.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -118,7 +118,8 @@ namespace bLockManager.Host
         }
 
         public bool IsInvokeRequired => !main.IsCurrent;
-        public string RuntimePlatform => Device.Android;
+        // DEVICE_PLATFORM=iOS makes the device an iOS one; Android otherwise.
+        public string RuntimePlatform { get; } = Environment.GetEnvironmentVariable("DEVICE_PLATFORM") == Device.iOS ? Device.iOS : Device.Android;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
         public void BeginInvokeOnMainThread(Action action) => main.Post(_ => action(), null);
         public Ticker CreateTicker() => new HostTicker(main);
@@ -196,7 +197,8 @@ namespace bLockManager.Host
             // A phone gives every app its documents folder; .NET finds it as ~/Documents here.
             Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
             Device.PlatformServices = new PlatformServices(main);
-            Device.SetIdiom(TargetIdiom.Phone);
+            // DEVICE_IDIOM=Tablet starts the app as a tablet does; a phone otherwise.
+            Device.SetIdiom(string.Equals(Environment.GetEnvironmentVariable("DEVICE_IDIOM"), "Tablet", StringComparison.OrdinalIgnoreCase) ? TargetIdiom.Tablet : TargetIdiom.Phone);
             DependencyService.Register<IDeviceId, DeviceId>();
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             Plugin.BluetoothLE.CrossBleAdapter.Init(new CryptoService());
@@ -206,9 +208,20 @@ namespace bLockManager.Host
             {
                 app = new App();
                 if (!string.IsNullOrEmpty(invitationFile))
-                    app.ImportServersAndroid(Path.GetFullPath(invitationFile));
+                    Import(app, invitationFile);
             });
             return app;
+        }
+
+        /// <summary>
+        /// Hands an invitation file to the app as the device's platform does.
+        /// </summary>
+        public static void Import(App app, string file)
+        {
+            if (Device.RuntimePlatform == Device.iOS)
+                app.ImportServersIos(Path.GetFullPath(file));
+            else
+                app.ImportServersAndroid(Path.GetFullPath(file));
         }
     }
 }

@@ -58,7 +58,7 @@ namespace bLockManager.Host
                         flyout.IsPresented = !flyout.IsPresented;
                     return null;
                 case "import":
-                    app.ImportServersAndroid(System.IO.Path.GetFullPath(rest ?? ""));
+                    Platform.Import(app, rest ?? "");
                     return null;
                 case "resume":
                     app.SendResume();

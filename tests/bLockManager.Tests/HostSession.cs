@@ -22,7 +22,7 @@ namespace bLockManager.Tests
         private readonly StringBuilder output = new StringBuilder();
         private int read;
 
-        public HostSession(string invitationFile = null, string home = null, string bleLocks = null)
+        public HostSession(string invitationFile = null, string home = null, string bleLocks = null, bool tablet = false)
         {
             Home = home ?? Directory.CreateTempSubdirectory("blockmanager-home-").FullName;
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
@@ -35,6 +35,8 @@ namespace bLockManager.Tests
             start.Environment.Remove("XDG_DATA_HOME");
             start.Environment.Remove("XDG_DOCUMENTS_DIR");
             start.Environment["BLE_LOCKS"] = bleLocks ?? Path.Combine(RepositoryRoot, "stubs", "Plugin.BluetoothLE", "locks.json");
+            if (tablet)
+                (start.Environment["DEVICE_IDIOM"], start.Environment["DEVICE_PLATFORM"]) = ("Tablet", "iOS");
             process = Process.Start(start);
             process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
             process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };

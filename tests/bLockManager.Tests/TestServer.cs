@@ -23,9 +23,9 @@ namespace bLockManager.Tests
         /// <summary>
         /// Starts the app with the invitation and signs in.
         /// </summary>
-        public HostSession SignIn(string user = "admin", string password = "admin123", string home = null, string bleLocks = null)
+        public HostSession SignIn(string user = "admin", string password = "admin123", string home = null, string bleLocks = null, bool tablet = false)
         {
-            var host = new HostSession(Invitation, home, bleLocks);
+            var host = new HostSession(Invitation, home, bleLocks, tablet);
             host.Type("Ok");
             host.Enter("Organisation", "Demo Organisation");
             host.Enter("User name", user);
