@@ -198,7 +198,7 @@ namespace bLockManager.Host
             Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
             Device.PlatformServices = new PlatformServices(main);
             // DEVICE_IDIOM=Tablet starts the app as a tablet does; a phone otherwise.
-            Device.SetIdiom(string.Equals(Environment.GetEnvironmentVariable("DEVICE_IDIOM"), "Tablet", StringComparison.OrdinalIgnoreCase) ? TargetIdiom.Tablet : TargetIdiom.Phone);
+            Device.SetIdiom(Environment.GetEnvironmentVariable("DEVICE_IDIOM") == "Tablet" ? TargetIdiom.Tablet : TargetIdiom.Phone);
             DependencyService.Register<IDeviceId, DeviceId>();
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             Plugin.BluetoothLE.CrossBleAdapter.Init(new CryptoService());
