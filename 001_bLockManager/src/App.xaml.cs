@@ -30,7 +30,7 @@ namespace bLockManager
         {
             // Flags are set before any page or XAML resource is created, so later views can use
             // the Shapes and Brush types.
-            Device.SetFlags(new [] { "Shapes_Experimental", "Brush_Experimental " });
+            Device.SetFlags(new [] { "Shapes_Experimental", "Brush_Experimental" });
 
             InitializeComponent();
 

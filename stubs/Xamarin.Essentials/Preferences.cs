@@ -28,27 +28,27 @@ namespace Xamarin.Essentials
 
         public static void Set(string key, bool value) => Store(key, value);
 
-        static string FilePath()
+        static string FilePath(string file)
         {
             var folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData,
                 Environment.SpecialFolderOption.DoNotVerify);
-            return Path.Combine(folder, "preferences.json");
+            return Path.Combine(folder, file);
         }
 
-        static JObject Load()
+        internal static JObject Load(string file = "preferences.json")
         {
             lock (gate)
             {
-                var path = FilePath();
+                var path = FilePath(file);
                 return File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
             }
         }
 
-        static void Store(string key, JToken value)
+        internal static void Store(string key, JToken value, string file = "preferences.json")
         {
             lock (gate)
             {
-                var path = FilePath();
+                var path = FilePath(file);
                 var all = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
                 all[key] = value;
                 Directory.CreateDirectory(Path.GetDirectoryName(path));

@@ -34,6 +34,8 @@ namespace bLockManager.Tests
                 Assert.Contains("Front door", (string)preferences[Alice + "SUserAccessRights"]);
                 Assert.Contains("alice@demo.example", (string)preferences[Alice + "SCurrentUser"]);
                 Assert.StartsWith($"{DateTime.Now:yyyy-MM-dd}", (string)preferences[Alice + "LastSyncTime"]);
+                // The password kept for the offline sign-in is in the secure storage, not here.
+                Assert.DoesNotContain("alice123", preferences.ToString());
 
                 // Without the server, signing in again after a logout goes on with the data kept, once.
                 host.Type("menu");
@@ -46,6 +48,18 @@ namespace bLockManager.Tests
                 host.Type("menu");
                 host.Tap("[Account]");
                 Assert.Contains("[Available access rights [2]]", host.WaitFor("Offline mode"));
+
+                // Once the server is back, the next sign-in leaves the offline mode.
+                host.Type("menu");
+                host.Tap("[Logout]");
+                await using var restarted = await server::DraneTraServer.Server.StartAsync(server.Server.BaseUrl);
+                host.Enter("User name", "alice");
+                host.Enter("Password", "alice123");
+                host.Tap("[Login]");
+                host.WaitFor("== Dashboard ==");
+                host.Type("menu");
+                host.Tap("[Account]");
+                host.WaitFor("Connected");
             }
 
             // So does a restart.

@@ -127,7 +127,7 @@ namespace bLockManager.Dialogs
                 if (response.Succeeded)
                 {
                     //Update password
-                    Preferences.Set(OrgaGuid + Username, NewPW);
+                    await SecureStorage.SetAsync(OrgaGuid + Username, NewPW);
 
                     //Test login
                     var response2 = await this.AuthenticationApi.RequestTokenAsync(

@@ -65,7 +65,7 @@ namespace bLockManager.Dialogs
         {
             try
             {
-                if (!RePW.Equals(NewPW))
+                if (RePW != NewPW)
                 {
                     await dialogService.DisplayAlertAsync("Error", "The passwords do not match.", "OK");
                     return;

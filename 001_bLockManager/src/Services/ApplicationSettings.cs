@@ -242,6 +242,8 @@ namespace bLockManager.Services
                     data.HighlightColorLighter, data.HighlightColorLight, data.HighlightColorBase, data.HighlightColorDark, data.HighlightColorDarker, 
                     File.Exists(logoPath) ? logoPath : null,
                     data.OrganisationName, data.OrganisationAddress, data.OrganisationEmail, data.OrganisationWebsite);
+                // A re-imported organisation keeps its favourite flag.
+                org.IsFavorite = duplicateOrg?.IsFavorite == true;
                 this.Organisations.Add(org);
                 // Subscribing after the object is fully constructed means later edits trigger
                 // saves, while building it does not.

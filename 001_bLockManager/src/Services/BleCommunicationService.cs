@@ -45,6 +45,7 @@ namespace bLockManager.Services
         }
 
         public event EventHandler DisconnectEvent;
+        private IDisposable statusSubscription;
 
         /// <summary>
         /// Constructor
@@ -90,9 +91,8 @@ namespace bLockManager.Services
             if (BleAdapter != null && !BleAdapter.IsScanning)
             {
                 var config = new ScanConfig() { ScanType = BleScanType.LowLatency };
-                // On phones, results are handled on the main thread because DeviceDiscoveredHandle
-                // changes the bound Locks collection. On other idioms they are handled on the scan
-                // thread.
+                // Results are handled on the main thread because DeviceDiscoveredHandle changes the
+                // bound Locks collection.
                 if (Xamarin.Forms.Device.Idiom == TargetIdiom.Phone)
                 {
                     BleAdapter.ScanExtra(config, true)
@@ -107,7 +107,10 @@ namespace bLockManager.Services
                 {
                     BleAdapter.ScanExtra(config, true)
                         .Subscribe(scanResult => {
-                            DeviceDiscoveredHandle(scanResult);
+                            MainThread.BeginInvokeOnMainThread(() =>
+                            {
+                                DeviceDiscoveredHandle(scanResult);
+                            });
                         });
                 }
 
@@ -549,9 +552,8 @@ namespace bLockManager.Services
             try
             {
                 await ConnectWaitDevice(dev, null);
-                // This path does not look up the timing characteristic and does not set
-                // IsConnected, so DiscoverServices and Disconnect still see the previous
-                // connection state.
+                IsConnected = true;
+                // This path does not look up the timing characteristic.
                 gattService = await dev.DiscoverServices();
                 statusCharacteristic = await gattService.GetKnownCharacteristics(statusCharacteristicUuid);
                 commandCharacteristic = await gattService.GetKnownCharacteristics(commandCharacteristicUuid);
@@ -919,11 +921,11 @@ namespace bLockManager.Services
         {
             // The status subscription is only made when no handler is registered yet, so later
             // handlers share the first subscription. It is bound to the Device current at that
-            // moment, and Device must not be null.
+            // moment, and Device must not be null; it replaces the one on an earlier device.
             if (DisconnectEvent == null || DisconnectEvent.GetInvocationList().Length == 0)
             {
-                DisconnectEvent += eventHandler;
-                Device.WhenStatusChanged().Subscribe(status =>
+                statusSubscription?.Dispose();
+                statusSubscription = Device.WhenStatusChanged().Subscribe(status =>
                 {
                     if (status == ConnectionStatus.Disconnected)
                     {
@@ -937,6 +939,7 @@ namespace bLockManager.Services
                     }
                 });
             }
+            DisconnectEvent += eventHandler;
         }
 
         /// <summary>

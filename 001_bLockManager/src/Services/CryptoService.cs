@@ -180,7 +180,7 @@ namespace bLockManager.Services {
 		}
 
 		public IReadOnlyList<byte> GetRandomBytes ( int length ) {
-			var rng = RandomNumberGenerator.Create ();
+			using var rng = RandomNumberGenerator.Create ();
 			byte[] bytes = new byte[length];
 			rng.GetBytes ( bytes );
 			return bytes;

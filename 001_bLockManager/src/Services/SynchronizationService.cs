@@ -124,7 +124,8 @@ namespace bLockManager.Services {
 		/// </summary>
 		public bool Start ( string hubsUrl, bLockManager.Models.CurrentUser user ) {
 			this.OfflineModus = false;
-			if ( this.State != SynchronizationServiceState.Disconnected ) {
+			// Offline mode runs no loops and no hub, so it is left like a stopped service.
+			if ( this.State != SynchronizationServiceState.Disconnected && this.State != SynchronizationServiceState.OfflineModus ) {
 				// Returns true when already running and false only while a stop is still under
 				// way.
 				return this.State != SynchronizationServiceState.Disconnecting;
@@ -174,6 +175,7 @@ namespace bLockManager.Services {
 			}
 
 			if ( result.Succeeded ) {
+				string serializedLocks;
 				// Both lists are rebuilt under the lock, so a lookup never sees rights without
 				// their matching barrels.
 				lock ( _accessRightsLock ) {
@@ -186,13 +188,13 @@ namespace bLockManager.Services {
 							UserLockBarrels.Add ( lockInfo );
 						}
 					}
+					// The snapshot saved here under user-scoped keys is what SetOfflineModus reads
+					// back later.
+					serializedLocks = JsonConvert.SerializeObject ( this.UserAccessRights );
 				}
-				// The snapshot saved here under user-scoped keys is what SetOfflineModus reads
-				// back later.
 				string serializedUser = JsonConvert.SerializeObject ( this.currentUser );
-				string serializedLocks = JsonConvert.SerializeObject ( this.UserAccessRights );
 
-				this.lastSuccessfullPollTime = DateTime.Now;
+				this.LastSuccessfullPollTime = DateTime.Now;
 				string value = DateTime.Now.ToString ( "yyyy-MM-dd HH:mm:ss" );
 				Preferences.Set ( Configuration.UserGuid + Configuration.Username + "SCurrentUser", serializedUser );
 				Preferences.Set ( Configuration.UserGuid + Configuration.Username + "SUserAccessRights", serializedLocks );
@@ -230,7 +232,7 @@ namespace bLockManager.Services {
 					}
 				}
 
-				this.lastSuccessfullPollTime = DateTime.Parse ( lastSyncString );
+				this.LastSuccessfullPollTime = DateTime.Parse ( lastSyncString );
 			} catch ( Exception ) {
 			}
 		}
@@ -291,8 +293,11 @@ namespace bLockManager.Services {
 			this.cancellationTokenSource = null;
 			// The Closed handler is detached before stopping, so a deliberate stop does not start
 			// a reconnect.
-			this.hubConnection.Closed -= this.HubConnection_Closed;
-			await this.hubConnection.StopAsync ();
+			// Without a hub URL no hub connection was made.
+			if ( this.hubConnection != null ) {
+				this.hubConnection.Closed -= this.HubConnection_Closed;
+				await this.hubConnection.StopAsync ();
+			}
 			this.hubConnection = null;
 			this.State = SynchronizationServiceState.Disconnected;
 		}
@@ -406,7 +411,7 @@ namespace bLockManager.Services {
 
 					user.Update ( result.Data );
 					string serializedUser = JsonConvert.SerializeObject ( user );
-					this.lastSuccessfullPollTime = DateTime.Now;
+					this.LastSuccessfullPollTime = DateTime.Now;
 					string value = DateTime.Now.ToString ( "yyyy-MM-dd HH:mm:ss" );
 					Preferences.Set ( Configuration.UserGuid + Configuration.Username + "SCurrentUser", serializedUser );
 					Preferences.Set ( Configuration.UserGuid + Configuration.Username + "LastSyncTime", value );

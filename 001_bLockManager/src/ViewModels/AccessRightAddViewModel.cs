@@ -439,10 +439,10 @@ namespace bLockManager.ViewModels
                 cancellationTokenSource.Token.ThrowIfCancellationRequested();
                 if (locksResult.Succeeded)
                 {
-                    // Only Locks is cleared here; AddLock appends to LockList, which is what the
-                    // lock dialog reads, so each refresh adds its groupings again alongside the
-                    // earlier ones.
+                    // AddLock appends to LockList, which is what the lock dialog reads, so both
+                    // are cleared before a refresh adds the groupings again.
                     Locks.Clear();
+                    LockList.Clear();
                     if (locksResult.Data.Content != null)
                     {
                         foreach (var lockDto in locksResult.Data.Content)

@@ -483,7 +483,7 @@ namespace bLockManager.ViewModels
             IsSavingChanges = true;
             var refreshData = false;
             // Saving sets the shared cancellation source. ExecuteReturnCommand cancels through it,
-            // and a TaskCanceledException then ends the save quietly.
+            // and an OperationCanceledException then ends the save quietly.
             cancellationTokenSource = new CancellationTokenSource();
 
             try
@@ -541,7 +541,7 @@ namespace bLockManager.ViewModels
 
                 await DialogService.DisplayAlertAsync("Error", errorMessage, "OK");
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 return;
             }
@@ -599,7 +599,7 @@ namespace bLockManager.ViewModels
                     await DialogService.DisplayAlertAsync("Error", "The required resources could not be loaded", "OK");
                 }
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 return;
             }

@@ -94,9 +94,6 @@ namespace bLockManager.ViewModels
                 catch { }
             }
             statisticService.RefreshStatisticsAsync();
-            // IsRefreshing is cleared right away because the refresh above is not awaited. This
-            // can hide the indicator while a request is still running.
-            IsRefreshing = false;
         }
 
         private async void ExecuteAddCommand()
@@ -136,13 +133,13 @@ namespace bLockManager.ViewModels
 
         public void SearchStringChanged()
         {
+            // Any change to the search text restarts paging at the first page.
+            PageIndex = 1;
             // Clearing the search reloads the unfiltered list, but only if a filtered result is
             // currently shown.
             if (!string.IsNullOrWhiteSpace(oldSearchString) && string.IsNullOrWhiteSpace(SearchString) && isFiltered)
                 ExecuteRefreshCommand();
             oldSearchString = SearchString;
-            // Any change to the search text restarts paging at the first page.
-            PageIndex = 1;
         }
 
         /// <summary>

@@ -242,7 +242,7 @@ namespace bLockManager.ViewModels
             Configuration.BioAuth = Preferences.Get("BioAuth", false);
 
             string user = Preferences.Get(OrgaGuid + "BioUsername", "");
-            string pw = Preferences.Get(OrgaGuid + user + "PW", "");
+            string pw = await SecureStorage.GetAsync(OrgaGuid + user + "PW");
             EnableBioAuth = Configuration.BioAuth && !string.IsNullOrWhiteSpace(user) && !string.IsNullOrWhiteSpace(pw);
 
             if (RememberMe)
@@ -285,7 +285,7 @@ namespace bLockManager.ViewModels
             {
                 return;
             }
-            string pw = Preferences.Get(OrgaGuid + user + "PW", "");
+            string pw = await SecureStorage.GetAsync(OrgaGuid + user + "PW");
             if(!string.IsNullOrWhiteSpace(pw))
             {
                 var request = new AuthenticationRequestConfiguration("Login", "Use biometric authentication?");
@@ -380,6 +380,7 @@ namespace bLockManager.ViewModels
                                 Password = "";
                                 return;
                             }
+                            await NavigationService.NavigateAsync("BlankPageLogin");
                         }
                         else
                         {
@@ -472,7 +473,7 @@ namespace bLockManager.ViewModels
                     SelectedOrganisation = null;
 
                     Username = "";
-                    Preferences.Set("" + Configuration.UserGuid + Configuration.Username + "PW", "");
+                    SecureStorage.Remove("" + Configuration.UserGuid + Configuration.Username + "PW");
                     Preferences.Set("" + Configuration.UserGuid + "BioUsername", "");
 
                     try
@@ -545,9 +546,9 @@ namespace bLockManager.ViewModels
             SaveUsername();
         }
 
-        public void SavePassword()
+        public Task SavePassword()
         {
-            Preferences.Set(OrgaGuid + Username, Password);
+            return SecureStorage.SetAsync(OrgaGuid + Username, Password);
         }
 
         Task<string> EnterNewPW()
@@ -646,7 +647,7 @@ namespace bLockManager.ViewModels
             }
             if (SelectedOrganisation != null)
             {
-                if (SelectedOrganisation.Guid.ToString().Equals("6667498e-2199-4964-644c-08d7d19b1111"))
+                if (SelectedOrganisation.Guid.ToString().Equals("6667498e-2199-4964-644c-08d7d19bb1df"))
                 {
                     await DialogService.DisplayAlertAsync("Function not supported", "This function is not supported in a demo organisation.", "OK");
                     return;
@@ -758,7 +759,7 @@ namespace bLockManager.ViewModels
                 synchronizationService.Start(SelectedOrganisation.HubsUrl, currentUser);
 
                 statisticService.setCurrentUser(currentUser);
-                SavePassword();
+                await SavePassword();
                 Configuration.tempPW = Password;
                 Configuration.Polling = true;
 
@@ -777,14 +778,14 @@ namespace bLockManager.ViewModels
                 }
                 else
                 {
-                    if (Configuration.BioAuth && string.IsNullOrWhiteSpace(Preferences.Get(OrgaGuid + Username + "PW", "")))
+                    if (Configuration.BioAuth && string.IsNullOrWhiteSpace(await SecureStorage.GetAsync(OrgaGuid + Username + "PW")))
                     {
                         var request = new AuthenticationRequestConfiguration("Save login?", "Would you like to use biometric authentication?");
                         var fpResult = await CrossFingerprint.Current.AuthenticateAsync(request);
 
                         if (fpResult.Authenticated)
                         {
-                            Preferences.Set(OrgaGuid + Username + "PW", Password);
+                            await SecureStorage.SetAsync(OrgaGuid + Username + "PW", Password);
                             Preferences.Set(OrgaGuid + "BioUsername", Username);
                         }
                     }
@@ -792,7 +793,7 @@ namespace bLockManager.ViewModels
 
                 await NavigationService.NavigateAsync("BlankPageLogin");
             }
-            else if (result.RequestError == RequestError.Exception && Preferences.Get(OrgaGuid + Username, "") == Password)
+            else if (result.RequestError == RequestError.Exception && await SecureStorage.GetAsync(OrgaGuid + Username) == Password)
             {
                 // Without a connection to the server, a user who signed in on this device before
                 // goes on with the data cached then (SavePassword kept the password for this).

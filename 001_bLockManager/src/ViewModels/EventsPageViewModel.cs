@@ -77,7 +77,6 @@ namespace bLockManager.ViewModels
 
                 }
                 catch { }
-            IsRefreshing = false;
         }
 
         private void ExecuteNavigateToCommand(int? pageIndex)
@@ -172,6 +171,7 @@ namespace bLockManager.ViewModels
         /// </summary>
         public void SearchStringChanged()
         {
+            PageIndex = 1;
             // Only a change from text to blank counts, and only after a search has filled the
             // list, to avoid a reload on every keystroke.
             if (!string.IsNullOrWhiteSpace(oldSearchString) && string.IsNullOrWhiteSpace(SearchString) && isFiltered)
@@ -179,7 +179,6 @@ namespace bLockManager.ViewModels
                 ExecuteRefreshCommand();
             }
             oldSearchString = SearchString;
-            PageIndex = 1;
         }
 
         private void ExecuteRefreshCommand()

@@ -78,8 +78,6 @@ namespace bLockManager.ViewModels
 
                 }
                 catch { }
-            IsRefreshing = false;
-            
         }
 
         private void ExecuteRefreshCommand()
@@ -114,12 +112,12 @@ namespace bLockManager.ViewModels
         /// </summary>
         public void SearchStringChanged()
         {
+            PageIndex = 1;
             if (!string.IsNullOrWhiteSpace(oldSearchString) && string.IsNullOrWhiteSpace(SearchString) && isFiltered)
             {
                 ExecuteRefreshCommand();
             }
             oldSearchString = SearchString;
-            PageIndex = 1;
         }
 
 

@@ -213,6 +213,7 @@ namespace bLockManager.ViewModels
             ConnectionString = "Searching ...";
             bleCommunicationService.RefreshLocks();
             ConnectionStringVisible = false;
+            CancelPossible = false;
             requestStatus = false;
             bleCommunicationService.StartScanHandles();
         }

@@ -173,11 +173,13 @@ namespace bLockManager.ViewModels
         }
 
         /// <summary>
-        /// Leaving the page always disconnects, which fires DisconnectedHandler if it is still
-        /// registered.
+        /// Leaving the page always disconnects. Polling stops and DisconnectedHandler is
+        /// unregistered first, so the disconnect does not navigate back once more.
         /// </summary>
         public override void OnNavigatedFrom(INavigationParameters parameters)
         {
+            IsConnected = false;
+            bleCommunicationService.RemoveDisconnectHandler(DisconnectedHandler);
             ExecuteDisconnectCommand();
         }
 
@@ -269,13 +271,14 @@ namespace bLockManager.ViewModels
                     // still rescheduled below.
                     if (!SendKey)
                     {
-                        ILockCommandPacket statusCommand = packetFactory.CreateGetStateCommand();
-                        statusResponse = await bleCommunicationService.SendCommandAsync(statusCommand);
-                        rssi = await bleCommunicationService.ReadRssi();
-                        RssiLevel = rssi;
-                        // Measured signal strength
+                        // A failed read is caught below, so the poll is still rescheduled.
                         try
                         {
+                            ILockCommandPacket statusCommand = packetFactory.CreateGetStateCommand();
+                            statusResponse = await bleCommunicationService.SendCommandAsync(statusCommand);
+                            rssi = await bleCommunicationService.ReadRssi();
+                            // Measured signal strength
+                            RssiLevel = rssi;
                             if (statusResponse != null && statusResponse.ReceivedData != null)
                             {
                                 var parsedGetStateCommandResponseData = statusResponse.ReceivedData;
@@ -363,7 +366,8 @@ namespace bLockManager.ViewModels
                         }
                     }
 
-                    // The poll stops once DisconnectedHandler clears IsConnected. A poll already
+                    // The poll stops once IsConnected is cleared (DisconnectedHandler, or leaving
+                    // the page). A poll already
                     // in flight still finishes its send first.
                     if (IsConnected)
                     {
@@ -831,9 +835,8 @@ namespace bLockManager.ViewModels
                     };
 
                     KeyStatusText = "Requesting key from server";
-                    // The server gets 3 seconds. A timeout throws instead of returning a failed
-                    // result, so it lands in the catch block below and does not fall back to
-                    // offline keys.
+                    // The server gets 3 seconds. RequestKeyAsync returns a timeout as a failed
+                    // result, so it falls back to offline keys below.
                     var cts = new CancellationTokenSource(new TimeSpan(0, 0, 3));
                     var result = await LockAccessApi.RequestKeyAsync(requestKeyDto, cts.Token);
                     // When the server does not succeed, offline keys are tried. In that case the

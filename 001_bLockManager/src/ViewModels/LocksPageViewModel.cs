@@ -93,7 +93,6 @@ namespace bLockManager.ViewModels
                     //if no search results are found the binding will throw a NotSupportedException, which can be ignored
                 }
             }
-            IsRefreshing = false;
         }
 
         private async void ExecuteAddCommand()
@@ -136,6 +135,9 @@ namespace bLockManager.ViewModels
 
         public void SearchStringChanged()
         {
+            // A new search term always starts from page 1, because the old page number may not
+            // exist in the filtered results.
+            PageIndex = 1;
             // Reloads only when the text goes from non-blank to blank and the list is filtered, so
             // clearing an already empty box causes no request.
             if (!string.IsNullOrWhiteSpace(oldSearchString) && string.IsNullOrWhiteSpace(SearchString) && isFiltered)
@@ -143,10 +145,6 @@ namespace bLockManager.ViewModels
                 ExecuteRefreshCommand();
             }
             oldSearchString = SearchString;
-
-            // A new search term always starts from page 1, because the old page number may not
-            // exist in the filtered results.
-            PageIndex = 1;
         }
 
         public ICommand SearchCommand

@@ -247,6 +247,8 @@ namespace bLockManager.ViewModels
             SelectPageCmd = new DelegateCommand<PageLabel>(SelectPage);
 
             PageCollection = new ObservableCollection<PageLabel>();
+            // One page until the first load, so the paging commands have a page to start from.
+            UpdatePaging();
         }
 
         protected void ExecuteNavFirstPage()
@@ -263,8 +265,7 @@ namespace bLockManager.ViewModels
 
         protected void ExecuteNavForwardPage()
         {
-            // The last page comes from PageCollection, which is only filled by UpdatePaging;
-            // before the first load, Last fails on the empty collection.
+            // The last page comes from PageCollection, which UpdatePaging fills.
             int lastPageIndex = PageCollection.Last().Index;
             if (SelectedPage.Index != lastPageIndex)
                 RefreshCollectionAsync(SelectedPage.Index + 1);

@@ -91,6 +91,7 @@ namespace bLockManager.ViewModels
 
         public void SearchStringChanged()
         {
+            PageIndex = 1;
             // Reloads the unfiltered list only when a non-blank search is cleared while search
             // results are showing.
             if (!string.IsNullOrWhiteSpace(oldSearchString)
@@ -100,7 +101,6 @@ namespace bLockManager.ViewModels
                 ExecuteRefreshCommand();
             }
             oldSearchString = SearchString;
-            PageIndex = 1;
         }
         public System.Windows.Input.ICommand SearchCommand => new Command<string>(async (query) => await LoadAsync(PageIndex, query));
 

@@ -253,7 +253,7 @@ namespace bLockManager.ViewModels
         public async void ExecuteTempPwCommand()
         {
             // This request takes the organisation GUID rather than the numeric id.
-            if (!userId.HasValue
+            if (!userId.HasValue || userDto == null
                 || currentUser?.OrganisationGuid is not Guid organisationGuid)
             {
                 return;

@@ -89,7 +89,6 @@ namespace bLockManager.ViewModels
             }
 
             statisticService.RefreshStatisticsAsync();
-            IsRefreshing = false;
         }
 
         private async void SelectCmd(UserDto user)
@@ -131,6 +130,9 @@ namespace bLockManager.ViewModels
 
         public void SearchStringChanged()
         {
+            // Every change restarts at page 1, so a new query never asks for a page beyond its own
+            // results.
+            PageIndex = 1;
             // Reloads the unfiltered list only when a non-blank search is cleared while search
             // results are showing.
             if (!string.IsNullOrWhiteSpace(oldSearchString)
@@ -140,9 +142,6 @@ namespace bLockManager.ViewModels
                 ExecuteRefreshCommand();
             }
             oldSearchString = SearchString;
-            // Every change restarts at page 1, so a new query never asks for a page beyond its own
-            // results.
-            PageIndex = 1;
         }
         public System.Windows.Input.ICommand SearchCommand
         {

@@ -118,11 +118,13 @@ namespace bLockManager.Views
 
             using (var stream = assembly.GetManifestResourceStream(resourceImage2))
             {
+                bitmap?.Dispose();
                 bitmap = SKBitmap.Decode(stream);
             }
 
             using (var stream = assembly.GetManifestResourceStream(resourceImage))
             {
+                bitmapOpen?.Dispose();
                 bitmapOpen = SKBitmap.Decode(stream);
             }
 
@@ -145,7 +147,7 @@ namespace bLockManager.Views
 
                     var bounds = new SKRect(center.X - radius, center.Y - radius, center.X + radius, center.Y + radius);
 
-                    var paint3 = new SKPaint();
+                    using var paint3 = new SKPaint();
                     paint3.ColorFilter = SKColorFilter.CreateBlendMode(SKColors.DarkGreen, SKBlendMode.SrcIn);
                     canvas.DrawBitmap(bitmapOpen, info.Rect, paint3);
 
@@ -154,7 +156,7 @@ namespace bLockManager.Views
                     // The sweep starts at the top (-90 degrees) and grows clockwise with t, from
                     // nothing at t = 0 to a full circle as t nears 1.
                     float sweepAngle = 360 * t;
-                    SKPath path = new SKPath();
+                    using SKPath path = new SKPath();
                     path.MoveTo(center);
                     path.ArcTo(bounds, startAngle, sweepAngle, false);
                     path.Close();
@@ -163,7 +165,7 @@ namespace bLockManager.Views
                     canvas.ClipPath(path, SKClipOperation.Intersect, antialias: false);
 
                     // Draw into the canvas.
-                    var paint4 = new SKPaint();
+                    using var paint4 = new SKPaint();
                     paint4.ColorFilter = SKColorFilter.CreateBlendMode(SKColors.LightGray, SKBlendMode.SrcIn);
                     canvas.DrawBitmap(bitmapOpen, info.Rect, paint4);
                 }
@@ -173,7 +175,7 @@ namespace bLockManager.Views
                 if (RunningChargingAnimation)
                 {
                     // Draw into the canvas.
-                    var paint5 = new SKPaint();
+                    using var paint5 = new SKPaint();
                     paint5.ColorFilter = SKColorFilter.CreateBlendMode(SKColors.LightGray, SKBlendMode.SrcIn);
                     canvas.DrawBitmap(bitmap, info.Rect, paint5);
 
@@ -184,7 +186,7 @@ namespace bLockManager.Views
                     canvas.ClipRect(rect, SKClipOperation.Intersect, antialias: false);
 
                     // Draw into the canvas.
-                    var paint2 = new SKPaint();
+                    using var paint2 = new SKPaint();
                     paint2.ColorFilter = SKColorFilter.CreateBlendMode(SKColor.Parse("333333"), SKBlendMode.SrcIn);
                     canvas.DrawBitmap(bitmap, info.Rect, paint2);
                 }

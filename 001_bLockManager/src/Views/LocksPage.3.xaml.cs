@@ -47,30 +47,28 @@ namespace bLockManager.Views
                 Grid.SetColumn(addressLabel, 2);
                 addressLabel.SetBinding(Label.TextProperty, new Binding { Path = "Address" });
 
-                return new ViewCell
+                // A collection view takes a plain view, not a cell, as the row's root.
+                return new Grid
                 {
-                    View = new Grid
+                    Style = (Style)Application.Current.Resources["GridMargin"],
+                    BackgroundColor = Color.White,
+                    RowSpacing = 0,
+                    ColumnSpacing = 1,
+                    RowDefinitions =
                     {
-                        Style = (Style)Application.Current.Resources["GridMargin"],
-                        BackgroundColor = Color.White,
-                        RowSpacing = 0,
-                        ColumnSpacing = 1,
-                        RowDefinitions =
-                        {
-                            new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") }
-                        },
-                        ColumnDefinitions =
-                        {
-                            new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
-                            new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
-                            new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") }
-                        },
-                        Children =
-                        {
-                            systemIdLabel,
-                            nameLabel,
-                            addressLabel,
-                        }
+                        new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") }
+                    },
+                    ColumnDefinitions =
+                    {
+                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
+                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
+                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") }
+                    },
+                    Children =
+                    {
+                        systemIdLabel,
+                        nameLabel,
+                        addressLabel,
                     }
                 };
             });
