@@ -32,9 +32,10 @@ namespace bLockManager.Tests
             Assert.DoesNotContain("Owner", host.Screen);
 
             host.Enter("Search", "member");
-            Assert.DoesNotContain("Team", host.Screen);
+            Assert.DoesNotContain("Team", host.WaitFor("Opens the doors"));
             server.Server.Store.Roles.Add(new Role { OrganisationRoleId = 200, Name = "Members' guests" });
-            Assert.Contains("Members' guests", host.Tap("<Refresh>"));
+            host.Tap("<Refresh>");
+            host.WaitFor("Members' guests");
 
             host.Tap("Opens the doors");
             Assert.Contains("== Role details ==", host.Screen);

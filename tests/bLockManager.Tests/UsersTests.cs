@@ -32,9 +32,10 @@ namespace bLockManager.Tests
 
             host.Type("refresh");
             host.Enter("Search", "bob");
-            Assert.DoesNotContain("Extra", host.Screen);
+            Assert.DoesNotContain("Extra", host.WaitFor("Bob Member"));
             server.Server.Store.Users.Add(new User { UserId = 200, UserName = "bobby", Email = "bobby@demo.example", FirstName = "Bobby", LastName = "New" });
-            Assert.Contains("Bobby New", host.Tap("<Refresh>"));
+            host.Tap("<Refresh>");
+            host.WaitFor("Bobby New");
 
             host.Tap("Bob Member");
             Assert.Contains("== User details ==", host.Screen);
