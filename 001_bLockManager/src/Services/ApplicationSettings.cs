@@ -201,9 +201,9 @@ namespace bLockManager.Services
                 // Duplicates are matched on both Guid and ApiUrl. The same Guid on a different
                 // server counts as a separate organisation.
                 OrganisationData duplicateOrg = this.Organisations.FirstOrDefault(x => x.Guid == data.Guid && x.ApiUrl == data.ApiUrl);
+                bool duplicateFavorite = duplicateOrg?.IsFavorite == true;
                 if (duplicateOrg != null)
                 {
-                    bool duplicateFavorite = duplicateOrg.IsFavorite;
                     IOTools.DeleteFolder(Path.Combine(this.organisationDataDirectory.FullName, duplicateOrg.LocalIdentifier));
                     this.Organisations.Remove(duplicateOrg);
                 }
@@ -243,7 +243,7 @@ namespace bLockManager.Services
                     File.Exists(logoPath) ? logoPath : null,
                     data.OrganisationName, data.OrganisationAddress, data.OrganisationEmail, data.OrganisationWebsite);
                 // A re-imported organisation keeps its favourite flag.
-                org.IsFavorite = duplicateOrg?.IsFavorite == true;
+                org.IsFavorite = duplicateFavorite;
                 this.Organisations.Add(org);
                 // Subscribing after the object is fully constructed means later edits trigger
                 // saves, while building it does not.

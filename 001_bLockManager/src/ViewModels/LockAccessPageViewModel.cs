@@ -366,9 +366,8 @@ namespace bLockManager.ViewModels
                         }
                     }
 
-                    // The poll stops once IsConnected is cleared (DisconnectedHandler, or leaving
-                    // the page). A poll already
-                    // in flight still finishes its send first.
+                    // The poll stops once DisconnectedHandler, or leaving the page, clears
+                    // IsConnected. A poll already in flight still finishes its send first.
                     if (IsConnected)
                     {
                         ScheduleStatusRequest();
