@@ -1,115 +1,104 @@
+using System;
+
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using bLockManager.ViewModels;
 
 namespace bLockManager.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LockDetails : ContentPage
     {
-        private void __InitComponentRuntime()
+        public LockDetails()
         {
-            // The XAML has to load before FindByName, or the lookup finds no element and the field
-            // stays null.
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(LockDetails));
-            LockDetailsPage = this.FindByName<ContentPage>("LockDetailsPage");
+            InitializeComponent();
+            /*Page RendererFactory custom renderer for grouped list view adds line seperator due this change*/
+            lvLocks.SeparatorVisibility = SeparatorVisibility.None;
+            lvLocks.HasUnevenRows = true;
+            lvLocks.ItemTemplate = CreateLockDetailTemplate();
+            lvLocksEdit.ItemTemplate = CreateLockBarrelTemplate();
+
+        }
+
+        private DataTemplate CreateLockDetailTemplate()
+        {
+            // The factory runs once per cell the list creates, so every cell gets its own grid and
+            // labels rather than sharing one instance.
+            return new DataTemplate(() =>
+            {
+                var grid = new Grid
+                {
+                    Margin = new Thickness(0, 5),
+                    RowSpacing = 0
+                };
+                // Three fixed 30-unit rows make each cell 90 units tall plus the 5-unit top and
+                // bottom margins, which relies on HasUnevenRows being set on the list.
+                grid.RowDefinitions.Add(new RowDefinition { Height = 30 });
+                grid.RowDefinitions.Add(new RowDefinition { Height = 30 });
+                grid.RowDefinitions.Add(new RowDefinition { Height = 30 });
+                // Two equal star columns split the width in half, labels on the left and bound
+                // values on the right.
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+                grid.Children.Add(new Label
+                {
+                    Text = "Index",
+                    FontAttributes = FontAttributes.Bold
+                }, 0, 0);
+
+                var indexLabel = new Label
+                {
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                // If BarrelIndexConverter is not found, or is not an IValueConverter, the "as"
+                // cast gives null and the index is shown without conversion instead of throwing.
+                indexLabel.SetBinding(Label.TextProperty,
+                    new Binding("Index", converter: FindStaticResource("BarrelIndexConverter") as IValueConverter));
+                grid.Children.Add(indexLabel, 1, 0);
+
+                grid.Children.Add(new Label
+                {
+                    Text = "Description",
+                    FontAttributes = FontAttributes.Bold,
+                    VerticalOptions = LayoutOptions.Center
+                }, 0, 1);
+
+                var descriptionLabel = new Label
+                {
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                descriptionLabel.SetBinding(Label.TextProperty, new Binding("Description"));
+                grid.Children.Add(descriptionLabel, 1, 1);
+
+                grid.Children.Add(new Label
+                {
+                    Text = "Opening time",
+                    FontAttributes = FontAttributes.Bold,
+                    VerticalOptions = LayoutOptions.Center
+                }, 0, 2);
+
+                var openingTimeLabel = new Label
+                {
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                openingTimeLabel.SetBinding(Label.TextProperty, new Binding("CustomOpeningTime"));
+                grid.Children.Add(openingTimeLabel, 1, 2);
+
+                return new ViewCell { View = grid };
+            });
         }
 
         /// <summary>
-        /// Builds one list cell as a three-row, two-column grid with titles on the left and bound
-        /// values on the right. Bindings resolve against each item's BindingContext, so items need
-        /// Index, Description and CustomOpeningTime.
+        /// Looks the key up in this page's resources first, then in the application's, so a
+        /// page-level entry overrides an app-wide one. Returns null when neither has the key, and
+        /// with no page resources it falls through to the application.
         /// </summary>
-        private ViewCell CreateBarrelCell()
+        private object FindStaticResource(string key)
         {
-            var grid = new Grid
-            {
-                Margin = new Thickness(0, 5),
-                RowSpacing = 0
-            };
-            // Rows are a fixed 30 units high, so long text is not given extra height.
-            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30) });
-            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30) });
-            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30) });
-            // Two equal star columns split the width in half, e.g. 360 wide gives 180 each.
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-
-            // One size is looked up here and shared by all three value labels.
-            var smallSize = Device.GetNamedSize(NamedSize.Small, typeof(Label));
-
-            var indexTitle = new Label
-            {
-                Text = "Index",
-                FontAttributes = FontAttributes.Bold
-            };
-            Grid.SetRow(indexTitle, 0);
-            Grid.SetColumn(indexTitle, 0);
-            grid.Children.Add(indexTitle);
-
-            var indexValue = new Label
-            {
-                FontSize = smallSize,
-                VerticalTextAlignment = TextAlignment.Center
-            };
-            // If "BarrelIndexConverter" is not found, the cast yields null and the binding shows
-            // Index unconverted rather than failing.
-            indexValue.SetBinding(Label.TextProperty,
-                new Binding("Index", converter: FindResource("BarrelIndexConverter") as IValueConverter));
-            Grid.SetRow(indexValue, 0);
-            Grid.SetColumn(indexValue, 1);
-            grid.Children.Add(indexValue);
-
-            var descriptionTitle = new Label
-            {
-                Text = "Description",
-                FontAttributes = FontAttributes.Bold,
-                VerticalOptions = LayoutOptions.Center
-            };
-            Grid.SetRow(descriptionTitle, 1);
-            Grid.SetColumn(descriptionTitle, 0);
-            grid.Children.Add(descriptionTitle);
-
-            var descriptionValue = new Label
-            {
-                FontSize = smallSize,
-                VerticalTextAlignment = TextAlignment.Center
-            };
-            descriptionValue.SetBinding(Label.TextProperty, new Binding("Description"));
-            Grid.SetRow(descriptionValue, 1);
-            Grid.SetColumn(descriptionValue, 1);
-            grid.Children.Add(descriptionValue);
-
-            var openingTimeTitle = new Label
-            {
-                Text = "Opening time",
-                FontAttributes = FontAttributes.Bold,
-                VerticalOptions = LayoutOptions.Center
-            };
-            Grid.SetRow(openingTimeTitle, 2);
-            Grid.SetColumn(openingTimeTitle, 0);
-            grid.Children.Add(openingTimeTitle);
-
-            var openingTimeValue = new Label
-            {
-                FontSize = smallSize,
-                VerticalTextAlignment = TextAlignment.Center
-            };
-            openingTimeValue.SetBinding(Label.TextProperty, new Binding("CustomOpeningTime"));
-            Grid.SetRow(openingTimeValue, 2);
-            Grid.SetColumn(openingTimeValue, 1);
-            grid.Children.Add(openingTimeValue);
-
-            return new ViewCell { View = grid };
-        }
-
-        /// <summary>
-        /// Page resources are checked before application resources, so a page-level key hides an
-        /// application-wide one with the same name. Returns null when neither dictionary holds the
-        /// key.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
+            if (Resources != null && Resources.TryGetValue(key, out object value))
                 return value;
             if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
                 return value;

@@ -1,69 +1,77 @@
+using bLockManager.Data;
+using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
 
 namespace bLockManager.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RolesPage : ContentPage
     {
-        private DataTemplate CreateRoleItemTemplate()
+        public RolesPage()
         {
-            // The factory runs once for each cell the list creates, so every row gets its own
-            // grid, image and labels; nothing here is shared between rows.
+            InitializeComponent();
+            list.ItemTemplate = CreateRoleItemTemplate();
+            listTab.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            pageList.ItemTemplate = CreateLabelItemTemplate();
+        }
+
+        /// <summary>
+        /// Builds a cell template whose label reacts to two item flags: IsSelected and
+        /// NextToSelected. Each cell gets its own label, layout and triggers, because the factory
+        /// runs once per cell.
+        /// </summary>
+        private static DataTemplate CreateLabelItemTemplate()
+        {
             return new DataTemplate(() =>
             {
-                var grid = new Grid
+                var label = new Label
                 {
-                    Margin = new Thickness(0, 5),
-                    RowSpacing = 0
+                    FontSize = 14,
+                    Opacity = 0.6,
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                    VerticalTextAlignment = TextAlignment.End,
+                    HorizontalTextAlignment = TextAlignment.Center
                 };
-                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                // The fixed 50-unit column minus the icon's 15 + 5 horizontal margins leaves 30
-                // units, so AspectFit scales the shield into at most 30 wide by 40 high.
-                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
-                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                label.SetBinding(Label.TextProperty, new Binding("Label"));
 
-                var icon = new Image
+                // The trigger Value is the string "True", so it fires only when the bound flag
+                // converts to that text. When the flag goes false, the setters are undone and the
+                // base values of 14 and 0.6 return.
+                var selectedTrigger = new DataTrigger(typeof(Label))
                 {
-                    Margin = new Thickness(15, 5, 5, 5),
-                    HeightRequest = 40,
-                    Aspect = Aspect.AspectFit,
-                    Source = "shield.png"
+                    Binding = new Binding("IsSelected"),
+                    Value = "True"
                 };
-                Grid.SetColumn(icon, 0);
-                Grid.SetRow(icon, 0);
-                Grid.SetRowSpan(icon, 3);
-                grid.Children.Add(icon);
+                selectedTrigger.Setters.Add(new Setter { Property = VisualElement.OpacityProperty, Value = 1d });
+                selectedTrigger.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = new DynamicResource("Scheme.Highlight.Base") });
+                selectedTrigger.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = 18d });
+                selectedTrigger.Setters.Add(new Setter { Property = Label.FontAttributesProperty, Value = FontAttributes.Bold });
+                label.Triggers.Add(selectedTrigger);
 
-                var nameSpan = new Span();
-                // The path resolves against the cell's BindingContext, the role item, so that item
-                // needs a public Name property; Description below works the same way.
-                nameSpan.SetBinding(Span.TextProperty, "Name");
-                var nameText = new FormattedString();
-                nameText.Spans.Add(nameSpan);
-                nameText.Spans.Add(new Span { Text = " " });
-                var nameLabel = new Label
+                // This trigger is added after the selected one, so if both flags are true its 16
+                // wins the font size over 18.
+                var nextToSelectedTrigger = new DataTrigger(typeof(Label))
                 {
-                    FontAttributes = FontAttributes.Bold,
-                    FormattedText = nameText
+                    Binding = new Binding("NextToSelected"),
+                    Value = "True"
                 };
-                // Column 1 is Auto, so its width follows the wider of the two texts.
-                Grid.SetColumn(nameLabel, 1);
-                Grid.SetRow(nameLabel, 0);
-                grid.Children.Add(nameLabel);
+                nextToSelectedTrigger.Setters.Add(new Setter { Property = VisualElement.OpacityProperty, Value = 1d });
+                nextToSelectedTrigger.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = 16d });
+                label.Triggers.Add(nextToSelectedTrigger);
 
-                var descriptionSpan = new Span();
-                descriptionSpan.SetBinding(Span.TextProperty, "Description");
-                var descriptionText = new FormattedString();
-                descriptionText.Spans.Add(descriptionSpan);
-                var descriptionLabel = new Label
+                // The fixed width of 25 keeps the column narrow, so long labels will wrap or be
+                // clipped.
+                var layout = new StackLayout
                 {
-                    FormattedText = descriptionText
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    VerticalOptions = LayoutOptions.End,
+                    WidthRequest = 25
                 };
-                Grid.SetColumn(descriptionLabel, 1);
-                Grid.SetRow(descriptionLabel, 1);
-                grid.Children.Add(descriptionLabel);
+                layout.Children.Add(label);
 
-                return new ViewCell { View = grid };
+                return new ViewCell { View = layout };
             });
         }
     }
