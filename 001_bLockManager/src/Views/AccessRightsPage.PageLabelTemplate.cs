@@ -5,7 +5,7 @@ namespace bLockManager.Views
 
     public partial class AccessRightsPage : Xamarin.Forms.ContentPage
     {
-        private sealed partial class h
+        private sealed partial class PageLabelTemplate
         {
             internal object LoadDataTemplate()
             {

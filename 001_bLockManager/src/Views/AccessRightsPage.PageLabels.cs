@@ -5,14 +5,14 @@ namespace bLockManager.Views
 {
     public partial class AccessRightsPage : ContentPage
     {
-        private static DataTemplate CreateRightsItemTemplate()
+        private static DataTemplate CreateLabelItemTemplate()
         {
             // The factory runs once per item, so every row gets its own label and triggers rather
             // than sharing one view.
-            return new DataTemplate(CreateRightsItemCell);
+            return new DataTemplate(CreateLabelItemCell);
         }
 
-        private static object CreateRightsItemCell()
+        private static object CreateLabelItemCell()
         {
             // These are the resting values. When neither trigger matches, the label goes back to
             // 14 pt at 0.6 opacity.

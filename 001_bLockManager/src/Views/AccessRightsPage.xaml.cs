@@ -8,9 +8,9 @@ namespace bLockManager.Views
         public AccessRightsPage()
         {
             InitializeComponent();
-            list.ItemTemplate = new global::Xamarin.Forms.DataTemplate(() => new c { root = this, parentValues = new object[] { this } }.LoadDataTemplate());
+            list.ItemTemplate = new global::Xamarin.Forms.DataTemplate(() => new PhoneItemTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate());
             listTab.ItemTemplate = CreateAccessRightItemTemplate();
-            pageList.ItemTemplate = CreateRightsItemTemplate();
+            pageList.ItemTemplate = CreateLabelItemTemplate();
         }
 
         private void __InitComponentRuntime()
@@ -21,12 +21,12 @@ namespace bLockManager.Views
             this.searchBarTab = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(this, "searchBarTab");
         }
 
-        private sealed class c
+        private sealed class PhoneItemTemplate
         {
             internal object[] parentValues;
             internal AccessRightsPage root;
 
-            public c() { }
+            public PhoneItemTemplate() { }
 
             internal object LoadDataTemplate()
             {
@@ -137,12 +137,12 @@ namespace bLockManager.Views
             }
         }
 
-        private sealed partial class f
+        private sealed partial class PageLabelTemplate
         {
             internal object[] parentValues;
             internal AccessRightsPage root;
 
-            public f() { }
+            public PageLabelTemplate() { }
         }
     }
 }

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace bLockManager.Views {
     public partial class HistoryPage : global::Xamarin.Forms.ContentPage {
 
-        private sealed partial class y {
+        private sealed partial class TabletItemTemplate {
 
             internal object[] parentValues;
 

@@ -15,7 +15,7 @@ namespace bLockManager.Views {
             // Loads the XAML, including the ListItemTemplate resource, before anything uses it.
             InitializeComponent();
             list.ItemTemplate = CreateHistoryItemTemplate();
-            listTab.ItemTemplate = new DataTemplate(() => new y { parentValues = new object[] { this } }.LoadDataTemplate());
+            listTab.ItemTemplate = new DataTemplate(() => new TabletItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
             pageList.ItemTemplate = new DataTemplate(CreateLabelItemCell);
             // The first item is the order the view model starts with.
             picker.SelectedIndex = 0;

@@ -3,7 +3,7 @@ namespace bLockManager.Views {
     using Xamarin.Forms.Internals;
 
     public partial class RolesPage : global::Xamarin.Forms.ContentPage {
-        private sealed partial class ax {
+        private sealed partial class PageLabelTemplate {
             internal object LoadDataTemplate() {
                 var label = new Label
                 {

@@ -219,7 +219,7 @@ namespace bLockManager.Views
             eorg_roles.Behaviors.Add(orgItemTapped);
 
             var roleTemplate = new DataTemplate();
-            var roleTemplateLoader = new ba();
+            var roleTemplateLoader = new PhoneRoleTemplate();
             roleTemplateLoader.parentValues = new object[] { roleTemplate, eorg_roles, stackLayout, stackLayout2, darkLayout, this };
             roleTemplateLoader.root = this;
             ((IDataTemplate)roleTemplate).LoadTemplate = roleTemplateLoader.LoadDataTemplate;
@@ -408,7 +408,7 @@ namespace bLockManager.Views
             eorg_roles1.Behaviors.Add(orgItemTapped1);
 
             var roleTemplate1 = new DataTemplate();
-            var roleTemplateLoader1 = new bb();
+            var roleTemplateLoader1 = new TabletRoleTemplate();
             roleTemplateLoader1.parentValues = new object[] { roleTemplate1, eorg_roles1, stackLayout1, grid1, tabletLayout, stackLayout2, darkLayout, this };
             roleTemplateLoader1.root = this;
             ((IDataTemplate)roleTemplate1).LoadTemplate = roleTemplateLoader1.LoadDataTemplate;

@@ -14,13 +14,13 @@ namespace bLockManager.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UserAdd : ContentPage
     {
-        private DataTemplate CreateUserItemTemplate()
+        private DataTemplate CreatePhoneRoleItemTemplate()
         {
-            // User rows indent the name 20, twice the nested rows' 10.
+            // Phone rows indent the name 20, twice the tablet rows' 10.
             return CreateSelectableRowTemplate(20);
         }
 
-        private DataTemplate CreateNestedItemTemplate()
+        private DataTemplate CreateTabletRoleItemTemplate()
         {
             return CreateSelectableRowTemplate(10);
         }
@@ -75,23 +75,23 @@ namespace bLockManager.Views
         /// <summary>
         /// Loads the role rows of the phone layout built in InitializeComponent.
         /// </summary>
-        private sealed class ba
+        private sealed class PhoneRoleTemplate
         {
             internal object[] parentValues;
             internal UserAdd root;
 
-            internal object LoadDataTemplate() => root.CreateUserItemTemplate().CreateContent();
+            internal object LoadDataTemplate() => root.CreatePhoneRoleItemTemplate().CreateContent();
         }
 
         /// <summary>
         /// Loads the role rows of the tablet layout built in InitializeComponent.
         /// </summary>
-        private sealed class bb
+        private sealed class TabletRoleTemplate
         {
             internal object[] parentValues;
             internal UserAdd root;
 
-            internal object LoadDataTemplate() => root.CreateNestedItemTemplate().CreateContent();
+            internal object LoadDataTemplate() => root.CreateTabletRoleItemTemplate().CreateContent();
         }
     }
 }
