@@ -10,15 +10,15 @@ namespace bLockManager.Data
         /// <summary>
         /// Leaves duration null, so no length is passed on.
         /// </summary>
-        public AnimationEventArgs(String m)
+        public AnimationEventArgs(String message)
         {
-            message = m;
+            this.message = message;
         }
         
-        public AnimationEventArgs(String m, int? d)
+        public AnimationEventArgs(String message, int? duration)
         {
-            message = m;
-            duration = d;
+            this.message = message;
+            this.duration = duration;
         }
     }
 }

@@ -151,7 +151,7 @@ namespace bLockManager.ViewModels
 
         public ISynchronizationService synchronizationService { get; }
 
-        public event EventHandler<AnimationEventArgs> DoSomething;
+        public event EventHandler<AnimationEventArgs> AnimationRequested;
 
         public LockAccessPageViewModel(INavigationService navigationService, IPageDialogService dialogService, IBleCommunicationService bleCommunicationService,
             ILockAccessApi lockAccessApi, ISynchronizationService synchronizationService) : base(navigationService, dialogService)
@@ -205,9 +205,9 @@ namespace bLockManager.ViewModels
                 // flag left over from an earlier page cannot block the IsDeviceBusy waits.
                 bleCommunicationService.ResetBusy();
 
-                var parsedGetStateCommandResponseData = parameters.GetValue<IReadOnlyList<byte>>("Status");
+                var stateResponseBytes = parameters.GetValue<IReadOnlyList<byte>>("Status");
                 LockResponseDataParser lockResponseDataParser = new LockResponseDataParser();
-                var getStateCommandResponseData = lockResponseDataParser.ParseGetStateCommandResponse(parsedGetStateCommandResponseData);
+                var getStateCommandResponseData = lockResponseDataParser.ParseGetStateCommandResponse(stateResponseBytes);
                 // This seeds the edge detection, so the state the lock had on entry is not logged
                 // as a transition on the first poll.
                 OldLockState = getStateCommandResponseData;
@@ -239,7 +239,7 @@ namespace bLockManager.ViewModels
                     {
                         // A null CustomChargingTime is passed on as null rather than 0, so the
                         // listener can tell "not configured" from a zero duration.
-                        DoSomething?.Invoke(this, new AnimationEventArgs("Charging", accessLockDto.CustomChargingTime.HasValue ? (int)accessLockDto.CustomChargingTime.GetValueOrDefault() : (int?)null));
+                        AnimationRequested?.Invoke(this, new AnimationEventArgs("Charging", accessLockDto.CustomChargingTime.HasValue ? accessLockDto.CustomChargingTime.GetValueOrDefault() : (int?)null));
                     }
                     IsNotKnown = !IsKnown;
                 }
@@ -263,7 +263,6 @@ namespace bLockManager.ViewModels
                 // about one second after the previous poll finishes, and polls never overlap.
                 Task.Factory.StartNew(async () =>
                 {
-                    int rssi = 0;
                     ILockCommandResponse statusResponse;
                     // While ExecuteOpenCommand is sending parameters and the key, SendKey is true
                     // and the status poll is skipped. This keeps get-state commands from
@@ -276,14 +275,13 @@ namespace bLockManager.ViewModels
                         {
                             ILockCommandPacket statusCommand = packetFactory.CreateGetStateCommand();
                             statusResponse = await bleCommunicationService.SendCommandAsync(statusCommand);
-                            rssi = await bleCommunicationService.ReadRssi();
                             // Measured signal strength
-                            RssiLevel = rssi;
+                            RssiLevel = await bleCommunicationService.ReadRssi();
                             if (statusResponse != null && statusResponse.ReceivedData != null)
                             {
-                                var parsedGetStateCommandResponseData = statusResponse.ReceivedData;
+                                var stateResponseBytes = statusResponse.ReceivedData;
                                 LockResponseDataParser lockResponseDataParser = new LockResponseDataParser();
-                                var getStateCommandResponseData = lockResponseDataParser.ParseGetStateCommandResponse(parsedGetStateCommandResponseData);
+                                var getStateCommandResponseData = lockResponseDataParser.ParseGetStateCommandResponse(stateResponseBytes);
                                 IsOpen = getStateCommandResponseData.IsOpen;
                                 if (IsOpen)
                                 {
@@ -302,7 +300,7 @@ namespace bLockManager.ViewModels
                                 // parse, or the same transition would be logged on every tick.
                                 if (!OldLockState.CanOpen && getStateCommandResponseData.CanOpen)
                                 {
-                                    DoSomething?.Invoke(this, new AnimationEventArgs("Open", openTime));
+                                    AnimationRequested?.Invoke(this, new AnimationEventArgs("Open", openTime));
                                     // Only the OpeningPossible entry carries accessRightId. That
                                     // value is set from whichever key source was last used,
                                     // offline or server, so it can be stale or still default if no
@@ -319,10 +317,10 @@ namespace bLockManager.ViewModels
                                 }
                                 if (OldLockState.CanOpen && !getStateCommandResponseData.CanOpen)
                                 {
-                                    DoSomething?.Invoke(this, new AnimationEventArgs("Stop", 1));
+                                    AnimationRequested?.Invoke(this, new AnimationEventArgs("Stop", 1));
                                     if (galnerelLock.IsPassiv)
                                     {
-                                        DoSomething?.Invoke(this, new AnimationEventArgs("Charging", accessLockDto.CustomChargingTime.HasValue ? (int)accessLockDto.CustomChargingTime.GetValueOrDefault() : (int?)null));
+                                        AnimationRequested?.Invoke(this, new AnimationEventArgs("Charging", accessLockDto.CustomChargingTime.HasValue ? accessLockDto.CustomChargingTime.GetValueOrDefault() : (int?)null));
                                     }
                                     var logEntry = new AddLockAccessLogDto()
                                     {
@@ -392,7 +390,7 @@ namespace bLockManager.ViewModels
         {
             if (IsConnected)
             {
-                DoSomething?.Invoke(this, new AnimationEventArgs("Stop", 1));
+                AnimationRequested?.Invoke(this, new AnimationEventArgs("Stop", 1));
                 IsConnected = false;
                 bleCommunicationService.RemoveDisconnectHandler(DisconnectedHandler);
                 Device.BeginInvokeOnMainThread(GoBack);
@@ -651,16 +649,16 @@ namespace bLockManager.ViewModels
                         await Task.Delay(100);
                     }
                     
-                    // Parameters (command 0x0B) must be accepted before the key is sent. The key
+                    // The offline parameters must be accepted before the key is sent. The key
                     // is refused if this step fails.
-                    if (await bleCommunicationService.ExchangeCommandAsync(0x0B, 0x00, OfflineParams))
+                    if (await bleCommunicationService.ExchangeCommandAsync((byte)LockCommand.SetOfflineParameters, (byte)LockCommandFlags.None, OfflineParams))
                     {
                         // Send demand to unlock
                         byte cmdId = OfflineKey[0];
                         byte[] data = new byte[OfflineKey.Length - 1];
                         Array.Copy(OfflineKey, 1, data, 0, OfflineKey.Length - 1);
                         KeyStatusText = "Sending key...";
-                        if (await bleCommunicationService.ExchangeCommandAsync(cmdId, 0x01, data))
+                        if (await bleCommunicationService.ExchangeCommandAsync(cmdId, (byte)LockCommandFlags.OfflineEncrypted, data))
                         {
                             KeyStatusText = "";
                             // A single status read right after unlocking makes the open animation
@@ -697,15 +695,15 @@ namespace bLockManager.ViewModels
             {
                 if (statusResponse != null && statusResponse.ReceivedData != null)
                 {
-                    var parsedGetStateCommandResponseData = statusResponse.ReceivedData;
+                    var stateResponseBytes = statusResponse.ReceivedData;
                     LockResponseDataParser lockResponseDataParser = new LockResponseDataParser();
-                    var getStateCommandResponseData = lockResponseDataParser.ParseGetStateCommandResponse(parsedGetStateCommandResponseData);
+                    var getStateCommandResponseData = lockResponseDataParser.ParseGetStateCommandResponse(stateResponseBytes);
                     CanOpenString = getStateCommandResponseData.CanOpen.ToString();
                     OpenAnimation = getStateCommandResponseData.CanOpen;
 
                     if (!OldLockState.CanOpen && getStateCommandResponseData.CanOpen)
                     {
-                        DoSomething?.Invoke(this, new AnimationEventArgs("Open", openTime));
+                        AnimationRequested?.Invoke(this, new AnimationEventArgs("Open", openTime));
                         var logEntry = new AddLockAccessLogDto()
                         {
                             LockId = accessLockDto.LockId,
@@ -718,10 +716,10 @@ namespace bLockManager.ViewModels
                     }
                     if (OldLockState.CanOpen && !getStateCommandResponseData.CanOpen)
                     {
-                        DoSomething?.Invoke(this, new AnimationEventArgs("Stop", 1));
+                        AnimationRequested?.Invoke(this, new AnimationEventArgs("Stop", 1));
                         if (galnerelLock.IsPassiv)
                         {
-                            DoSomething?.Invoke(this, new AnimationEventArgs("Charging", accessLockDto.CustomChargingTime.HasValue ? (int)accessLockDto.CustomChargingTime.GetValueOrDefault() : (int?)null));
+                            AnimationRequested?.Invoke(this, new AnimationEventArgs("Charging", accessLockDto.CustomChargingTime.HasValue ? accessLockDto.CustomChargingTime.GetValueOrDefault() : (int?)null));
                         }
                         var logEntry = new AddLockAccessLogDto()
                         {
@@ -772,10 +770,10 @@ namespace bLockManager.ViewModels
             int time;
             try
             {
-                byte? time2 = accessLockDto.LockBarrels.ElementAt(galnerelLock.Index).CustomOpeningTime;
-                if (time2 != null)
+                byte? customOpeningTime = accessLockDto.LockBarrels.ElementAt(galnerelLock.Index).CustomOpeningTime;
+                if (customOpeningTime != null)
                 {
-                    time = time2.Value;
+                    time = customOpeningTime.Value;
                 }
                 else
                 {
@@ -853,14 +851,14 @@ namespace bLockManager.ViewModels
                             await Task.Delay(100);
                         }
                         
-                        if (await bleCommunicationService.ExchangeCommandAsync(0x0B, 0x00, OfflineParams))
+                        if (await bleCommunicationService.ExchangeCommandAsync((byte)LockCommand.SetOfflineParameters, (byte)LockCommandFlags.None, OfflineParams))
                         {
                             // Send demand to unlock
                             byte cmdId = OfflineKey[0];
                             byte[] data = new byte[OfflineKey.Length - 1];
                             Array.Copy(OfflineKey, 1, data, 0, OfflineKey.Length - 1);
                             KeyStatusText = "Sending key...";
-                            if (await bleCommunicationService.ExchangeCommandAsync(cmdId, 0x01, data))
+                            if (await bleCommunicationService.ExchangeCommandAsync(cmdId, (byte)LockCommandFlags.OfflineEncrypted, data))
                             {
                                 KeyStatusText = "";
                                 await RequestLockStatusOnce();

@@ -32,7 +32,7 @@ namespace bLockManager.Views
             // No animation events are wired when the binding context is not a
             // LockAccessPageViewModel.
             if (vm == null) return;
-            vm.DoSomething += DoSomething;
+            vm.AnimationRequested += OnAnimationRequested;
 
             // Phones draw on canvas; other idioms draw on canvas2.
             if (Device.Idiom == TargetIdiom.Phone)
@@ -45,7 +45,7 @@ namespace bLockManager.Views
             }
         }
 
-        void DoSomething(object sender, AnimationEventArgs e)
+        void OnAnimationRequested(object sender, AnimationEventArgs e)
         {
             // The event may be raised off the UI thread, so the layout changes and animation start
             // are moved to the main thread.
