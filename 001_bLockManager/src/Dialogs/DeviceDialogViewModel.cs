@@ -1,6 +1,7 @@
 #region
 
 using System;
+using GALNEREL.BelviDor.Defines;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Services;
@@ -98,9 +99,9 @@ namespace bLockManager.Dialogs
                 // the id is shorter than 6 bytes, Array.Copy throws and DeviceID stays unset.
                 var id = Data.Configuration.ToByteArray(DependencyService.Get<Services.IDeviceId>().GetIdentifier()
                     .Replace("-", ""));
-                var smallarr = new byte[6];
-                Array.Copy(id, 0, smallarr, 0, 6);
-                DeviceID = BitConverter.ToString(smallarr).Replace("-", "");
+                var deviceIdBytes = new byte[DataSizes.DeviceIdSize];
+                Array.Copy(id, 0, deviceIdBytes, 0, DataSizes.DeviceIdSize);
+                DeviceID = BitConverter.ToString(deviceIdBytes).Replace("-", "");
             }
             catch
             {

@@ -1,4 +1,5 @@
 using bLockManager.Services;
+using GALNEREL.BelviDor.Defines;
 using Prism.Services.Dialogs;
 using System;
 using Prism.Commands;
@@ -86,8 +87,8 @@ namespace bLockManager.Dialogs
             // Takes the phone identifier without dashes and converts it to bytes; only the first 6
             // bytes are kept, so the shown ID is 12 uppercase hex characters with no separators.
             var data = Data.Configuration.ToByteArray(DependencyService.Get<IDeviceId>().GetIdentifier().Replace("-", ""));
-            byte[] newBytes = new byte[6];
-            Array.Copy(data, 0, newBytes, 0, 6);
+            byte[] newBytes = new byte[DataSizes.DeviceIdSize];
+            Array.Copy(data, 0, newBytes, 0, DataSizes.DeviceIdSize);
             DeviceID = BitConverter.ToString(newBytes).Replace("-", "");
 
             }

@@ -1,6 +1,7 @@
 using bLockManager.Data;
 using DraneTra.ClientLibrary.API.v0;
 using DraneTra.ClientLibrary.API.v0.DTO.Authentication;
+using GALNEREL.BelviDor.Defines;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Services;
@@ -112,8 +113,8 @@ namespace bLockManager.Dialogs
 
                 var deviceId = DependencyService.Get<bLockManager.Services.IDeviceId>().GetIdentifier();
                 byte[] source = Configuration.ToByteArray(deviceId.Replace("-", ""));
-                byte[] devId = new byte[6];
-                Array.Copy(source, 0, devId, 0, 6);
+                byte[] devId = new byte[DataSizes.DeviceIdSize];
+                Array.Copy(source, 0, devId, 0, DataSizes.DeviceIdSize);
 
                 //reset the temporary password
                 var dto = new ResetPasswordDto()

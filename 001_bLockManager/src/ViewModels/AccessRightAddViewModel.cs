@@ -66,7 +66,7 @@ namespace bLockManager.ViewModels
         ObservableCollection<Grouping<SelectableLock, SelectableLockBarrel>> LockList { get; set; } = new ObservableCollection<Grouping<SelectableLock, SelectableLockBarrel>>();
         List<DraneTra.ClientLibrary.API.v0.DTO.Locks.LockDto.LockBarrelDto> selectedLockBarrels = new List<DraneTra.ClientLibrary.API.v0.DTO.Locks.LockDto.LockBarrelDto>();
 
-        public AccessRightAddViewModel(INavigationService navigationService, IPageDialogService dialogService, IDialogService ds, API.IUsersApi usersApi, API.ILocksApi locksApi, API.IAccessRightsApi accessRightsApi, ISynchronizationService synchronizationService)
+        public AccessRightAddViewModel(INavigationService navigationService, IPageDialogService dialogService, IDialogService popupDialogService, API.IUsersApi usersApi, API.ILocksApi locksApi, API.IAccessRightsApi accessRightsApi, ISynchronizationService synchronizationService)
             : base(navigationService, dialogService)
         {
             // The user must be known from the synchronization service at construction; the API
@@ -77,7 +77,7 @@ namespace bLockManager.ViewModels
             this.usersApi = usersApi ?? throw new ArgumentNullException(nameof(usersApi));
             this.locksApi = locksApi ?? throw new ArgumentNullException(nameof(locksApi));
 
-            this.PopupDialogService = ds;
+            this.PopupDialogService = popupDialogService;
 
             Start = DateTime.UtcNow;
             End = DateTime.UtcNow;
@@ -340,14 +340,14 @@ namespace bLockManager.ViewModels
 
             try
             {
-                PopupDialogService.ShowDialog("SelectUsersDialog", parameters, dparams =>
+                PopupDialogService.ShowDialog("SelectUsersDialog", parameters, dialogResult =>
                 {
                     // The dialog hands back the collection it edited, and the selection is rebuilt
                     // from its IsSelected flags, so a user deselected in the dialog also drops out
                     // of selectedUsers. Cancel hands back nothing and leaves the selection as it was.
-                    if (!dparams.Parameters.ContainsKey("Users"))
+                    if (!dialogResult.Parameters.ContainsKey("Users"))
                         return;
-                    Users = dparams.Parameters.GetValue<ObservableCollection<SelectableUser>>("Users");
+                    Users = dialogResult.Parameters.GetValue<ObservableCollection<SelectableUser>>("Users");
 
                     selectedUsers.Clear();
                     foreach (SelectableUser item in Users)
@@ -371,22 +371,22 @@ namespace bLockManager.ViewModels
 
             try
             {
-                PopupDialogService.ShowDialog("SelectLocksDialog", parameters, dparams =>
+                PopupDialogService.ShowDialog("SelectLocksDialog", parameters, dialogResult =>
                 {
-                    if (!dparams.Parameters.ContainsKey("LockList"))
+                    if (!dialogResult.Parameters.ContainsKey("LockList"))
                         return;
-                    LockList = dparams.Parameters.GetValue<ObservableCollection<Grouping<SelectableLock, SelectableLockBarrel>>>("LockList");
+                    LockList = dialogResult.Parameters.GetValue<ObservableCollection<Grouping<SelectableLock, SelectableLockBarrel>>>("LockList");
 
                     selectedLockBarrels.Clear();
-                    foreach (var item in LockList)
+                    foreach (var grouping in LockList)
                     {
                         // Barrels are read from the lock's own Barrels list, not from the
                         // grouping's children, so single-barrel locks, grouped with null children,
                         // are still found.
-                        foreach (var item1 in item.Key.Barrels)
+                        foreach (var barrel in grouping.Key.Barrels)
                         {
-                            if (item1.IsSelected)
-                                selectedLockBarrels.Add(item1.lockBarrelDto);
+                            if (barrel.IsSelected)
+                                selectedLockBarrels.Add(barrel.lockBarrelDto);
                         }
                     }
                     LocksSelected = selectedLockBarrels.Count;
@@ -422,8 +422,8 @@ namespace bLockManager.ViewModels
                     // A successful reload replaces every SelectableUser, so earlier selection
                     // flags in Users are lost, while selectedUsers and UsersSelected keep their
                     // old values until the dialog is used again.
-                    foreach (SelectableUser userDto in usersResult.Data.Content.Select(x => new SelectableUser(x)))
-                        Users.Add(userDto);
+                    foreach (SelectableUser selectableUser in usersResult.Data.Content.Select(x => new SelectableUser(x)))
+                        Users.Add(selectableUser);
                 }
                 else if (usersResult.RequestError == DraneTra.ClientLibrary.RequestError.Forbidden)
                 {

@@ -199,11 +199,11 @@ namespace bLockManager.ViewModels
                         45
                     };
 
-                    // Adds 1 to 99 hours in minutes. For example, hours = 2 gives 2 * 3600 / 60 =
+                    // Adds 1 to 99 hours in minutes. For example, hour = 2 gives 2 * 3600 / 60 =
                     // 120, and the last entry is 5940.
-                    for (uint hours = 1; hours <= 99; hours++)
+                    for (uint hour = 1; hour <= 99; hour++)
                     {
-                        offlineAvailabilities.Add(hours * 3600 / 60);
+                        offlineAvailabilities.Add(hour * 3600 / 60);
                     }
                 }
 
@@ -251,10 +251,10 @@ namespace bLockManager.ViewModels
                     // The minute change is deferred to the main thread, so the picker's own update
                     // finishes before UpdateStartEndTimes rewrites the fields. The hour setters
                     // correct the times immediately instead.
-                    Xamarin.Forms.Application.Current.Dispatcher.BeginInvokeOnMainThread((Action)(() =>
+                    Xamarin.Forms.Application.Current.Dispatcher.BeginInvokeOnMainThread(() =>
                     {
                         UpdateStartEndTimes(false);
-                    }));
+                    });
                 }
             }
         }
@@ -278,10 +278,10 @@ namespace bLockManager.ViewModels
             {
                 if (SetProperty(ref selectedEndMinute, value))
                 {
-                    Xamarin.Forms.Application.Current.Dispatcher.BeginInvokeOnMainThread((Action)(() =>
+                    Xamarin.Forms.Application.Current.Dispatcher.BeginInvokeOnMainThread(() =>
                     {
                         UpdateStartEndTimes(true);
-                    }));
+                    });
                 }
             }
         }

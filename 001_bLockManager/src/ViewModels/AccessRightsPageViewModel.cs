@@ -162,11 +162,11 @@ namespace bLockManager.ViewModels
             IsRefreshing = true;
             try
             {
-                OrderByParameter[] param;
+                OrderByParameter[] orderBy;
                 // "username" sorts by first name, then last name.
                 if (OrderByPropertyName == "username")
                 {
-                    param = new OrderByParameter[]
+                    orderBy = new OrderByParameter[]
                     {
                     new OrderByParameter("User.FirstName", OrderByDirection),
                     new OrderByParameter("User.LastName", OrderByDirection)
@@ -174,13 +174,13 @@ namespace bLockManager.ViewModels
                 }
                 else
                 {
-                    param = new OrderByParameter[]
+                    orderBy = new OrderByParameter[]
                     {
                     new OrderByParameter(OrderByPropertyName, OrderByDirection)
                     };
                 }
                 // call api
-                var responseResult = await accessRightsApi.GetAccessRightsAsync(currentUser.OrganisationId, PageIndex, PageSize, param, currentUser?.IsOrganisationOwner ?? false, query, null, token);
+                var responseResult = await accessRightsApi.GetAccessRightsAsync(currentUser.OrganisationId, PageIndex, PageSize, orderBy, currentUser?.IsOrganisationOwner ?? false, query, null, token);
                 token.ThrowIfCancellationRequested();
 
                 if (responseResult.Succeeded)
@@ -255,10 +255,10 @@ namespace bLockManager.ViewModels
             IsRefreshing = true;
             try
             {
-                OrderByParameter[] param;
+                OrderByParameter[] orderBy;
                 if (OrderByPropertyName == "username")
                 {
-                    param = new OrderByParameter[]
+                    orderBy = new OrderByParameter[]
                     {
                     new OrderByParameter("User.FirstName", OrderByDirection),
                     new OrderByParameter("User.LastName", OrderByDirection)
@@ -266,13 +266,13 @@ namespace bLockManager.ViewModels
                 }
                 else
                 {
-                    param = new OrderByParameter[]
+                    orderBy = new OrderByParameter[]
                     {
                     new OrderByParameter(OrderByPropertyName, OrderByDirection)
                     };
                 }
                 // call api
-                var responseResult = await accessRightsApi.GetAccessRightsAsync(currentUser.OrganisationId, newPageIndex ?? PageIndex, PageSize, param, currentUser?.IsOrganisationOwner ?? false, token);
+                var responseResult = await accessRightsApi.GetAccessRightsAsync(currentUser.OrganisationId, newPageIndex ?? PageIndex, PageSize, orderBy, currentUser?.IsOrganisationOwner ?? false, token);
                 token.ThrowIfCancellationRequested();
 
                 if (responseResult.Succeeded)

@@ -41,7 +41,7 @@ namespace bLockManager.ViewModels
 
         public AccountPageViewModel(INavigationService navigationService, IPageDialogService dialogService,
             IUsersApi usersApi, ISynchronizationService synchronizationService,
-            IDialogService ds)
+            IDialogService popupDialogService)
             : base(navigationService, dialogService)
         {
             // The current user comes from the synchronization service, so a null service or a
@@ -50,7 +50,7 @@ namespace bLockManager.ViewModels
             currentUser = synchronizationService?.currentUser ?? throw new System.Exception("View model requires connected user");
             this.usersApi = usersApi ?? throw new ArgumentNullException(nameof(usersApi));
             this.synchronizationService = synchronizationService ?? throw new ArgumentNullException(nameof(synchronizationService));
-            this.PopupDialogService = ds;
+            this.PopupDialogService = popupDialogService;
         }
 
         public override void OnNavigatedTo(INavigationParameters parameters)
@@ -86,25 +86,25 @@ namespace bLockManager.ViewModels
 
         public int GetNumberOfRights()
         {
-            int numberOfRights = 0;
+            int barrelCount = 0;
 
             // Any exception while counting, including a null UserAccessRights or a null
             // LockBarrels, is swallowed, so the total counted so far is returned and the screen
             // shows a partial or zero count instead of failing.
             try
             {
-                foreach(OfflineAccessLockDto item in synchronizationService.UserAccessRights)
+                foreach(OfflineAccessLockDto accessRight in synchronizationService.UserAccessRights)
                 {
                     // Each access right adds all of its barrels, so two rights with 2 and 3
                     // barrels give 5; a barrel that appears in more than one right is counted once
                     // per right.
-                    numberOfRights += item.LockBarrels.Count();
+                    barrelCount += accessRight.LockBarrels.Count();
                 }
             } catch 
             {
             }
 
-            return numberOfRights;
+            return barrelCount;
         }
     }
 }

@@ -9,6 +9,7 @@ using bLockManager.Services;
 using DraneTra.ClientLibrary;
 using DraneTra.ClientLibrary.API.v0;
 using DraneTra.ClientLibrary.API.v0.DTO.Authentication;
+using GALNEREL.BelviDor.Defines;
 using Microsoft.AspNetCore.SignalR.Client;
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
@@ -142,7 +143,7 @@ namespace bLockManager.ViewModels
             set => SetProperty(ref logo, value);
         }
 
-        public AuthenticationPageViewModel(INavigationService navigationService, IDialogService ds, 
+        public AuthenticationPageViewModel(INavigationService navigationService, IDialogService popupDialogService, 
             IStatisticService statisticService, IPageDialogService dialogService, IUsersApi usersApi, IApplicationSettings applicationSettings,
             ISynchronizationService synchronizationService, ICommunicationService communicationService, IAuthenticationApi authenticationApi)
             : base(navigationService, dialogService)
@@ -154,7 +155,7 @@ namespace bLockManager.ViewModels
             this.usersApi = usersApi;
             this.statisticService = statisticService;
 
-            PopupDialogService = ds;
+            PopupDialogService = popupDialogService;
             ErrorMessage = "Login failed";
             OrgaPickerVisible = false;
             ErrorMessageVis = false;
@@ -199,10 +200,10 @@ namespace bLockManager.ViewModels
             {
                 var byteDevID = Configuration.ToByteArray(DependencyService.Get<IDeviceId>().GetIdentifier().Replace("-", ""));
 
-                byte[] bytes = new byte[6];
-                Configuration.DevId = new byte[6];
-                Array.Copy(byteDevID, 0, bytes, 0, 6);
-                Array.Copy(byteDevID, 0, Configuration.DevId, 0, 6);
+                byte[] bytes = new byte[DataSizes.DeviceIdSize];
+                Configuration.DevId = new byte[DataSizes.DeviceIdSize];
+                Array.Copy(byteDevID, 0, bytes, 0, DataSizes.DeviceIdSize);
+                Array.Copy(byteDevID, 0, Configuration.DevId, 0, DataSizes.DeviceIdSize);
                 DeviceID = BitConverter.ToString(bytes).Replace("-", "");
             }
             catch
@@ -257,13 +258,13 @@ namespace bLockManager.ViewModels
             await SetLastServer();
 
             //try to get parameter
-            var param = false;
+            var isLogout = false;
             try
             {
-                param = parameters.GetValue<bool>("Logout");
+                isLogout = parameters.GetValue<bool>("Logout");
             }
             catch { }
-            if (!param)
+            if (!isLogout)
             {
                 await BioAuth();
             }
@@ -302,8 +303,8 @@ namespace bLockManager.ViewModels
 
                     var byteDevID = Configuration.ToByteArray(DependencyService.Get<IDeviceId>().GetIdentifier().Replace("-", ""));
 
-                    var deviceId = new byte[6];
-                    Array.Copy(byteDevID, 0, deviceId, 0, 6);
+                    var deviceId = new byte[DataSizes.DeviceIdSize];
+                    Array.Copy(byteDevID, 0, deviceId, 0, DataSizes.DeviceIdSize);
 
                     Guid organisationGuid;
                     try
@@ -498,20 +499,20 @@ namespace bLockManager.ViewModels
                 var name = Preferences.Get("OrgaName", "");
                 if (!string.IsNullOrWhiteSpace(guid) && ApplicationSettings.Organisations.Count > 0)
                 {
-                    foreach (var el in ApplicationSettings.Organisations)
+                    foreach (var organisation in ApplicationSettings.Organisations)
                     {
                         if (string.IsNullOrWhiteSpace(name))
                         {
-                            if (!el.Guid.ToString().Equals(guid))
+                            if (!organisation.Guid.ToString().Equals(guid))
                             {
                                 continue;
                             }
-                            SelectedOrganisation = el;
+                            SelectedOrganisation = organisation;
                             return;
                         }
-                        else if (el.Guid.ToString().Equals(guid) && el.Name.Equals(name))
+                        else if (organisation.Guid.ToString().Equals(guid) && organisation.Name.Equals(name))
                         {
-                            SelectedOrganisation = el;
+                            SelectedOrganisation = organisation;
                             return;
                         }
                     }
@@ -568,7 +569,7 @@ namespace bLockManager.ViewModels
                 try
                 {
                     //try to open dialog
-                    PopupDialogService.ShowDialog("NewPassword", dialogParams, dparams =>
+                    PopupDialogService.ShowDialog("NewPassword", dialogParams, dialogResult =>
                     {
                         //result will return here
                         //after doing result
@@ -599,7 +600,7 @@ namespace bLockManager.ViewModels
                 try
                 {
                     //try to open dialog
-                    PopupDialogService.ShowDialog("DeleteServerDialog", dparams =>
+                    PopupDialogService.ShowDialog("DeleteServerDialog", dialogResult =>
                     {
                         //result will return here
                         //after doing result
@@ -683,11 +684,11 @@ namespace bLockManager.ViewModels
             var deviceIDString = DependencyService.Get<IDeviceId>().GetIdentifier();
             deviceIDString = deviceIDString.Replace("-", "");
 
-            byte[] bytes = new byte[6];
+            byte[] bytes = new byte[DataSizes.DeviceIdSize];
 
             try
             {
-                Array.Copy(Configuration.ToByteArray(deviceIDString), 0, bytes, 0, 6);
+                Array.Copy(Configuration.ToByteArray(deviceIDString), 0, bytes, 0, DataSizes.DeviceIdSize);
             }
             catch { }
 

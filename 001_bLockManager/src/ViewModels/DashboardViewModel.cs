@@ -520,7 +520,7 @@ namespace bLockManager.ViewModels
                     ActivityLast4To5Days = statResult.Data.ActivityLast4To5Days;
                     ActivityLast5To6Days = statResult.Data.ActivityLast5To6Days;
                     ActivityLast6To7Days = statResult.Data.ActivityLast6To7Days;
-                    var entries = new List<int>()
+                    var activityCounts = new List<int>()
                     {
                         ActivityLast0To1Days,
                         ActivityLast1To2Days,
@@ -533,7 +533,7 @@ namespace bLockManager.ViewModels
                     // This is the busiest day of the last seven, and it becomes the common scale
                     // for all bar charts. It is also used as the page size when a day filter is
                     // active.
-                    ActivityMaxValue = entries.Max();
+                    ActivityMaxValue = activityCounts.Max();
                     RefreshTime = DateTime.Now;
 
                     Entries.Clear();
@@ -550,49 +550,49 @@ namespace bLockManager.ViewModels
                         customColor = SKColor.Parse("#424242");
                     }
 
-                    var entry = new ChartEntry((float)ActivityLast0To1Days)
+                    var entry = new ChartEntry(ActivityLast0To1Days)
                     {
                         Label = "≤24h",
                         ValueLabel = ActivityLast0To1Days.ToString(),
                         Color = customColor,
                         TextColor = SKColor.Parse("#424242")
                     };
-                    var entry1 = new ChartEntry((float)ActivityLast1To2Days)
+                    var entry1 = new ChartEntry(ActivityLast1To2Days)
                     {
                         Label = "≤48h",
                         ValueLabel = ActivityLast1To2Days.ToString(),
                         Color = customColor,
                         TextColor = SKColor.Parse("#424242")
                     };
-                    var entry2 = new ChartEntry((float)ActivityLast2To3Days)
+                    var entry2 = new ChartEntry(ActivityLast2To3Days)
                     {
                         Label = "≤72h",
                         ValueLabel = ActivityLast2To3Days.ToString(),
                         Color = customColor,
                         TextColor = SKColor.Parse("#424242")
                     };
-                    var entry3 = new ChartEntry((float)ActivityLast3To4Days)
+                    var entry3 = new ChartEntry(ActivityLast3To4Days)
                     {
                         Label = "≤96h",
                         ValueLabel = ActivityLast3To4Days.ToString(),
                         Color = customColor,
                         TextColor = SKColor.Parse("#424242")
                     };
-                    var entry4 = new ChartEntry((float)ActivityLast4To5Days)
+                    var entry4 = new ChartEntry(ActivityLast4To5Days)
                     {
                         Label = "≤120h",
                         ValueLabel = ActivityLast4To5Days.ToString(),
                         Color = customColor,
                         TextColor = SKColor.Parse("#424242")
                     };
-                    var entry5 = new ChartEntry((float)ActivityLast5To6Days)
+                    var entry5 = new ChartEntry(ActivityLast5To6Days)
                     {
                         Label = "≤144h",
                         ValueLabel = ActivityLast5To6Days.ToString(),
                         Color = customColor,
                         TextColor = SKColor.Parse("#424242")
                     };
-                    var entry6 = new ChartEntry((float)ActivityLast6To7Days)
+                    var entry6 = new ChartEntry(ActivityLast6To7Days)
                     {
                         Label = "≤168h",
                         ValueLabel = ActivityLast6To7Days.ToString(),

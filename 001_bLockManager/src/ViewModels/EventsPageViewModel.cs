@@ -92,17 +92,17 @@ namespace bLockManager.ViewModels
         /// Link keys carry a type prefix and a numeric id, so "u12" opens user 12 and "or5" opens
         /// role 5; an unknown prefix does nothing.
         /// </summary>
-        private async void SelectNavCmd(string s)
+        private async void SelectNavCmd(string linkKey)
         {
-            if (string.IsNullOrWhiteSpace(s))
+            if (string.IsNullOrWhiteSpace(linkKey))
             {
                 await DialogService.DisplayAlertAsync("Error", "The required resources could not be loaded", "OK");
                 return ;
             }
-            if (s.StartsWith("u"))
+            if (linkKey.StartsWith("u"))
             {
 
-                if (int.TryParse(s.Substring(1), out int id))
+                if (int.TryParse(linkKey.Substring(1), out int id))
                 {
                     var par = new NavigationParameters();
                     par.Add("userId", id);
@@ -115,9 +115,9 @@ namespace bLockManager.ViewModels
                     return;
                 }
             }
-            if (s.StartsWith("l"))
+            if (linkKey.StartsWith("l"))
             {
-                if (int.TryParse(s.Substring(1), out int id))
+                if (int.TryParse(linkKey.Substring(1), out int id))
                 {
                     var par = new NavigationParameters();
                     par.Add("lockId", id);
@@ -132,9 +132,9 @@ namespace bLockManager.ViewModels
             }
             // The two-letter prefixes are checked after "u" and "l"; neither begins with those
             // letters, so the order does not hide them.
-            if (s.StartsWith("or"))
+            if (linkKey.StartsWith("or"))
             {
-                if (int.TryParse(s.Substring(2), out int id))
+                if (int.TryParse(linkKey.Substring(2), out int id))
                 {
                     var par = new NavigationParameters();
                     par.Add("roleId", id);
@@ -147,9 +147,9 @@ namespace bLockManager.ViewModels
                     return;
                 }
             }
-            if (s.StartsWith("ar"))
+            if (linkKey.StartsWith("ar"))
             {
-                if (int.TryParse(s.Substring(2), out int id))
+                if (int.TryParse(linkKey.Substring(2), out int id))
                 {
                     var par = new NavigationParameters();
                     par.Add("accessRightId", id);
@@ -223,7 +223,7 @@ namespace bLockManager.ViewModels
                     {
                         // Search sends the query as a filter and uses the current PageIndex, which
                         // callers set beforehand.
-                        var result = await logsApi.GetLogsAsync(currentUser.OrganisationId, this.PageIndex, PageSize, this.OrderByParameter, query ?? null, null, cancellationToken);
+                        var result = await logsApi.GetLogsAsync(currentUser.OrganisationId, this.PageIndex, PageSize, this.OrderByParameter, query, null, cancellationToken);
                         // The request may finish after cancellation without throwing; this check
                         // keeps a stale page from overwriting the newer one.
                         cancellationToken.ThrowIfCancellationRequested();

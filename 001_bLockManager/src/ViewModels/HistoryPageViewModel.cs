@@ -139,23 +139,23 @@ namespace bLockManager.ViewModels
                     cancellationTokenSource = newCancellationTokenSource;
                     IsRefreshing = true;
 
-                    OrderByParameter[] oba;
+                    OrderByParameter[] orderBy;
                     // "username" is not a server column; it becomes two keys, first name then last
                     // name, both in the same direction.
                     if (this.OrderByPropertyName == "username")
                     {
-                        oba = new OrderByParameter[] { new OrderByParameter("User.FirstName", OrderByDirection), new OrderByParameter("User.LastName", OrderByDirection) };
+                        orderBy = new OrderByParameter[] { new OrderByParameter("User.FirstName", OrderByDirection), new OrderByParameter("User.LastName", OrderByDirection) };
                     }
                     else
                     {
-                        oba = new OrderByParameter[] { new OrderByParameter(OrderByPropertyName, OrderByDirection) };
+                        orderBy = new OrderByParameter[] { new OrderByParameter(OrderByPropertyName, OrderByDirection) };
                     }
 
                     try
                     {
                         // Organisation owners send true for the owner flag; a missing user counts
                         // as not owner.
-                        var result = await lockAccessLogsApi.GetLockAccessLogsAsync(currentUser.OrganisationId, this.PageIndex, PageSize, oba, currentUser?.IsOrganisationOwner ?? false, query ?? null, null, cancellationToken);
+                        var result = await lockAccessLogsApi.GetLockAccessLogsAsync(currentUser.OrganisationId, this.PageIndex, PageSize, orderBy, currentUser?.IsOrganisationOwner ?? false, query, null, cancellationToken);
                         // A late reply from a cancelled request is discarded here, not shown.
                         cancellationToken.ThrowIfCancellationRequested();
 
@@ -226,21 +226,21 @@ namespace bLockManager.ViewModels
             var cancellationToken = newCancellationTokenSource.Token;
             cancellationTokenSource = newCancellationTokenSource;
             IsRefreshing = true;
-            OrderByParameter[] oba;
+            OrderByParameter[] orderBy;
             if (this.OrderByPropertyName == "username")
             {
-                oba = new OrderByParameter[] { new OrderByParameter("User.FirstName", OrderByDirection), new OrderByParameter("User.LastName", OrderByDirection) };
+                orderBy = new OrderByParameter[] { new OrderByParameter("User.FirstName", OrderByDirection), new OrderByParameter("User.LastName", OrderByDirection) };
             }
             else
             {
-                oba = new OrderByParameter[] { new OrderByParameter(OrderByPropertyName, OrderByDirection) };
+                orderBy = new OrderByParameter[] { new OrderByParameter(OrderByPropertyName, OrderByDirection) };
             }
 
             try
             {
                 // The unfiltered request takes the requested page index, or the stored one when
                 // none is given.
-                var result = await lockAccessLogsApi.GetLockAccessLogsAsync(currentUser.OrganisationId, newPageIndex ?? PageIndex, PageSize, oba, currentUser?.IsOrganisationOwner ?? false, cancellationToken);
+                var result = await lockAccessLogsApi.GetLockAccessLogsAsync(currentUser.OrganisationId, newPageIndex ?? PageIndex, PageSize, orderBy, currentUser?.IsOrganisationOwner ?? false, cancellationToken);
                 cancellationToken.ThrowIfCancellationRequested();
 
                 if (result.Succeeded)

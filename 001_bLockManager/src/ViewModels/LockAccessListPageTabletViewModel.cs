@@ -163,15 +163,14 @@ namespace bLockManager.ViewModels
                                 else {
                                     // On failure the state command is sent once more; if the retry
                                     // also fails nothing is shown and the page stays connected.
-                                    var exception = response.Exception;
-                                    ILockCommandPacket commandPacket2 = packetFactory.CreateGetStateCommand();
-                                    ILockCommandResponse response2 = await bleCommunicationService.SendCommandAsync(commandPacket2);
-                                    if (response2.Successful)
+                                    ILockCommandPacket retryPacket = packetFactory.CreateGetStateCommand();
+                                    ILockCommandResponse retryResponse = await bleCommunicationService.SendCommandAsync(retryPacket);
+                                    if (retryResponse.Successful)
                                     {
                                         CancelPossible = false;
                                         var par = new NavigationParameters();
                                         par.Add("GalnerelLock", galnerelLock);
-                                        par.Add("Status", response2.ReceivedData);
+                                        par.Add("Status", retryResponse.ReceivedData);
                                         await NavigationService.NavigateAsync("LockAccessPage", par);
                                     }
                                 }

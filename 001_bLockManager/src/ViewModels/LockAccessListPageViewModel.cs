@@ -161,8 +161,6 @@ namespace bLockManager.ViewModels
                                     }
                                     else
                                     {
-                                        var result = commandResponse.Exception;                                      
-                                        
                                         // 2. Versuch
                                         getStateCommand = packetFactory.CreateGetStateCommand();
                                         commandResponse = await bleCommunicationService.SendCommandAsync(getStateCommand);

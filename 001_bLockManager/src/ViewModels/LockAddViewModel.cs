@@ -12,6 +12,7 @@ using DraneTra.ClientLibrary;
 using DraneTra.ClientLibrary.API.v0;
 using DraneTra.ClientLibrary.API.v0.DTO.Locks;
 using GALNEREL.BelviDor.Communication;
+using GALNEREL.BelviDor.Defines;
 using GALNEREL.BelviDor.Services;
 using Prism.Commands;
 using Prism.Navigation;
@@ -51,11 +52,11 @@ namespace bLockManager.ViewModels
         /// <summary>
         /// Two hex characters per byte: 8 bytes give 16 characters.
         /// </summary>
-        public int SystemIdFieldLength { get; } = 2 * 8; // 8 byte hexadecimal encoded
+        public int SystemIdFieldLength { get; } = 2 * DataSizes.ChipIdSize; // 8 byte hexadecimal encoded
         /// <summary>
         /// Two hex characters per byte: 16 bytes give 32 characters.
         /// </summary>
-        public int KeyFieldLength { get; } = 2 * 16; // 16 byte hexadecimal encoded
+        public int KeyFieldLength { get; } = 2 * DataSizes.KeySize; // 16 byte hexadecimal encoded
 
         public ObservableCollection<LockDetailsBarrel> Barrels { get; set; } = new ObservableCollection<LockDetailsBarrel>();
 
@@ -220,7 +221,7 @@ namespace bLockManager.ViewModels
 
         #endregion
 
-        public LockAddViewModel(INavigationService navigationService, IPageDialogService dialogService, IDialogService ds, IBleCommunicationService bleCommunicationService, ILocksApi locksApi, ISynchronizationService synchronizationService) : base(navigationService, dialogService)
+        public LockAddViewModel(INavigationService navigationService, IPageDialogService dialogService, IDialogService popupDialogService, IBleCommunicationService bleCommunicationService, ILocksApi locksApi, ISynchronizationService synchronizationService) : base(navigationService, dialogService)
         {
             // Throws when the synchronization service or its current user is null. The privileges
             // below are read once here and are not refreshed while the page is open.
@@ -232,7 +233,7 @@ namespace bLockManager.ViewModels
             HasViewKeysPrivilege = currentUser.HasViewLockKeysPrivilege;
             HasEditKeysPrivilege = currentUser.HasUpdateLockKeysPrivilege;
 
-            this.PopupDialogService = ds;
+            this.PopupDialogService = popupDialogService;
             this.bleCommunicationService = bleCommunicationService;
             cryptoService = new CryptoService();
             packetFactory = new LockCommandPacketFactory(cryptoService, new UtcIso8601DateTimeService());
@@ -315,9 +316,9 @@ namespace bLockManager.ViewModels
 
             try
             {
-                PopupDialogService.ShowDialog("SelectBleLockDialog", parameters, async dparams =>
+                PopupDialogService.ShowDialog("SelectBleLockDialog", parameters, async dialogResult =>
                 {
-                    bleGalnerelLock = dparams.Parameters.GetValue<BleGalnerelLock>("BleLock");
+                    bleGalnerelLock = dialogResult.Parameters.GetValue<BleGalnerelLock>("BleLock");
 
                     if (bleGalnerelLock != null)
                     {

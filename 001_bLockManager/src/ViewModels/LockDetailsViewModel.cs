@@ -287,9 +287,9 @@ namespace bLockManager.ViewModels
 
                 // Keys are parsed only when the user may both view and edit them; otherwise all
                 // three key outputs stay null.
-                var parse = ParseInputsAndShowErrors(HasViewKeysPrivilege && HasEditKeysPrivilege, out var name, out var address, out var latitude, out var longitude, out var customChargingTime, out var onlineKey, out var offlineKey, out var installationKey);
+                var inputsValid = ParseInputsAndShowErrors(HasViewKeysPrivilege && HasEditKeysPrivilege, out var name, out var address, out var latitude, out var longitude, out var customChargingTime, out var onlineKey, out var offlineKey, out var installationKey);
 
-                if (!parse)
+                if (!inputsValid)
                 {
                     // parseErrors already starts with a line break, so each failed field appears
                     // on its own bullet line.
@@ -482,15 +482,15 @@ namespace bLockManager.ViewModels
         /// </summary>
         private bool ValidateLockBarrelInputs()
         {
-            var valid = false;
+            var inputError = false;
             foreach (var barrel in Barrels)
             {
                 if (barrel.OverrideOpeningTime)
                 {
-                    if (!byte.TryParse(barrel.CustomOpeningTime, out var openingTime)) valid = true;
+                    if (!byte.TryParse(barrel.CustomOpeningTime, out var openingTime)) inputError = true;
                 }
             }
-            return valid == false;
+            return inputError == false;
         }
 
         /// <summary>
@@ -506,9 +506,9 @@ namespace bLockManager.ViewModels
 
             input = input.SecureTrim();
 
-            if (double.TryParse(input, out var c))
+            if (double.TryParse(input, out var parsed))
             {
-                coordinate = c;
+                coordinate = parsed;
                 return true;
             }
 
@@ -529,9 +529,9 @@ namespace bLockManager.ViewModels
             if (string.IsNullOrEmpty(input)) // can't be both override and empty
                 return false;
 
-            if (ushort.TryParse(input, out var c)) // must be ushort if it has a value
+            if (ushort.TryParse(input, out var parsed)) // must be ushort if it has a value
             {
-                chargingTime = c;
+                chargingTime = parsed;
                 return true;
             }
 

@@ -100,10 +100,10 @@ namespace bLockManager.ViewModels
             await NavigationService.NavigateAsync("LockAdd");
         }
 
-        private async void SelectCmd(LockDto l)
+        private async void SelectCmd(LockDto selectedLock)
         {       
             NavigationParameters parameters = new NavigationParameters();
-            parameters.Add("lockId", l.LockId);
+            parameters.Add("lockId", selectedLock.LockId);
             await NavigationService.NavigateAsync("LockDetails", parameters);
         }
             private void ExecuteRefreshCommand()
@@ -166,7 +166,7 @@ namespace bLockManager.ViewModels
                     IsRefreshing = true;
                     try
                     {
-                        var result = await locksApi.GetLocksAsync(currentUser.OrganisationId, false, PageIndex, PageSize, OrderByParameter, query, (LockRequestFilter)null, cancellationToken);
+                        var result = await locksApi.GetLocksAsync(currentUser.OrganisationId, false, PageIndex, PageSize, OrderByParameter, query, null, cancellationToken);
                         // The request may finish after being cancelled, so the token is checked
                         // again before any collection or paging state is touched.
                         cancellationToken.ThrowIfCancellationRequested();

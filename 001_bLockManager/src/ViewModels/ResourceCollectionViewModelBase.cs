@@ -335,8 +335,8 @@ namespace bLockManager.ViewModels
                 return;
             // The backing fields are written directly, so no change notification is raised before
             // the reload.
-            orderByPropertyName = orderByParameters.Value.Item1;
-            orderByDirection = orderByParameters.Value.Item2 == ListSortDirection.Ascending ? DraneTra.ClientLibrary.OrderByDirection.Ascending : DraneTra.ClientLibrary.OrderByDirection.Descending;
+            orderByPropertyName = orderByParameters.Value.propertyName;
+            orderByDirection = orderByParameters.Value.sortDirection == ListSortDirection.Ascending ? DraneTra.ClientLibrary.OrderByDirection.Ascending : DraneTra.ClientLibrary.OrderByDirection.Descending;
             RefreshCollectionAsync();
         }
     }

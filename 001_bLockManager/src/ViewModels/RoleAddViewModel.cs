@@ -165,12 +165,12 @@ namespace bLockManager.ViewModels
         /// <summary>
         /// Executes the select command
         /// </summary>
-        /// <param name="role">Organisation role</param>
-        private void SelectCmd(SelectablePrivilegeInfo role)
+        /// <param name="privilege">Privilege</param>
+        private void SelectCmd(SelectablePrivilegeInfo privilege)
         {
             // Selecting a privilege toggles it, so tapping the same row twice leaves it
             // unselected. A null argument would throw here.
-            role.IsSelected = !role.IsSelected;
+            privilege.IsSelected = !privilege.IsSelected;
         }
 
         /// <summary>

@@ -194,10 +194,10 @@ namespace bLockManager.ViewModels
         /// <summary>
         /// Executes the select command
         /// </summary>
-        /// <param name="role">Organisation role</param>
-        private void SelectCmd(SelectablePrivilegeInfo role)
+        /// <param name="privilege">Privilege</param>
+        private void SelectCmd(SelectablePrivilegeInfo privilege)
         {
-            role.IsSelected = !role.IsSelected;
+            privilege.IsSelected = !privilege.IsSelected;
         }
 
         /// <summary>
@@ -215,9 +215,8 @@ namespace bLockManager.ViewModels
                 return;
             }
 
-            // The final `?? null` has no effect. A missing user makes organisationId null, and the
-            // delete is then abandoned.
-            var organisationId = currentUser?.OrganisationId ?? null;
+            // A missing user makes organisationId null, and the delete is then abandoned.
+            var organisationId = currentUser?.OrganisationId;
             if (organisationId == null)
             {
                 return;
@@ -232,8 +231,7 @@ namespace bLockManager.ViewModels
 
             // The delete runs only after the user confirms. It does not set IsSavingChanges, so
             // IsBusy does not block other commands while it runs.
-            var result = await DialogService.DisplayAlertAsync("Delete user", "Are you sure you want to delete the role?", "Yes", "No");
-            if (result)
+            if (await DialogService.DisplayAlertAsync("Delete user", "Are you sure you want to delete the role?", "Yes", "No"))
             {
                 var deleteResult = await organisationRolesApi.DeleteOrganisationRoleAsync(organisationId.Value, roleId.Value);
                 if (deleteResult.Succeeded)
@@ -261,19 +259,19 @@ namespace bLockManager.ViewModels
 
             // All selections are reset first and then rebuilt from the role's current privileges.
             // This discards any toggles left over from an earlier edit.
-            foreach (var p in Privileges)
+            foreach (var privilege in Privileges)
             {
-                p.IsSelected = false;
+                privilege.IsSelected = false;
             }
 
-            foreach (var role in CurrentPrivileges)
+            foreach (var currentPrivilege in CurrentPrivileges)
             {
                 // Matching is done by Id because CurrentPrivileges holds items from Privileges.
                 // Ids that are not in the loaded list are skipped.
-                var f = Privileges.FirstOrDefault(x => x.Id == role.Id);
-                if (f != null)
+                var match = Privileges.FirstOrDefault(x => x.Id == currentPrivilege.Id);
+                if (match != null)
                 {
-                    f.IsSelected = true;
+                    match.IsSelected = true;
                 }
             }
 
@@ -513,22 +511,22 @@ namespace bLockManager.ViewModels
 
             }
 
-            foreach (var p in Privileges)
+            foreach (var privilege in Privileges)
             {
                 if (value != null)
                 {
                     // A privilege counts as selected when the role's privilege list contains the
                     // item's Id cast to the enum. This call throws if value.Privileges is null.
-                    p.IsSelected = value.Privileges.Contains((Constants.Privilege)p.Id);
+                    privilege.IsSelected = value.Privileges.Contains((Constants.Privilege)privilege.Id);
 
-                    if (p.IsSelected)
+                    if (privilege.IsSelected)
                     {
-                        CurrentPrivileges.Add(p);
+                        CurrentPrivileges.Add(privilege);
                     }
                 }
                 else
                 {
-                    p.IsSelected = false;
+                    privilege.IsSelected = false;
                 }
             }
 

@@ -155,9 +155,9 @@ namespace bLockManager.ViewModels
                     Roles.Clear();
 
                     isFiltered = query != null;
-                    foreach (var c in response.Data.Content)
+                    foreach (var role in response.Data.Content)
                     {
-                        Roles.Add(c);
+                        Roles.Add(role);
                     }
 
                     PageIndex = response.Data.PageIndex;

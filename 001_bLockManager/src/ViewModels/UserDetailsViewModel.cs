@@ -293,10 +293,10 @@ namespace bLockManager.ViewModels
             // EditOrganisationRoles are skipped.
             foreach (var role in userDto?.OrganisationRoles ?? new List<UserDto.OrganisationRoleDto>())
             {
-                var or = EditOrganisationRoles.FirstOrDefault(x => x.Id == role.OrganisationRoleId);
-                if (or != null)
+                var editRole = EditOrganisationRoles.FirstOrDefault(x => x.Id == role.OrganisationRoleId);
+                if (editRole != null)
                 {
-                    or.IsSelected = true;
+                    editRole.IsSelected = true;
                 }
             }
             IsEdit = true;
@@ -418,17 +418,17 @@ namespace bLockManager.ViewModels
                 if (currentUser.HasViewOrganisationRolesPrivilege && currentUser.HasSetUserOrganisationRolesPrivilege)
                 {
                     // Page 1 with a page size of int.MaxValue fetches all roles in a single page.
-                    var organisationRolesResposne = await organisationRolesApi.GetOrganisationRolesAsync(currentUser.OrganisationId, false,  1, int.MaxValue, null, cancellationTokenSource.Token);
+                    var organisationRolesResponse = await organisationRolesApi.GetOrganisationRolesAsync(currentUser.OrganisationId, false,  1, int.MaxValue, null, cancellationTokenSource.Token);
                     cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
-                    if (organisationRolesResposne.Succeeded)
+                    if (organisationRolesResponse.Succeeded)
                     {
                         // Cleared only after a successful load, so a failed request keeps the
                         // previous list.
                         EditOrganisationRoles.Clear();
-                        foreach (var o in organisationRolesResposne.Data.Content.Select(x => new SelectableOrganisationRole(x)))
+                        foreach (var role in organisationRolesResponse.Data.Content.Select(x => new SelectableOrganisationRole(x)))
                         {
-                            EditOrganisationRoles.Add(o);
+                            EditOrganisationRoles.Add(role);
                         }
                         // Each role row counts as 40 units of height. For example, 5 roles give
                         // 200.
@@ -436,7 +436,7 @@ namespace bLockManager.ViewModels
                     }
                     else
                     {
-                        if (organisationRolesResposne.RequestError == RequestError.Forbidden)
+                        if (organisationRolesResponse.RequestError == RequestError.Forbidden)
                         {
                             await DialogService.DisplayAlertAsync("Access denied", "You might be part of a group with no access to this function.", "OK");
                         }
@@ -509,11 +509,11 @@ namespace bLockManager.ViewModels
 
             if (userDto?.OrganisationRoles != null)
             {
-                foreach (var org in userDto.OrganisationRoles.Select(x => new SelectableOrganisationRole(x)))
+                foreach (var role in userDto.OrganisationRoles.Select(x => new SelectableOrganisationRole(x)))
                 {
                     // These are the user's own roles, so every entry is shown as selected.
-                    org.IsSelected = true;
-                    OrganisationRoles.Add(org);
+                    role.IsSelected = true;
+                    OrganisationRoles.Add(role);
                 }
 
                 // 40 units per row. For example, 3 roles give 120.

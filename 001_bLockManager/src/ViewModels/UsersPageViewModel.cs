@@ -187,9 +187,9 @@ namespace bLockManager.ViewModels
                             // Marks the list as search results. SearchStringChanged uses this to
                             // decide whether clearing the box reloads.
                             isFiltered = true;
-                            foreach (var c in response.Data.Content)
+                            foreach (var user in response.Data.Content)
                             {
-                                Users.Add(c);
+                                Users.Add(user);
                             }
 
                             // Page values come from the response, which may differ from the page
@@ -275,9 +275,9 @@ namespace bLockManager.ViewModels
                     // Marks the list as unfiltered, so clearing the search box does not reload it
                     // again.
                     isFiltered = false;
-                    foreach (var c in response.Data.Content)
+                    foreach (var user in response.Data.Content)
                     {
-                        Users.Add(c);
+                        Users.Add(user);
                     }
 
                     PageIndex = response.Data.PageIndex;
