@@ -25,19 +25,19 @@ namespace bLockManager.Dialogs
 
             this.dialogService = dialogService;
 
-            Isenabled = false;
+            IsBusy = false;
         }
 
         public event Action<IDialogParameters> RequestClose;
 
         #region --- Public Properties ---
 
-        private bool isenabled;
+        private bool isBusy;
 
-        public bool Isenabled
+        public bool IsBusy
         {
-            get { return isenabled; }
-            set { SetProperty(ref isenabled, value); }
+            get { return isBusy; }
+            set { SetProperty(ref isBusy, value); }
         }
 
         private string username;
@@ -109,7 +109,7 @@ namespace bLockManager.Dialogs
 
             try 
             {
-                Isenabled = true;
+                IsBusy = true;
 
                 var deviceId = DependencyService.Get<bLockManager.Services.IDeviceId>().GetIdentifier();
                 byte[] source = Configuration.ToByteArray(deviceId.Replace("-", ""));
@@ -145,33 +145,33 @@ namespace bLockManager.Dialogs
                         await dialogService.DisplayAlertAsync("Success", "A new password was set successfully.", "OK");
                         Configuration.ResetPW = true;
 
-                        Isenabled = false;
+                        IsBusy = false;
                         this.RequestClose?.Invoke(null);
                     }
                     else
                     {
                         await dialogService.DisplayAlertAsync("Error", "A new password was set successfully. The re-login failed.", "OK");
 
-                        Isenabled = false;
+                        IsBusy = false;
                         this.RequestClose?.Invoke(null);
                     }
                 }
                 else
                 {
                     await dialogService.DisplayAlertAsync("Error", "The new password could not be set", "Retry");
-                    Isenabled = false;
+                    IsBusy = false;
                 }
             }
             catch
             {
                 await dialogService.DisplayAlertAsync("Error", "An error occurred during the request", "OK");
-                Isenabled = false;
+                IsBusy = false;
 
                 this.RequestClose?.Invoke(null);
             }
             finally
             {
-                Isenabled = false;
+                IsBusy = false;
             }
         }
 

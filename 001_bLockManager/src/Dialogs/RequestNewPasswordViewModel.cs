@@ -16,11 +16,11 @@ namespace bLockManager.Dialogs {
 
         private readonly IPageDialogService dialogService;
 
-        private bool isenabled;
-        public bool Isenabled
+        private bool isBusy;
+        public bool IsBusy
         {
-            get { return isenabled; }
-            set { SetProperty(ref isenabled , value ); }
+            get { return isBusy; }
+            set { SetProperty(ref isBusy , value ); }
         }
 
         private string username;
@@ -49,7 +49,7 @@ namespace bLockManager.Dialogs {
 
             this.dialogService = dialogService;
 
-            Isenabled = false;
+            IsBusy = false;
         }
 
         /// <summary>
@@ -60,9 +60,9 @@ namespace bLockManager.Dialogs {
         {
             try
             {
-                // Isenabled is true only while a request is in flight; every path, including the
+                // IsBusy is true only while a request is in flight; every path, including the
                 // finally block, sets it back to false.
-                Isenabled = true;
+                IsBusy = true;
 
                 ForgotPasswordDto forgotPasswordDto = new ForgotPasswordDto();
                 // Guid.Parse throws on a null or malformed OrgaGuid; that lands in the catch
@@ -76,7 +76,7 @@ namespace bLockManager.Dialogs {
                 if (reqResult.Succeeded)
                 {
                     await dialogService.DisplayAlertAsync("Success", "A new password has been requested. If the address is valid you will receive an email shortly.", "OK");
-                    Isenabled = false;
+                    IsBusy = false;
                     // Closing only after the alert is dismissed, so the user sees the confirmation
                     // before the dialog disappears.
                     RequestClose(null);
@@ -99,12 +99,12 @@ namespace bLockManager.Dialogs {
             catch (Exception)
             {
                  await dialogService.DisplayAlertAsync("Error", "An error occurred during the request", "OK");
-                Isenabled = false;
+                IsBusy = false;
                 RequestClose(null); 
             }
             finally
             {
-                Isenabled = false;
+                IsBusy = false;
             }
         }
 

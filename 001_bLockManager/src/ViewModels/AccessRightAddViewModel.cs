@@ -302,8 +302,8 @@ namespace bLockManager.ViewModels
         private DelegateCommand selectLocks;
         public DelegateCommand SelectLocks => selectLocks ?? (selectLocks = new DelegateCommand(ExecuteSelectLocksCmd));
 
-        DelegateCommand _abortommand;
-        public DelegateCommand AbortCommand => _abortommand ?? (_abortommand = new DelegateCommand(ExecuteAbortCommand));
+        DelegateCommand _abortCommand;
+        public DelegateCommand AbortCommand => _abortCommand ?? (_abortCommand = new DelegateCommand(ExecuteAbortCommand));
 
         private int usersSelected;
         public int UsersSelected

@@ -31,7 +31,7 @@ namespace bLockManager.ViewModels
         private readonly ISynchronizationService synchronizationService;
         private IStatisticService statisticService;
         private OrganisationData selectedOrganisation;
-        private bool isenabled;
+        private bool isBusy;
         private bool noOrga;
         private bool enableBioAuth;
         private bool orgaPickerVisible;
@@ -59,10 +59,10 @@ namespace bLockManager.ViewModels
             set => SetProperty(ref selectedOrganisation, value, OnSelectedOrganisationChanged);
         }
 
-        public bool Isenabled
+        public bool IsBusy
         {
-            get => isenabled;
-            set => SetProperty(ref isenabled, value);
+            get => isBusy;
+            set => SetProperty(ref isBusy, value);
         }
 
         public bool NoOrga
@@ -159,7 +159,7 @@ namespace bLockManager.ViewModels
             ErrorMessage = "Login failed";
             OrgaPickerVisible = false;
             ErrorMessageVis = false;
-            Isenabled = false;
+            IsBusy = false;
             displayMessage = true;
 
             msgObjImport = Configuration.msgObjImport;
@@ -233,7 +233,7 @@ namespace bLockManager.ViewModels
 
         public async override void OnNavigatedTo(INavigationParameters parameters)
         {
-            Isenabled = false;
+            IsBusy = false;
             OrgaPickerVisible = false;
             ErrorMessage = "Login failed";
             ErrorMessageVis = false;
@@ -299,7 +299,7 @@ namespace bLockManager.ViewModels
                         return;
                     }
 
-                    Isenabled = true;
+                    IsBusy = true;
 
                     var byteDevID = Configuration.ToByteArray(DependencyService.Get<IDeviceId>().GetIdentifier().Replace("-", ""));
 
@@ -316,7 +316,7 @@ namespace bLockManager.ViewModels
                     {
                         _ = e;
                         await DialogService.DisplayAlertAsync("Login failed", "Please choose an valid organisation.", "Retry");
-                        Isenabled = false;
+                        IsBusy = false;
                         return;
                     }
 
@@ -345,7 +345,7 @@ namespace bLockManager.ViewModels
                         if (!meResult.Succeeded)
                         {
                             authenticationApi.ClearTokens();
-                            Isenabled = false;
+                            IsBusy = false;
                             return;
                         }
 
@@ -354,7 +354,7 @@ namespace bLockManager.ViewModels
                         if (me.Organisation == null)
                         {
                             authenticationApi.ClearTokens();
-                            Isenabled = false;
+                            IsBusy = false;
                             return;
                         }
 
@@ -377,7 +377,7 @@ namespace bLockManager.ViewModels
                             if (!Configuration.ResetPW)
                             {
                                 await DialogService.DisplayAlertAsync("Error", "The new password was set successfully. The re-login failed. Please log in again with the new password", "OK");
-                                Isenabled = false;
+                                IsBusy = false;
                                 Password = "";
                                 return;
                             }
@@ -385,7 +385,7 @@ namespace bLockManager.ViewModels
                         }
                         else
                         {
-                            Isenabled = false;
+                            IsBusy = false;
 
                             await NavigationService.NavigateAsync("BlankPageLogin");
                         }
@@ -394,7 +394,7 @@ namespace bLockManager.ViewModels
                     {
                         ErrorMessageVis = true;
                     }
-                    Isenabled = false;
+                    IsBusy = false;
                 }
             }
         }
@@ -673,11 +673,11 @@ namespace bLockManager.ViewModels
         async void ExecuteLoginCommand()
         {
             ErrorMessageVis = false;
-            Isenabled = true;
+            IsBusy = true;
 
             if (ApplicationSettings.Organisations.Count == 0)
             {
-                Isenabled = false;
+                IsBusy = false;
                 return;
             }
 
@@ -695,7 +695,7 @@ namespace bLockManager.ViewModels
             if (string.IsNullOrWhiteSpace(Username) || string.IsNullOrWhiteSpace(Password))
             {
                 await DialogService.DisplayAlertAsync("Login failed", "Please enter a valid Username/Password and choose an organisation.", "Retry");
-                Isenabled = false;
+                IsBusy = false;
                 return;
             }
 
@@ -709,7 +709,7 @@ namespace bLockManager.ViewModels
             {
                 _ = e;
                 await DialogService.DisplayAlertAsync("Login failed", "Please choose an valid organisation.", "Retry");
-                Isenabled = false;
+                IsBusy = false;
                 return;
             }
 
@@ -738,7 +738,7 @@ namespace bLockManager.ViewModels
                 if (!meResult.Succeeded)
                 {
                     authenticationApi.ClearTokens();
-                    Isenabled = false;
+                    IsBusy = false;
                     return;
                 }
 
@@ -747,7 +747,7 @@ namespace bLockManager.ViewModels
                 if (me.Organisation == null)
                 {
                     authenticationApi.ClearTokens();
-                    Isenabled = false;
+                    IsBusy = false;
                     return;
                 }
 
@@ -772,7 +772,7 @@ namespace bLockManager.ViewModels
                     if (!Configuration.ResetPW)
                     {
                         await DialogService.DisplayAlertAsync("Error", "The new password was set successfully. The re-login failed. Please log in again with the new password", "OK");
-                        Isenabled = false;
+                        IsBusy = false;
                         Password = "";
                         return;
                     }
@@ -807,7 +807,7 @@ namespace bLockManager.ViewModels
             {
                 ErrorMessageVis = true;
             }
-            Isenabled = false;
+            IsBusy = false;
         }
     }
 }

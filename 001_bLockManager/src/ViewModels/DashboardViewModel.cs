@@ -176,7 +176,7 @@ namespace bLockManager.ViewModels
         public Chart ActivityChart6 { get; }
         public Chart ActivityChart7 { get; }
 
-        public Chart ArArctiveChart { get; }
+        public Chart ArActiveChart { get; }
         public Chart ArExpiredChart { get; }
 
         public int ExpiredAccessRightCount
@@ -287,7 +287,7 @@ namespace bLockManager.ViewModels
 
             // HoleRadius 0.75 draws a thin ring. Each donut chart always gets exactly two entries,
             // active and expired, which add up to 100.
-            ArArctiveChart = new DonutChart { HoleRadius=0.75f, IsAnimated = false };
+            ArActiveChart = new DonutChart { HoleRadius=0.75f, IsAnimated = false };
             ArExpiredChart = new DonutChart { HoleRadius = 0.75f, IsAnimated = false };
 
             SelectDayCmd = new DelegateCommand<string>(SelectDay);
@@ -654,8 +654,8 @@ namespace bLockManager.ViewModels
                     {
                         Color = SKColor.Parse("#969595")
                     };
-                    ArArctiveChart.MaxValue = 100;
-                    ArArctiveChart.Entries = new[]
+                    ArActiveChart.MaxValue = 100;
+                    ArActiveChart.Entries = new[]
                     {
                         entryAr0,
                         entryAr1
@@ -688,7 +688,7 @@ namespace bLockManager.ViewModels
                     RaisePropertyChanged(nameof(ActivityChart5));
                     RaisePropertyChanged(nameof(ActivityChart6));
                     RaisePropertyChanged(nameof(ActivityChart7));
-                    RaisePropertyChanged(nameof(ArArctiveChart));
+                    RaisePropertyChanged(nameof(ArActiveChart));
                     RaisePropertyChanged(nameof(ArExpiredChart));
                 }
 

@@ -226,10 +226,10 @@ namespace bLockManager.ViewModels
                 // and no status polling is started.
                 if (getStateCommandResponseData.OfflineKeyIsSet)
                 {
-                    // CheckLockKnwon returns null when no synchronized lock matches SerialNumber.
+                    // CheckLockKnown returns null when no synchronized lock matches SerialNumber.
                     // The ElementAt call below then throws, and the catch turns that into an error
                     // alert.
-                    accessLockDto = CheckLockKnwon(synchronizationService.UserAccessRights);
+                    accessLockDto = CheckLockKnown(synchronizationService.UserAccessRights);
                     // galnerelLock.Index selects the barrel. It must lie within LockBarrels, or
                     // ElementAt throws.
                     IsKnown = CheckAccessRights(accessLockDto.LockBarrels.ElementAt(galnerelLock.Index).AccessRights);
@@ -415,7 +415,7 @@ namespace bLockManager.ViewModels
         /// 1B become "0A1B", which must equal SerialNumber exactly, so case matters. The first
         /// match wins and sets IsKnown and Name as side effects.
         /// </summary>
-        public OfflineAccessLockDto CheckLockKnwon(ObservableCollection<OfflineAccessLockDto> offlineAccessDto)
+        public OfflineAccessLockDto CheckLockKnown(ObservableCollection<OfflineAccessLockDto> offlineAccessDto)
         {
             foreach (OfflineAccessLockDto offlineAccessLockDto in offlineAccessDto)
             {

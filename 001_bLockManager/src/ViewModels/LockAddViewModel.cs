@@ -190,8 +190,8 @@ namespace bLockManager.ViewModels
         private DelegateCommand _createCommand;
         public DelegateCommand CreateCommand => _createCommand ?? (_createCommand = new DelegateCommand(ExecuteCreateCommand));
 
-        private DelegateCommand _abortommand;
-        public DelegateCommand AbortCommand => _abortommand ?? (_abortommand = new DelegateCommand(ExecuteAbortCommand));
+        private DelegateCommand _abortCommand;
+        public DelegateCommand AbortCommand => _abortCommand ?? (_abortCommand = new DelegateCommand(ExecuteAbortCommand));
 
         private DelegateCommand _setCurrentLocation;
         public DelegateCommand SetCurrentLocation => _setCurrentLocation ?? (_setCurrentLocation = new DelegateCommand(ExecuteCurrentLocationCommand));

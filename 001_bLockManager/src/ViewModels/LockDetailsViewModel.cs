@@ -77,7 +77,7 @@ namespace bLockManager.ViewModels
         public DelegateCommand<LockDetailsBarrel> DeleteLockBarrelCommand { get => deleteLockBarrelCommand ?? (deleteLockBarrelCommand = new DelegateCommand<LockDetailsBarrel>(ExecuteDeleteLockBarrelCommand)); }
         public DelegateCommand DeleteCommand { get => deleteCommand ?? (deleteCommand = new DelegateCommand(ExecuteDeleteCommand)); }
         public DelegateCommand EditCommand { get => _editCommand ?? (_editCommand = new DelegateCommand(ExecuteEditCommand)); }
-        public DelegateCommand AbortCommand { get => _abortommand ?? (_abortommand = new DelegateCommand(ExecuteAbortCommand)); }
+        public DelegateCommand AbortCommand { get => _abortCommand ?? (_abortCommand = new DelegateCommand(ExecuteAbortCommand)); }
         public DelegateCommand SaveCommand { get => _saveCommand ?? (_saveCommand = new DelegateCommand(ExecuteSaveCommand)); }
         public DelegateCommand SetCurrentLocation { get => _setCurrentLocation ?? (_setCurrentLocation = new DelegateCommand(ExecuteCurrentLocationCommand)); }
 
@@ -126,7 +126,7 @@ namespace bLockManager.ViewModels
         private DelegateCommand<LockDetailsBarrel> deleteLockBarrelCommand;
         private DelegateCommand deleteCommand;
         private DelegateCommand _editCommand;
-        private DelegateCommand _abortommand;
+        private DelegateCommand _abortCommand;
         private DelegateCommand _saveCommand;
         private DelegateCommand _setCurrentLocation;
 

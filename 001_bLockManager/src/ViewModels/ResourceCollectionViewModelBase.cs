@@ -23,10 +23,10 @@ namespace bLockManager.ViewModels
         private int pageIndex = 1;
         private int pageCount = 1;
         private int pageSize = 25;
-        private int collectionWitdth = 35;
+        private int collectionWidth = 35;
         private int listIndex;
         private int resultCount;
-        private PageLabel selectedPaged;
+        private PageLabel selectedPage;
         private ListSortDirection lastSortDirection;
         private string propertyString;
         private bool ascending;
@@ -105,15 +105,15 @@ namespace bLockManager.ViewModels
             }
         }
 
-        public int CollectionWitdth
+        public int CollectionWidth
         {
             get
             {
-                return collectionWitdth;
+                return collectionWidth;
             }
             set
             {
-                SetProperty(ref collectionWitdth, value);
+                SetProperty(ref collectionWidth, value);
             }
         }
 
@@ -137,12 +137,12 @@ namespace bLockManager.ViewModels
         {
             get
             {
-                return selectedPaged;
+                return selectedPage;
             }
 
             set
             {
-                SetProperty(ref selectedPaged, value);
+                SetProperty(ref selectedPage, value);
             }
         }
 
@@ -322,9 +322,9 @@ namespace bLockManager.ViewModels
             Device.BeginInvokeOnMainThread(() =>
             {
                 if (width > 150)
-                    CollectionWitdth = 150;
+                    CollectionWidth = 150;
                 else
-                    CollectionWitdth = width;
+                    CollectionWidth = width;
                 ListIndex = PageIndex - 1;
             });
         }

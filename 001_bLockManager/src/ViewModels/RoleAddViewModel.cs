@@ -137,8 +137,8 @@ namespace bLockManager.ViewModels
         /// <summary>
         /// The action that handles the rejection of the new organisation role.
         /// </summary>
-        private DelegateCommand _abortommand;
-        public DelegateCommand AbortCommand => _abortommand ?? (_abortommand = new DelegateCommand(ExecuteAbortCommand));
+        private DelegateCommand _abortCommand;
+        public DelegateCommand AbortCommand => _abortCommand ?? (_abortCommand = new DelegateCommand(ExecuteAbortCommand));
 
         public DelegateCommand<SelectablePrivilegeInfo> SelectRole { get; }
 

@@ -157,8 +157,8 @@ namespace bLockManager.ViewModels
         /// <summary>
         /// The action that handles the rejection of an organisation role
         /// </summary>
-        private DelegateCommand _abortommand;
-        public DelegateCommand AbortCommand => _abortommand ?? (_abortommand = new DelegateCommand(ExecuteAbortCommand));
+        private DelegateCommand _abortCommand;
+        public DelegateCommand AbortCommand => _abortCommand ?? (_abortCommand = new DelegateCommand(ExecuteAbortCommand));
 
         /// <summary>
         /// The action that handles the confirmation or acceptance of the organisation role.

@@ -99,8 +99,8 @@ namespace bLockManager.ViewModels
 
         private DelegateCommand _createCommand;
         public DelegateCommand CreateCommand => _createCommand ?? (_createCommand = new DelegateCommand(ExecuteCreateCommand));
-        private DelegateCommand _abortommand;
-        public DelegateCommand AbortCommand => _abortommand ?? (_abortommand = new DelegateCommand(ExecuteAbortCommand));
+        private DelegateCommand _abortCommand;
+        public DelegateCommand AbortCommand => _abortCommand ?? (_abortCommand = new DelegateCommand(ExecuteAbortCommand));
 
         public ObservableCollection<SelectableOrganisationRole> EditOrganisationRoles { get; } = new ObservableCollection<SelectableOrganisationRole>();
 
