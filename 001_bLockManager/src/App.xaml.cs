@@ -111,12 +111,12 @@ namespace bLockManager
         {
 			try
 			{
-				var ret = Container.Resolve<IApplicationSettings>().TryImportInvitationFile(url);
+				var imported = Container.Resolve<IApplicationSettings>().TryImportInvitationFile(url);
 				MessagingCenterObject msgObjComm = Configuration.msgObjImport;
 				// The shared import message object is reset on each call. It is sent only when the
 				// import succeeds.
 				msgObjComm.success = false;
-				if (ret == true)
+				if (imported == true)
 				{
 					msgObjComm.success = true;
 					MessagingCenter.Send(msgObjComm, "Import");
@@ -154,10 +154,10 @@ namespace bLockManager
             }
             try
             {
-                var ret = Container.Resolve<IApplicationSettings>().TryImportInvitationFile(url);
+                var imported = Container.Resolve<IApplicationSettings>().TryImportInvitationFile(url);
                 MessagingCenterObject msgObjComm = Configuration.msgObjImport;
                 msgObjComm.success = false;
-                if (ret == true)
+                if (imported == true)
                 {
                     msgObjComm.success = true;
                     MessagingCenter.Send(msgObjComm, "Import");

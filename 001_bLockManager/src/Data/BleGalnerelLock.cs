@@ -16,7 +16,8 @@ namespace bLockManager.Data
         private bool isPassiv;
 
         /// <summary>
-        /// The scan writes these two straight into the field, without a change notice.
+        /// Fields other code reaches directly: the scan writes isKnown without a change notice,
+        /// and the lock page reads rssiLevel.
         /// </summary>
         public bool isKnown;
         public int rssiLevel;

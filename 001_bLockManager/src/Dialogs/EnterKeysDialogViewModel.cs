@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using GALNEREL.BelviDor.Defines;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Services;
@@ -49,20 +50,19 @@ namespace bLockManager.Dialogs
         {
             // If nothing is saved this yields an empty string, which submit then rejects as the
             // wrong length.
-            var res = Preferences.Get("installKey", string.Empty);
-            InstallKey = res;
+            InstallKey = Preferences.Get("installKey", string.Empty);
         }
 
         public void OnRandomKeyTapped()
         {
-            var b = new byte[16];
+            var keyBytes = new byte[DataSizes.KeySize];
             using (var rnd = RandomNumberGenerator.Create())
             {
-                rnd.GetBytes(b);
+                rnd.GetBytes(keyBytes);
             }
             // Sixteen bytes become 32 uppercase hex characters without dashes, which is exactly
             // the length OnSubmitTapped requires.
-            DeviceKey = BitConverter.ToString(b).Replace("-", "");
+            DeviceKey = BitConverter.ToString(keyBytes).Replace("-", "");
         }
 
         private async void OnSubmitTapped()
@@ -95,10 +95,10 @@ namespace bLockManager.Dialogs
                 return;
             }
 
-            DialogParameters p = new DialogParameters();
-            p.Add("InstallKey", InstallKey);
-            p.Add("DeviceKey", DeviceKey);
-            this.RequestClose(p);
+            DialogParameters parameters = new DialogParameters();
+            parameters.Add("InstallKey", InstallKey);
+            parameters.Add("DeviceKey", DeviceKey);
+            this.RequestClose(parameters);
         }
 
         private void OnCancelTapped()

@@ -131,7 +131,7 @@ namespace bLockManager.Dialogs
                     await SecureStorage.SetAsync(OrgaGuid + Username, NewPW);
 
                     //Test login
-                    var response2 = await this.AuthenticationApi.RequestTokenAsync(
+                    var loginResponse = await this.AuthenticationApi.RequestTokenAsync(
                     new RequestTokenDto
                     {
                         UserNameOrEmail = Username,
@@ -140,7 +140,7 @@ namespace bLockManager.Dialogs
                         DeviceId = devId,
                     });
 
-                    if (response2.Succeeded)
+                    if (loginResponse.Succeeded)
                     {
                         await dialogService.DisplayAlertAsync("Success", "A new password was set successfully.", "OK");
                         Configuration.ResetPW = true;

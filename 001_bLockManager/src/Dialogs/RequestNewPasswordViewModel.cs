@@ -68,8 +68,7 @@ namespace bLockManager.Dialogs {
                 // Guid.Parse throws on a null or malformed OrgaGuid; that lands in the catch
                 // below, which shows the generic error and closes the dialog instead of offering a
                 // retry.
-                var orgaGuid = Guid.Parse(OrgaGuid);
-                forgotPasswordDto.OrganisationGuid = orgaGuid;
+                forgotPasswordDto.OrganisationGuid = Guid.Parse(OrgaGuid);
                 forgotPasswordDto.Email = Username;
 
                 var reqResult = await AuthenticationApi.ForgotPasswordAsync(forgotPasswordDto);
@@ -84,8 +83,7 @@ namespace bLockManager.Dialogs {
                 {
                     // Failure keeps the dialog open so the user can retry; the server's message is
                     // preferred and a fixed text is used when it comes back blank.
-                    var errorMessage = "";
-                    errorMessage = Configuration.GetErrorMessage(reqResult);
+                    var errorMessage = Configuration.GetErrorMessage(reqResult);
                     if (!string.IsNullOrWhiteSpace(errorMessage))
                     {
                         await dialogService.DisplayAlertAsync("Error", errorMessage, "Retry");

@@ -24,11 +24,11 @@ namespace bLockManager.Dialogs
             SelectCommand = new DelegateCommand(OnSelectTapped);
             CancelCommand = new DelegateCommand(OnCancelTapped);
         }
-        private void SelectCmd(Grouping<SelectableLock, SelectableLockBarrel> lb)
+        private void SelectCmd(Grouping<SelectableLock, SelectableLockBarrel> lockGroup)
         {
             // An expanded lock ignores the tap, so its checked state only toggles while it is
             // collapsed.
-            if (lb.Key.IsExpanded)
+            if (lockGroup.Key.IsExpanded)
             {
                 return;
             }
@@ -36,7 +36,7 @@ namespace bLockManager.Dialogs
             // was and the dialog stays open.
             try
             {
-                lb.Key.IsChecked = !lb.Key.IsChecked;
+                lockGroup.Key.IsChecked = !lockGroup.Key.IsChecked;
 
             }
             catch
@@ -75,15 +75,15 @@ namespace bLockManager.Dialogs
 
         public void OnDialogOpened(IDialogParameters parameters)
         {
-            foreach(var l in parameters.GetValue<ObservableCollection<TreeViewItemBase>>("Locks"))
+            foreach(var treeItem in parameters.GetValue<ObservableCollection<TreeViewItemBase>>("Locks"))
             {
-                Locks.Add(l);
+                Locks.Add(treeItem);
             }
             // The collection is copied item by item into LockList, so the caller's collection is
             // not replaced; ticks change the shared items, and confirming returns this LockList.
-            foreach (var l in parameters.GetValue<ObservableCollection<Grouping<SelectableLock, SelectableLockBarrel>>>("LockList"))
+            foreach (var lockGroup in parameters.GetValue<ObservableCollection<Grouping<SelectableLock, SelectableLockBarrel>>>("LockList"))
             {
-                LockList.Add(l);
+                LockList.Add(lockGroup);
             }
             Console.WriteLine(LockList.Count);
         }

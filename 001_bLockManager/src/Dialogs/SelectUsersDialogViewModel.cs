@@ -52,9 +52,9 @@ namespace bLockManager.Dialogs
         public void OnDialogOpened(IDialogParameters parameters)
         {
             // The caller's items are shared, so ticks change them, and confirming returns this Users.
-            foreach (var u in parameters.GetValue<ObservableCollection<SelectableUser>>("Users"))
+            foreach (var user in parameters.GetValue<ObservableCollection<SelectableUser>>("Users"))
             {
-                Users.Add(u);
+                Users.Add(user);
             }
         }
     }

@@ -80,9 +80,7 @@ namespace bLockManager.Services
                             var index = org.LogoMainPath.IndexOf("Documents");
                             // 9 is the length of "Documents", so only the tail after that folder
                             // name is kept.
-                            var value = org.LogoMainPath.Remove(0, index + 9);
-                            path += value;
-                            var isExist = File.Exists(path);
+                            path += org.LogoMainPath.Remove(0, index + 9);
                             org.LogoMainPath = path;
                         }
                         catch (Exception)
@@ -179,13 +177,13 @@ namespace bLockManager.Services
 
             try
             {
-                using MemoryStream fs = new MemoryStream();
+                using MemoryStream stream = new MemoryStream();
                 byte[] bytes = File.ReadAllBytes(filePath);
                 DataObfuscator deobfuscator = new DataObfuscator();
                 bytes = deobfuscator.Deobfuscate(bytes);
-                fs.Write(bytes, 0, bytes.Length);
+                stream.Write(bytes, 0, bytes.Length);
 
-                ZipArchive archive = new ZipArchive(fs);
+                ZipArchive archive = new ZipArchive(stream);
 
                 // The entry name must match exactly, with its case and at the archive root.
                 ZipArchiveEntry inviteFile = archive.Entries.FirstOrDefault(x => x.FullName == "data.json");

@@ -8,6 +8,7 @@ using Acr.Reactive;
 using bLockManager.Data;
 using bLockManager.Interfaces;
 using GALNEREL.BelviDor.Communication;
+using GALNEREL.BelviDor.Defines;
 using Plugin.BluetoothLE;
 using Prism.Mvvm;
 using Xamarin.Essentials;
@@ -29,9 +30,9 @@ namespace bLockManager.Services
         public IGattCharacteristic responseCharacteristic;
         public IGattCharacteristic timingCharacteristic;
 
-        private Guid statusCharacteristicUuid = Guid.Parse("4B5453F1-0451-4000-B000-000000000000");
-        private Guid commandCharacteristicUuid = Guid.Parse("4B5453F2-0451-4000-B000-000000000000");
-        private Guid responseCharacteristicUuid = Guid.Parse("4B5453F3-0451-4000-B000-000000000000");
+        private Guid statusCharacteristicUuid = BleGattIdentifiers.statusCharacteristicGuid;
+        private Guid commandCharacteristicUuid = BleGattIdentifiers.commandCharacteristicGuid;
+        private Guid responseCharacteristicUuid = BleGattIdentifiers.responseCharacteristicGuid;
         private Guid timingCharacteristicUuid = Guid.Parse("4B5453F4-0451-4000-B000-000000000000");
 
         public bool IsBusy;
@@ -137,7 +138,7 @@ namespace bLockManager.Services
         {
             if (device.Device.Name != null && device.Device.Name.Contains("GALNEREL"))
             {
-                byte[] serialNumber = new byte[8];
+                byte[] serialNumber = new byte[DataSizes.ChipIdSize];
                 bool isPassiv = true;
                 byte[] manData = device.AdvertisementData.ManufacturerData;
                 // The serial number is read from offset 2 by default. It is read from offset 4
@@ -145,17 +146,17 @@ namespace bLockManager.Services
                 // ignored.
                 if (manData != null && manData.Length >= 10)
                 {
-                    Array.Copy(manData, 2, serialNumber, 0, 8);
+                    Array.Copy(manData, 2, serialNumber, 0, DataSizes.ChipIdSize);
                     if (manData.Length == 21)
                     {
-                        Array.Copy(manData, 4, serialNumber, 0, 8);
+                        Array.Copy(manData, 4, serialNumber, 0, DataSizes.ChipIdSize);
                         byte info = manData[12];
                         // Bit 1 of the info byte set means the lock is not passive.
                         isPassiv = ((info & 2) == 0);
                     }
                     if (manData.Length == 12)
                     {
-                        Array.Copy(manData, 4, serialNumber, 0, 8);
+                        Array.Copy(manData, 4, serialNumber, 0, DataSizes.ChipIdSize);
                     }
                     // The bytes are reversed so the hex string lists the last advertised byte
                     // first.
@@ -184,13 +185,13 @@ namespace bLockManager.Services
                     bool isNew = true;
                     // Matching is by serial number only. A repeat advertisement updates the signal
                     // level and passive flag in place instead of adding a duplicate.
-                    foreach (BleGalnerelLock l in Locks)
+                    foreach (BleGalnerelLock existingLock in Locks)
                     {
-                        if (l.SerialNumber.Equals(lockNew.SerialNumber))
+                        if (existingLock.SerialNumber.Equals(lockNew.SerialNumber))
                         {
                             isNew = false;
-                            l.RssiLevel = lockNew.RssiLevel;
-                            l.IsPassiv = lockNew.IsPassiv;
+                            existingLock.RssiLevel = lockNew.RssiLevel;
+                            existingLock.IsPassiv = lockNew.IsPassiv;
                         }
                     }
                     if (isNew)
@@ -208,16 +209,16 @@ namespace bLockManager.Services
         {
             if (device.Device.Name != null && device.Device.Name.Contains("GALNEREL"))
             {
-                byte[] serialNumber = new byte[8];
+                byte[] serialNumber = new byte[DataSizes.ChipIdSize];
                 bool isPassiv = true;
                 int locksCount = 1;
                 byte[] manData = device.AdvertisementData.ManufacturerData;
                 if (manData != null && manData.Length >= 10)
                 {
-                    Array.Copy(manData, 2, serialNumber, 0, 8);
+                    Array.Copy(manData, 2, serialNumber, 0, DataSizes.ChipIdSize);
                     if (manData.Length == 21)
                     {
-                        Array.Copy(manData, 4, serialNumber, 0, 8);
+                        Array.Copy(manData, 4, serialNumber, 0, DataSizes.ChipIdSize);
                         byte info = manData[12];
                         // The high nibble of the info byte holds the count minus one, so the
                         // result is from 1 to 16. Each index becomes its own list entry with the
@@ -228,7 +229,7 @@ namespace bLockManager.Services
 
                     if (manData.Length == 12)
                     {
-                        Array.Copy(manData, 4, serialNumber, 0, 8);
+                        Array.Copy(manData, 4, serialNumber, 0, DataSizes.ChipIdSize);
                     }
 
                     Array.Reverse(serialNumber);
@@ -249,46 +250,45 @@ namespace bLockManager.Services
 
                         BleGalnerelLock lockNew = new BleGalnerelLock();
                         lockNew.Index = i;
-                        string nameNewLock = "";
-                        string nameNewLock2 = "";
+                        string description = "";
+                        string lockName = "";
                         try
                         {
                             // This call may fill in lockNew, including its Name. Any exception
                             // leaves the description and name empty so that scanning goes on.
-                            nameNewLock = synchronizationService.GetDescriptionFromLockLocked(serialString, lockNew);
-                            nameNewLock2 = lockNew.Name;
+                            description = synchronizationService.GetDescriptionFromLockLocked(serialString, lockNew);
+                            lockName = lockNew.Name;
                         }
                         catch
                         {
                         }
-                        lockNew.Name = nameNewLock2;
+                        lockNew.Name = lockName;
                         lockNew.SerialNumber = serialString;
                         lockNew.IsPassiv = isPassiv;
-                        lockNew.Description = nameNewLock;
+                        lockNew.Description = description;
                         lockNew.BleDevice = device.Device;
                         lockNew.RssiLevel = signalStrength;
 
                         bool isNew = true;
                         bool refreshList = false;
-                        foreach (BleGalnerelLock l in LocksData)
+                        foreach (BleGalnerelLock existingLock in LocksData)
                         {
                             // Entries are matched on serial number and index together, since one
                             // device can advertise several locks.
-                            if (l.SerialNumber.Equals(lockNew.SerialNumber) && l.Index == lockNew.Index)
+                            if (existingLock.SerialNumber.Equals(lockNew.SerialNumber) && existingLock.Index == lockNew.Index)
                             {
-                                bool knownFormer = l.IsKnown;
+                                bool knownFormer = existingLock.IsKnown;
                                 isNew = false;
-                                l.RssiLevel = lockNew.RssiLevel;
-                                l.isKnown = lockNew.IsKnown;
-                                // The name is cleared first, probably so a change is raised even
-                                // when the new name is the same. This cannot be confirmed from the
-                                // code shown.
-                                l.Name = "";
-                                l.Name = lockNew.Name;
-                                l.IsPassiv = lockNew.IsPassiv;
+                                existingLock.RssiLevel = lockNew.RssiLevel;
+                                existingLock.isKnown = lockNew.IsKnown;
+                                // The name is cleared first, so a change is raised even when the
+                                // new name is the same.
+                                existingLock.Name = "";
+                                existingLock.Name = lockNew.Name;
+                                existingLock.IsPassiv = lockNew.IsPassiv;
                                 // A change in the known state changes the sort order, so the
                                 // visible list is rebuilt.
-                                if (knownFormer != l.IsKnown)
+                                if (knownFormer != existingLock.IsKnown)
                                 {
                                     refreshList = true;
                                 }
@@ -299,9 +299,9 @@ namespace bLockManager.Services
                         {
                             // Known locks are listed first. OrderBy is a stable sort, so within
                             // each group the entries keep the order in which they were discovered.
-                            ObservableCollection<BleGalnerelLock> temp = new ObservableCollection<BleGalnerelLock>(LocksData.OrderBy(e => e.IsKnown ? 0 : 1));
+                            ObservableCollection<BleGalnerelLock> sortedLocks = new ObservableCollection<BleGalnerelLock>(LocksData.OrderBy(e => e.IsKnown ? 0 : 1));
                             Locks.Clear();
-                            foreach (BleGalnerelLock bleGalnerelLock in temp)
+                            foreach (BleGalnerelLock bleGalnerelLock in sortedLocks)
                             {
                                 try
                                 {
@@ -317,9 +317,9 @@ namespace bLockManager.Services
                         if (isNew)
                         {
                             LocksData.Add(lockNew);
-                            ObservableCollection<BleGalnerelLock> temp = new ObservableCollection<BleGalnerelLock>(LocksData.OrderBy(e => e.IsKnown ? 0 : 1));
+                            ObservableCollection<BleGalnerelLock> sortedLocks = new ObservableCollection<BleGalnerelLock>(LocksData.OrderBy(e => e.IsKnown ? 0 : 1));
                             Locks.Clear();
-                            foreach (BleGalnerelLock bleGalnerelLock in temp)
+                            foreach (BleGalnerelLock bleGalnerelLock in sortedLocks)
                             {
                                 try
                                 {
@@ -376,13 +376,13 @@ namespace bLockManager.Services
         {
             // The returned sequence emits the device once it is connected and errors if the
             // connection fails. Disposing it cancels an attempt that has not finished connecting.
-            return Observable.Create<IDevice>(ob =>
+            return Observable.Create<IDevice>(observer =>
             {
-                var sub1 = device.WhenConnected()
+                var connectedSubscription = device.WhenConnected()
                     .Take(1)
-                    .Subscribe(_ => ob.Respond(device));
+                    .Subscribe(_ => observer.Respond(device));
 
-                var sub2 = device.WhenConnectionFailed().Subscribe(ob.OnError);
+                var connectionFailedSubscription = device.WhenConnectionFailed().Subscribe(observer.OnError);
 
                 // Connect is only started from the Disconnected state. Otherwise this waits for a
                 // connection already in progress.
@@ -391,8 +391,8 @@ namespace bLockManager.Services
 
                 return () =>
                 {
-                    sub1.Dispose();
-                    sub2.Dispose();
+                    connectedSubscription.Dispose();
+                    connectionFailedSubscription.Dispose();
 
                     if (device.Status != ConnectionStatus.Connected)
                         device.CancelConnection();
@@ -623,7 +623,7 @@ namespace bLockManager.Services
                 // status[0] was just copied into oldRes, so this comparison is always true and res
                 // is always oldRes + 1, wrapping from 255 to 0 as a byte. The lock is expected to
                 // advance its status counter to exactly this value once it has handled the write.
-                var res = (byte)(oldRes == status[0] ? (byte)(oldRes + 1) : 0);
+                var res = (byte)(oldRes == status[0] ? oldRes + 1 : 0);
                 var timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                 // The data sequence is counted here and then enumerated again by AddRange, so it
                 // is walked twice.
@@ -659,7 +659,7 @@ namespace bLockManager.Services
                     bytes.AddRange(data);
                 }
 
-                var response1 = await commandCharacteristic.Write(bytes.ToArray());
+                await commandCharacteristic.Write(bytes.ToArray());
 
                 List<byte> receivedData = new List<byte>();
 
@@ -772,7 +772,7 @@ namespace bLockManager.Services
                 // status[0] was just copied into oldRes, so res is always oldRes + 1, wrapping 255
                 // to 0. The reply loop below waits for the counter to leave oldRes and rejects any
                 // value other than res.
-                var res = (byte)(oldRes == status[0] ? (byte)(oldRes + 1) : 0);
+                var res = (byte)(oldRes == status[0] ? oldRes + 1 : 0);
                 var timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                 var length = 14;
                 if (commandPacket.Data != null)
@@ -814,8 +814,7 @@ namespace bLockManager.Services
                     bytes.AddRange(commandPacket.Data);
                 }
 
-                var response1 = await commandCharacteristic.Write(bytes.ToArray());
-                var response2 = response1.Data;
+                await commandCharacteristic.Write(bytes.ToArray());
 
                 List<byte> receivedData = new List<byte>();
 

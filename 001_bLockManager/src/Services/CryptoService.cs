@@ -72,13 +72,13 @@ namespace bLockManager.Services {
 				aes.IV = iv.ToArray ();
 				aes.Padding = PaddingMode.None;
 				using ( var encryptor = aes.CreateEncryptor ( aes.Key, aes.IV ) ) {
-					using ( var cryptoStream = new MemoryStream () ) {
-						using ( var encryptStream = new CryptoStream ( cryptoStream, encryptor, CryptoStreamMode.Write ) ) {
+					using ( var encryptedDataStream = new MemoryStream () ) {
+						using ( var encryptStream = new CryptoStream ( encryptedDataStream, encryptor, CryptoStreamMode.Write ) ) {
 							// data is enumerated twice here and once by ToArray, so a lazy
 							// sequence must yield the same bytes each time.
 							encryptStream.Write ( data.ToArray (), 0, data.Count () );
 							encryptStream.FlushFinalBlock ();
-							returnValue = cryptoStream.ToArray ();
+							returnValue = encryptedDataStream.ToArray ();
 						}
 					}
 				}
@@ -112,8 +112,8 @@ namespace bLockManager.Services {
 				aes.IV = iv.ToArray ();
 				aes.Padding = PaddingMode.None;
 				using ( var decryptor = aes.CreateDecryptor () ) {
-					using ( var cryptoStream = new MemoryStream ( data.ToArray () ) ) {
-						using ( var decryptStream = new CryptoStream ( cryptoStream, decryptor, CryptoStreamMode.Read ) ) {
+					using ( var encryptedDataStream = new MemoryStream ( data.ToArray () ) ) {
+						using ( var decryptStream = new CryptoStream ( encryptedDataStream, decryptor, CryptoStreamMode.Read ) ) {
 							using ( var destinationBuffer = new MemoryStream () ) {
 								decryptStream.CopyTo ( destinationBuffer );
 

@@ -17,11 +17,11 @@ namespace bLockManager.Services
             if (key.Length == 0 || key.Length > 255)
                 throw new ArgumentException("Key length should be between 1 and 255.", nameof(key));
 
-            int totalLength = data.Length;
+            int dataLength = data.Length;
             byte keyLength = (byte)key.Length;
 
             // Total length = data length + key length + key length storage (1 byte)
-            var result = new byte[totalLength + key.Length + 1];
+            var result = new byte[dataLength + key.Length + 1];
 
             // Copy data with the key applied
             for (int i = 0; i < data.Length; i++)
@@ -34,7 +34,7 @@ namespace bLockManager.Services
             // Store the key in the result after the obfuscated data
             for (int i = 0; i < keyLength; i++)
             {
-                result[totalLength + i] = key[i];
+                result[dataLength + i] = key[i];
             }
 
             // Store the key length at the end

@@ -99,7 +99,7 @@ namespace bLockManager.Services
                 }
 
                 // For example 3 expired out of 12 gives 25.0, and the active share is then 75.0.
-                return ((double)this.expiredAccessRightCount / (double)this.AccessRightCount) * 100;
+                return ((double)this.expiredAccessRightCount / this.AccessRightCount) * 100;
             }
         }
 
@@ -145,7 +145,7 @@ namespace bLockManager.Services
             int organisationId;
             if (this.currentUser?.OrganisationId != null)
             {
-                organisationId = (int)this.currentUser.OrganisationId;
+                organisationId = this.currentUser.OrganisationId;
             }
             else
             {

@@ -54,7 +54,7 @@ namespace bLockManager.Services {
 		/// Guards Logs together with its persisted copy, so the list and the stored JSON change as
 		/// one step.
 		/// </summary>
-		private readonly object _log = new object ();
+		private readonly object _logsLock = new object ();
 		private SynchronizationServiceState state = SynchronizationServiceState.Disconnected;
 
 		/// <summary>
@@ -213,18 +213,18 @@ namespace bLockManager.Services {
 			this.OfflineModus = true;
 
 			try {
-				var accessString = Preferences.Get ( Configuration.UserGuid + Configuration.Username + "SCurrentUser", "" );
-				var userString = Preferences.Get ( Configuration.UserGuid + Configuration.Username + "SUserAccessRights", "" );
+				var userString = Preferences.Get ( Configuration.UserGuid + Configuration.Username + "SCurrentUser", "" );
+				var accessRightsString = Preferences.Get ( Configuration.UserGuid + Configuration.Username + "SUserAccessRights", "" );
 				var lastSyncString = Preferences.Get ( Configuration.UserGuid + Configuration.Username + "LastSyncTime", "" );
 
-				currentUser = JsonConvert.DeserializeObject<CurrentUser> ( accessString );
+				currentUser = JsonConvert.DeserializeObject<CurrentUser> ( userString );
 				// The user object is refreshed from its own cached me data, since only the
 				// serialized form was stored.
 				currentUser.Update ( currentUser.me );
 				
 				this.UserAccessRights.Clear ();
 				UserLockBarrels.Clear ();
-				foreach ( var accessLock in JsonConvert.DeserializeObject<ObservableCollection<OfflineAccessLockDto>> ( userString ) ) {
+				foreach ( var accessLock in JsonConvert.DeserializeObject<ObservableCollection<OfflineAccessLockDto>> ( accessRightsString ) ) {
 					this.UserAccessRights.Add ( accessLock );
 					foreach ( OfflineAccessLockDto.LockBarrelDto barrel in accessLock.LockBarrels ) {
 						LockBarrelData lockInfo = new LockBarrelData ( accessLock.SystemId, accessLock.Name, barrel.Description, accessLock.Address, accessLock, barrel );
@@ -361,12 +361,12 @@ namespace bLockManager.Services {
 			hubConnection.Closed += this.HubConnection_Closed;
 		}
 
-		private async Task HubConnection_Closed ( Exception arg ) {
+		private async Task HubConnection_Closed ( Exception exception ) {
 			ConnectionState = "Offline";
 			this.LastPollSucceeded = false;
-			// Reconnects only after an unexpected close (arg is non-null) while the service still
+			// Reconnects only after an unexpected close (exception is non-null) while the service still
 			// counts as Connected.
-			if ( this.State == SynchronizationServiceState.Connected && arg != null ) {
+			if ( this.State == SynchronizationServiceState.Connected && exception != null ) {
 				this.SyncLost = true;
 				this.StartConnectionAsync ( this.cancellationTokenSource.Token );
 			}
@@ -430,7 +430,7 @@ namespace bLockManager.Services {
 		/// </summary>
 		public void AddLog ( AddLockAccessLogDto log ) {
 			try {
-				lock ( _log ) {
+				lock ( _logsLock ) {
 					this.Logs.Add ( log );
 					string serializedLogs = JsonConvert.SerializeObject ( this.Logs );
 					Preferences.Set ( Configuration.UserGuid + Configuration.Username + "Logs", serializedLogs );
@@ -452,7 +452,7 @@ namespace bLockManager.Services {
 						AddLockAccessLogDto log = Logs.First ();
 						if ( ( await lockAccessLogApi.AddLockAccessLogAsync ( currentUser.OrganisationId, log ) ).Succeeded ) {
 							try {
-								lock ( _log ) {
+								lock ( _logsLock ) {
 									// Removed only after the server accepts it, so a crash between
 									// upload and removal can resend the same log.
 									this.Logs.Remove ( log );
