@@ -46,13 +46,13 @@ namespace GALNEREL.BelviDor.Communication
         /// <param name="lockNonce">
         /// The lock nonce.
         /// </param>
-        /// <param name="onlineKe">
-        /// The online KE.
+        /// <param name="onlineKey">
+        /// The online key.
         /// </param>
         /// <returns>
         /// The created VerifyNonce command.
         /// </returns>
-        ILockCommandPacket CreateVerifyNonceCommand(IEnumerable<byte> ownNonce, IEnumerable<byte> lockNonce, IEnumerable<byte> onlineKe);
+        ILockCommandPacket CreateVerifyNonceCommand(IEnumerable<byte> ownNonce, IEnumerable<byte> lockNonce, IEnumerable<byte> onlineKey);
         /// <summary>
         /// Creates a Unlock command.
         /// </summary>

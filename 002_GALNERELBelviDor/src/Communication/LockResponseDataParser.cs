@@ -15,7 +15,7 @@ namespace GALNEREL.BelviDor.Communication
             }
 
             Byte stateFlags = responseData[0];
-            return new GetStateCommandResponseData(responseData.Skip(1).Take(8).ToList(),
+            return new GetStateCommandResponseData(responseData.Skip(1).Take(DataSizes.ChipIdSize).ToList(),
                                                    (stateFlags & (1 << 0)) != 0,
                                                    (stateFlags & (1 << 1)) != 0,
                                                    (stateFlags & (1 << 2)) != 0,

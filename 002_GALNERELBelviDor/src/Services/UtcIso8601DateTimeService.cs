@@ -46,7 +46,7 @@ namespace GALNEREL.BelviDor.Services
 
         public Int32 GetWeeksInYear(Int32 year)
         {
-            return P(year) == 4 || P(year - 1) == 3 ? 53 : 52;
+            return WeekdayOfLastDayOfYear(year) == 4 || WeekdayOfLastDayOfYear(year - 1) == 3 ? 53 : 52;
         }
 
         public String DateTimeFormatName { get; } = "ISO 8601";
@@ -54,7 +54,7 @@ namespace GALNEREL.BelviDor.Services
 
         #endregion
 
-        private Int32 P(Int32 year)
+        private Int32 WeekdayOfLastDayOfYear(Int32 year)
         {
             return (year + (year / 4) - (year / 100) + (year / 400)) % 7;
         }
