@@ -67,17 +67,17 @@ namespace DraneTra.ClientLibrary
 		// Equality Methods
 		//
 
-		private static int Compare(ApiVersion o1, ApiVersion o2)
+		private static int Compare(ApiVersion left, ApiVersion right)
 		{
 			// Null sorts before any instance, but between instances a higher version yields -1, so
 			// ordering by CompareTo puts newer versions first.
-			if (ReferenceEquals(o1, null) && ReferenceEquals(o2, null)) return 0;
-			if (ReferenceEquals(o1, null)) return -1;
-			if (ReferenceEquals(o2, null)) return 1;
-			if (o1.Major < o2.Major) return 1;
-			if (o1.Major > o2.Major) return -1;
-			if (o1.Minor < o2.Minor) return 1;
-			if (o1.Minor > o2.Minor) return -1;
+			if (ReferenceEquals(left, null) && ReferenceEquals(right, null)) return 0;
+			if (ReferenceEquals(left, null)) return -1;
+			if (ReferenceEquals(right, null)) return 1;
+			if (left.Major < right.Major) return 1;
+			if (left.Major > right.Major) return -1;
+			if (left.Minor < right.Minor) return 1;
+			if (left.Minor > right.Minor) return -1;
 			return 0;
 		}
 
@@ -111,36 +111,36 @@ namespace DraneTra.ClientLibrary
 		// Equality Operators
 		//
 
-		public static bool operator ==(ApiVersion o1, ApiVersion o2)
+		public static bool operator ==(ApiVersion left, ApiVersion right)
 		{
-			return (Compare(o1, o2) == 0);
+			return (Compare(left, right) == 0);
 		}
 
-		public static bool operator !=(ApiVersion o1, ApiVersion o2)
+		public static bool operator !=(ApiVersion left, ApiVersion right)
 		{
-			return (Compare(o1, o2) != 0);
+			return (Compare(left, right) != 0);
 		}
 
-		public static bool operator <(ApiVersion o1, ApiVersion o2)
+		public static bool operator <(ApiVersion left, ApiVersion right)
 		{
 			// These test exactly -1 and 1, which Compare always returns, so they follow its
 			// reversed order: v2.0 < v1.0 is true.
-			return (Compare(o1, o2) == -1);
+			return (Compare(left, right) == -1);
 		}
 
-		public static bool operator >(ApiVersion o1, ApiVersion o2)
+		public static bool operator >(ApiVersion left, ApiVersion right)
 		{
-			return (Compare(o1, o2) == 1);
+			return (Compare(left, right) == 1);
 		}
 
-		public static bool operator <=(ApiVersion o1, ApiVersion o2)
+		public static bool operator <=(ApiVersion left, ApiVersion right)
 		{
-			return (Compare(o1, o2) <= 0);
+			return (Compare(left, right) <= 0);
 		}
 
-		public static bool operator >=(ApiVersion o1, ApiVersion o2)
+		public static bool operator >=(ApiVersion left, ApiVersion right)
 		{
-			return (Compare(o1, o2) >= 0);
+			return (Compare(left, right) >= 0);
 		}
 	}
 }

@@ -26,8 +26,7 @@ namespace DraneTra.ClientLibrary.Extensions
 				}
 			}
 
-			var stringResult = result.ToString();
-			return stringResult.TrimEnd(',');
+			return result.ToString().TrimEnd(',');
 		}
 	}
 }

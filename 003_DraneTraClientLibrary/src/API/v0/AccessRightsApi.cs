@@ -153,8 +153,7 @@ public class AccessRightsApi : ApiBase, IAccessRightsApi
             var response = await communicationService.PostAsJsonAsync(FormatResourceUrl("organisation/{0}/accessrights", organisationId), dto, cancellationToken).ConfigureAwait(false);
             if (response.IsSuccessStatusCode)
             {
-                var result = await response.DeserializeJsonContent<DTO.AccessRights.AccessRightDto>();
-                return ApiRequestResult<DTO.AccessRights.AccessRightDto>.Ok(result);
+                return ApiRequestResult<DTO.AccessRights.AccessRightDto>.Ok(await response.DeserializeJsonContent<DTO.AccessRights.AccessRightDto>());
             }
             else
             {
@@ -216,8 +215,7 @@ public class AccessRightsApi : ApiBase, IAccessRightsApi
             var response = await communicationService.PostAsJsonAsync(FormatResourceUrl("organisation/{0}/accessrights/{1}", organisationId, id), dto, cancellationToken).ConfigureAwait(false);
             if(response.IsSuccessStatusCode)
             {
-                var result = await response.DeserializeJsonContent<DTO.AccessRights.AccessRightDto>();
-                return ApiRequestResult<DTO.AccessRights.AccessRightDto>.Ok(result);
+                return ApiRequestResult<DTO.AccessRights.AccessRightDto>.Ok(await response.DeserializeJsonContent<DTO.AccessRights.AccessRightDto>());
             }
             else
             {

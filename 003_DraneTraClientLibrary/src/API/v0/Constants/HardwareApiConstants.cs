@@ -1,7 +1,7 @@
 namespace DraneTra.ClientLibrary.API.v0.Constants
 {
 	/// <summary>
-	/// Field sizes for the lock hardware, presumably in bytes. They must match what the device
+	/// Field sizes for the lock hardware, in bytes. They must match what the device
 	/// expects.
 	/// </summary>
 	public static class HardwareApiConstants
